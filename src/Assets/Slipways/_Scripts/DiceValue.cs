@@ -1,0 +1,7 @@
+using UnityEngine;
+using Defines;
+
+public class DiceValue : MonoBehaviour
+{
+    public DiceSide value;
+}

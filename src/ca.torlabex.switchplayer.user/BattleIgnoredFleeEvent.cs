@@ -1,0 +1,20 @@
+public class BattleIgnoredFleeEvent : BaseEvent
+{
+    public Defines.Side sourceSide;
+    public Defines.UnitType unitType;
+    public MapArea mapArea;
+
+    public BattleIgnoredFleeEvent(Defines.Faction sourceFaction, Defines.Side sourceSide, Defines.UnitType unitType, MapArea mapArea) : base(sourceFaction)
+    {
+        this.sourceSide = sourceSide;
+        this.unitType = unitType;
+        this.mapArea = mapArea;
+    }
+
+    public override string ToString()
+    {
+        return GetColoredSideName(sourceSide) + " unit " + GetColoredUnitTypeName(unitType) + " ignored flee in " + mapArea.ToString().ToWords();
+
+    }
+
+}
