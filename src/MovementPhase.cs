@@ -635,7 +635,7 @@ public class MovementPhase : BasePhase
 		}
 	}
 
-	public override IEnumerator UseCard(CardController cardController, bool updatePhase)
+	public override IEnumerator UseCard(CardController cardController, bool updatePhase = false)
 	{
 		Player player = gs.GetCurrentPlayer();
 

@@ -423,7 +423,7 @@ public class GameController : MonoBehaviour {
 
             cameraController.GetCameraLOD().UpdateLodObjects();
 
-            if (gs.scenario.victoryType == Defines.VictoryType.ControlColony) {
+            if (gs.scenario.victoryType == Defines.VictoryType.ColonyControl) {
                 gs.UpdateColonyControl();
             }
 
@@ -493,7 +493,7 @@ public class GameController : MonoBehaviour {
 
             gs.SetupCurrentPhase(false);
 
-            if (gs.scenario.victoryType == Defines.VictoryType.ControlColony) {
+            if (gs.scenario.victoryType == Defines.VictoryType.ColonyControl) {
                 gs.UpdateColonyControl();
             } else {
                 gs.UpdateVictoryPoints();
@@ -533,7 +533,7 @@ public class GameController : MonoBehaviour {
 
                 for (int i = 0; i < gs.players.Length; i++) {
                     if (gs.players[i].side != gs.mpCurrentSide && !gs.mpGameEnded) {
-                        if (gs.scenario.victoryType == Defines.VictoryType.ControlColony) {
+                        if (gs.scenario.victoryType == Defines.VictoryType.ColonyControl) {
                             gs.players[i].ai = new FullAI(gs, gs.players[i].aiDifficulty);
                         } else {
                             gs.players[i].ai = new QuebecAI(gs, gs.players[i].aiDifficulty);
@@ -554,7 +554,7 @@ public class GameController : MonoBehaviour {
 
                 cameraController.GetCameraLOD().UpdateLodObjects();
 
-                if (gs.scenario.victoryType == Defines.VictoryType.ControlColony) {
+                if (gs.scenario.victoryType == Defines.VictoryType.ColonyControl) {
                     gs.UpdateColonyControl();
                 }
 
@@ -627,7 +627,7 @@ public class GameController : MonoBehaviour {
                     gs.CheckVictoryPointCapture(Defines.Faction.PatriotMilitia);
                 }
 
-                if (gs.scenario.victoryType == Defines.VictoryType.ControlColony) {
+                if (gs.scenario.victoryType == Defines.VictoryType.ColonyControl) {
                     gs.UpdateColonyControl();
                 } else {
                     gs.UpdateVictoryPoints();
@@ -913,7 +913,7 @@ public class GameController : MonoBehaviour {
     public void UpdateMapControlColors() {
         GameState gameState = GameState.currentGameState;
 
-        if (gameState.scenario.victoryType == Defines.VictoryType.ControlColony) {
+        if (gameState.scenario.victoryType == Defines.VictoryType.ColonyControl) {
 
             if (colonyViewEnabled) {
                 for (int i = 0; i < Enum.GetNames(typeof(Defines.Colony)).Length; i++) {
@@ -1221,13 +1221,13 @@ public class GameController : MonoBehaviour {
 
         // fall back to land movement when a boat path is missing
         bool landMovementOverride = false;
-        if (cardSubType != Defines.CardSubType.NoSubType) {
+        if (cardSubType != Defines.CardSubType.LandMovement) {
             if (sourceMapArea.boatPath == null || targetMapArea.boatPath == null) {
                 landMovementOverride = true;
             }
         }
 
-        if (cardSubType == Defines.CardSubType.NoSubType || landMovementOverride) {
+        if (cardSubType == Defines.CardSubType.LandMovement || landMovementOverride) {
             List<MapArea> allMapAreas = GetMapAreas();
 
             List<MapArea> mapAreaPath = Pathfinding.Find(

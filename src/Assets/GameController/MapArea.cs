@@ -5,7 +5,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using TMPro;
 using DG.Tweening;
-using Parse;
 
 /*
  * This component should be attached to ever clickable map area in the game
@@ -142,7 +141,7 @@ public class MapArea : MonoBehaviour, IComparable {
 		}
 	}
 
-	public void SetHighlighted(bool highlight, Color highlightColor, bool pulse) {
+	public void SetHighlighted(bool highlight, Color highlightColor, bool pulse = false) {
 		if (!isUsed) {
 			return;
 		}
@@ -439,7 +438,7 @@ public class MapArea : MonoBehaviour, IComparable {
 			side = (int)mapUnit.side;
 
 			GameObject unit;
-			if (gc.unitStyle == Defines.UnitStyle.Model) {
+			if (gc.unitStyle == Defines.UnitStyle.Models) {
 				unit = Utils.Instantiate(Resources.Load("Prefabs/MapUnits/" + MapUnit.modelPrefabs[(int)mapUnit.type]) as GameObject, GameObject.Find("MapUnits").gameObject);
 			} else {
 				unit = Utils.Instantiate(Resources.Load("Prefabs/MapUnits/" + MapUnit.cubePrefabs[(int)mapUnit.type]) as GameObject, GameObject.Find("MapUnits").gameObject);
@@ -665,7 +664,7 @@ public class MapArea : MonoBehaviour, IComparable {
 		return true;
 	}
 
-	public Vector3 GetPositionByUnitType(Defines.UnitType unitType, int positionType) {
+	public Vector3 GetPositionByUnitType(Defines.UnitType unitType, int positionType = 0) {
 		Vector3 offset = new Vector3(offsetByUnitType[(int)unitType].x, 0, offsetByUnitType[(int)unitType].z);
 
 		offset = Quaternion.Euler(0, this.unitTrayRotation, 0) * offset;
@@ -688,7 +687,7 @@ public class MapArea : MonoBehaviour, IComparable {
 		return position;
 	}
 
-	public Quaternion GetRotationPositionType(int positionType) {
+	public Quaternion GetRotationPositionType(int positionType = 0) {
 		if (positionType > 0) {
 			return Quaternion.Euler(0, this.unitTrayRotation + 270.0f, 0);
 		}

@@ -42,7 +42,7 @@ public class MapUnit : System.IComparable {
 		this.count = count;
 	}
 
-	public MapUnit(Defines.Side side, Defines.UnitType type, int count) {
+	public MapUnit(Defines.Side side, Defines.UnitType type, int count = 1) {
 		this.side = side;
 		this.type = type;
 		this.count = count;

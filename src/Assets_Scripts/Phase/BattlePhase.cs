@@ -244,7 +244,7 @@ public class BattlePhase : BasePhase {
         }
 
         if (this.stage == Defines.BattlePhaseStage.Pick) {
-            this.gs.UpdateMapControlColors();
+            this.gc.UpdateMapControlColors();
             MapArea.ClearAllHighlights();
 
             battlesRemaining = HighlightBattleMapAreas();
@@ -819,7 +819,7 @@ public class BattlePhase : BasePhase {
     /// <param name="side">Which side is taking the hit</param>
     /// <param name="unitType">Which unit is taking the hit</param>
     /// <param name="updatePhase">Whether to update the phase when done</param>
-    public IEnumerator AssignHitToUnit(Defines.Side side, Defines.UnitType unitType, bool updatePhase) {
+    public IEnumerator AssignHitToUnit(Defines.Side side, Defines.UnitType unitType, bool updatePhase = false) {
         this.assigningHit = true;
 
         GameObject battlePanel = gc.battlePanel;

@@ -339,7 +339,7 @@ public class BaseAI
 
         int targetUnitCount = targetMapArea.GetAdjustedUnitTypeCount(side);
         // If the target colony is not controlled by the player, add a lot of weight
-        if (gs.scenario.victoryType == Defines.VictoryType.Economic)
+        if (gs.scenario.victoryType == Defines.VictoryType.ColonyControl)
         {
             if (gs.colonyControl[targetMapArea.colony] != player.side)
             {
@@ -561,7 +561,7 @@ public class BaseAI
 	 * where we are moving with AP in an Expedition. The hope is that fleeing or poor odds will still allow us to win where
 	 * we would normally not have any units to rely on
 	 */
-    public void AddUnitRange(Army army, float minPercentage, float maxPercentage, int? maxUnits)
+    public void AddUnitRange(Army army, float minPercentage, float maxPercentage, int? maxUnits = null)
     {
         #region AddUnitRange
         int totalUnitCount = 0;

@@ -48,7 +48,7 @@ public class Player {
                 break;
 
             for (int i = 0; i < this.cardsInHand.Count; i++) {
-                if (this.cardsInHand[i].type == Defines.CardType.EventCard) {
+                if (this.cardsInHand[i].type == Defines.CardType.Event) {
                     foundWarshipMovement = true;
                     break;
                 }

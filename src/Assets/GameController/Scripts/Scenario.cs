@@ -127,7 +127,7 @@ public class Scenario {
                 gs.players[i] = new Player(gc, side, faction, new FullAI(gs, Defines.AIDifficulty.Hard));
             }
             else {
-                if(newGameParams.playerType[i] == Defines.PlayerType.Human || (newGameParams.isMultiplayer && side == newGameParams.mpSide)){
+                if(newGameParams.playerType[i] == Defines.AIDifficulty.Human || (newGameParams.isMultiplayer && side == newGameParams.mpSide)){
                     gs.players[i] = new Player(gc, side, faction, null);
                 }
                 else {

@@ -59,7 +59,7 @@ public class Card {
 		}
 
 		if (type == Defines.CardType.Movement) {
-			if (subType == Defines.CardSubType.Movement) {
+			if (subType == Defines.CardSubType.LandMovement) {
 				card = Utils.Instantiate2D((GameObject) Resources.Load("Prefabs/Cards/MovementCardPrefab"), cardsContainer);
 				cardController = card.GetComponent<CardController>();
 
@@ -209,7 +209,7 @@ public class Card {
                 movementText += "armies ";
             }
 
-            if (subType == Defines.CardSubType.Movement) {
+            if (subType == Defines.CardSubType.LandMovement) {
                 movementText += "up to " + movementCount + " land area";
 
                 if (movementCount == 1) {

@@ -14,7 +14,7 @@ public class HWCreateAccountPanelController : MonoBehaviour
 
     void Start()
     {
-        multiplayerManager = GameObject.Find("LorreDorMP").GetComponent<HWMultiplayerManager>();
+        multiplayerManager = GameObject.Find("HexWarMP").GetComponent<HWMultiplayerManager>();
     }
 
     public void Show()

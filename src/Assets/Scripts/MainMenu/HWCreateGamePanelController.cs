@@ -18,7 +18,7 @@ public class HWCreateGamePanelController : MonoBehaviour
 
 
     void Start(){
-        multiplayerManager = GameObject.Find("LorreDorMP").GetComponent<HWMultiplayerManager>();
+        multiplayerManager = GameObject.Find("HexWarMP").GetComponent<HWMultiplayerManager>();
     }
 
     public void Show()

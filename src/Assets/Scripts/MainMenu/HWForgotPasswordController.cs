@@ -11,7 +11,7 @@ public class HWForgotPasswordController : MonoBehaviour
 
     void Start()
     {
-        multiplayerManager = GameObject.Find("LorreDorMP").GetComponent<HWMultiplayerManager>();
+        multiplayerManager = GameObject.Find("HexWarMP").GetComponent<HWMultiplayerManager>();
     }
 
     public void Show()

@@ -30,10 +30,13 @@ public class ObjectivesPanelController : MonoBehaviour
 
 		objectiveText.text = gs.scenario.victoryConditions;
 
-		if(gs.scenario.victoryType == Defines.VictoryType.Colony)
+		if(gs.scenario.victoryType == Defines.VictoryType.ColonyControl)
 		{
 			foreach (KeyValuePair<Defines.Colony, Defines.Side> p in gs.colonyControl)
 			{
+				if(p.Key == Defines.Colony.None)
+					continue;
+
 				GameObject o;
 				if(p.Value == Defines.Side.American)
 					o = GameObject.Instantiate(colonyPrefab, americanColonyContainer.transform);

@@ -148,9 +148,9 @@ public class CardController : MonoBehaviour
                     {
                         TutorialController.Instance.Show(Tutorial.TutorialFlags.EventCards);
                     }
-                    else if (card.type == CardType.MovementSupport)
+                    else if (card.type == CardType.Movement)
                     {
-                        if (card.subType == CardSubType.LandMovementSupply)
+                        if (card.subType == CardSubType.LandMovement)
                         {
                             TutorialController.Instance.Show(Tutorial.TutorialFlags.LandMovementCards);
                         }
@@ -277,7 +277,7 @@ public class CardController : MonoBehaviour
             }
         }
 
-        if (card.type == CardType.MovementSupport)
+        if (card.type == CardType.Movement)
         {
             MovementPhase movementPhase = ((MovementPhase) gs.phaseLookup[gs.currentPhase]);
             movementPhase.fixedTargetMapArea = null;
@@ -436,12 +436,12 @@ public class CardController : MonoBehaviour
                         player.ai.cameraController.LerpToMapArea(mapArea, player.ai.aiCameraStyle);
                         yield return new WaitForSeconds(player.ai.cameraController.lerpSpeedInSeconds);
                     }
-                    bool targetHasEnemies = mapArea.GetUnitTypeCount(player.side == Side.Rebellion ? Side.Government : Side.Rebellion) > 0;
+                    bool targetHasEnemies = mapArea.GetUnitTypeCount(player.side == Side.American ? Side.British : Side.American) > 0;
                     if (targetHasEnemies && !mapArea.defendersMoved)
                     {
                         float rotationSpeed = 0.002f;
                         float totalUnitRotationTime = 0;
-                        mapArea.currentAnimatedDefendingSide = (player.side == Side.Rebellion ? Side.Government : Side.Rebellion);
+                        mapArea.currentAnimatedDefendingSide = (player.side == Side.American ? Side.British : Side.American);
                         // turn units towards camera
                         for (int unitIndex = 0; unitIndex < mapArea.mapUnitModelList.Count; ++unitIndex)
                         {

@@ -60,6 +60,6 @@ public class DiceContainerController : MonoBehaviour
             diceResultList.Add(diceResult);
         }
 
-        StartCoroutine(((BattlePhase) GameState.currentGameState.phaseLookup[Phase.Battle]).RollDiceDone(ObjectCopier.Clone<List<DiceResult>>(diceResultList)));
+        StartCoroutine(((BattlePhase) GameState.currentGameState.phaseLookup[Defines.Phase.Battle]).RollDiceDone(ObjectCopier.Clone<List<DiceResult>>(diceResultList)));
     }
 }

@@ -90,7 +90,7 @@ public class GameState
 
     public void EndGameRound()
     {
-        if (scenario.victoryType == Defines.VictoryType.ColonyCapture)
+        if (scenario.victoryType == Defines.VictoryType.ColonyControl)
         {
             UpdateColonyControl();
         }
@@ -336,6 +336,13 @@ public class GameState
 
         for (int i = 0; i < Enum.GetNames(typeof(Defines.Colony)).Length; i++)
         {
+            // None is no colony: it has no flag and counts for neither side
+            if ((Defines.Colony)i == Defines.Colony.None)
+            {
+                colonyControl[Defines.Colony.None] = Defines.Side.Neutral;
+                continue;
+            }
+
             int americanForceStrength = 0;
             int britishForceStrength = 0;
 

@@ -70,7 +70,7 @@ public class RandomAI : BaseAI
     {
         MovementPhase phase = ((MovementPhase)gs.phaseLookup[gs.currentPhase]);
 
-        if (phase.stage == Defines.MovementPhaseStage.PickCard)
+        if (phase.stage == Defines.MovementPhaseStage.PickingMovementCard)
         {
             List<Card> movementCardList = GetMovementCardList();
 
@@ -170,7 +170,7 @@ public class RandomAI : BaseAI
             yield break;
         }
 
-        if (phase.stage == Defines.BattlePhaseStage.SelectBattle)
+        if (phase.stage == Defines.BattlePhaseStage.Pick)
         {
             gc.SetHelpSubText("Resolving battle " + (phase.battlesCompleted + 1) + " of " + (phase.battlesCompleted + phase.battlesRemaining));
 

@@ -215,7 +215,7 @@ public class FullAI : BaseAI
     {
         ReinforcementsPhase p = (ReinforcementsPhase) gs.phaseLookup[gs.currentPhase];
 
-        if (p.stage == Defines.ReinforcementsPhaseStage.Reinforcements)
+        if (p.stage == Defines.ReinforcementsPhaseStage.PlaceReinforcements)
         {
             List<Card> reinforcementEventCards = GetEventCardList(Defines.Phase.Reinforcements);
 
@@ -498,7 +498,7 @@ public class FullAI : BaseAI
     {
         MovementPhase p = (MovementPhase) gs.phaseLookup[gs.currentPhase];
 
-        if (p.stage == Defines.MovementPhaseStage.SelectCard)
+        if (p.stage == Defines.MovementPhaseStage.PickingMovementCard)
         {
             int difficultyRoll = UnityEngine.Random.Range(0, 100);
             List<Card> movementCardList = GetMovementCardList();
@@ -585,7 +585,7 @@ public class FullAI : BaseAI
 
 				if (eventCard.subType == Defines.CardSubType.StatusEffect) {
 					// SkipBattle can't be used for Warship movement
-					if (eventCard.statusEffect == Defines.StatusEffect.SkipBattle && selectedCard.subType == Defines.CardSubType.WarshipMovement) {
+					if (eventCard.statusEffect == Defines.StatusEffect.MovementIgnoreEnemies && selectedCard.subType == Defines.CardSubType.WarshipMovement) {
 						continue;
 					}
 				}
@@ -594,7 +594,7 @@ public class FullAI : BaseAI
                     yield return p.StartCoroutine(ShowAndUseCard(p, eventCard, true));
                     yield break;
 				} else if (eventCard.subType == Defines.CardSubType.StatusEffect) {
-					if (eventCard.statusEffect == Defines.StatusEffect.SkipBattle && selectedCard.subType != Defines.CardSubType.WarshipMovement && selectedCard.movementCount > 1) {
+					if (eventCard.statusEffect == Defines.StatusEffect.MovementIgnoreEnemies && selectedCard.subType != Defines.CardSubType.WarshipMovement && selectedCard.movementCount > 1) {
                         yield return p.StartCoroutine(ShowAndUseCard(p, eventCard, true));
 	                    yield break;
 					}
@@ -836,7 +836,7 @@ public class FullAI : BaseAI
             for (int i = 0; i < hitsToAssign; i++)
             {
                 yield return new WaitForSeconds(aiDelay);
-                yield return p.StartCoroutine(AssignHitToUnit((oppositeSide == Defines.Side.Colonist) ? Defines.Side.Colonist : Defines.Side.Royalist));
+                yield return p.StartCoroutine(AssignHitToUnit((oppositeSide == Defines.Side.American) ? Defines.Side.American : Defines.Side.British));
             }
 
             p.UpdatePhase();

@@ -108,7 +108,7 @@ public class BattlePanelController : MonoBehaviour
         yield return StartCoroutine(panelBySide[currentSide].ProcessFleeResults(selectedMapArea, currentSide, oppositeSide));
     }
 
-    public IEnumerator RemoveBattlePip(Defines.Side currentSide, Defines.DiceSide diceSide, Defines.UnitType? unitType, bool replace)
+    public IEnumerator RemoveBattlePip(Defines.Side currentSide, Defines.DiceSide diceSide, Defines.UnitType? unitType, bool replace = true)
     {
         yield return StartCoroutine(panelBySide[currentSide].RemoveBattlePip(currentSide, diceSide, null, replace));
     }

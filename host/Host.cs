@@ -1,0 +1,231 @@
+// The host's frame loop and input lines (../shared/DESIGN.md, "The host"):
+//   <object> <method> [args]   calls that public method of the named object's component, as a button would
+//   set <object> <value>       types into an InputField, or sets a Toggle, Slider or Dropdown
+//   click [<map area>] [right] a mouse click, taken by MapArea.Update's own mouse and ray check
+//   key <KeyCode>              a key press
+//   show <object>              prints whether it is active and visible, and the texts and values under it
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace HexWar.Host
+{
+	public class Host
+	{
+		readonly TextWriter output;
+
+		// Frames run after an input line until nothing is pending, or this many have run.
+		public int frameCap = 200000;
+		public bool Quit { get { return Application.isQuitting; } }
+
+		public Host(TextWriter output)
+		{
+			this.output = output;
+			Debug.output = line => output.WriteLine(line);
+		}
+
+		public void Start()
+		{
+			Scenes.Register();
+			SceneManager.LoadScene("Splash");
+			RunUntilIdle();
+		}
+
+		// Runs frames until nothing waits on them; returns the count run.
+		public int RunUntilIdle()
+		{
+			int frames = 0;
+			do
+			{
+				Engine.RunFrame();
+				frames++;
+			} while ((Engine.Pending || SceneManager.IsLoading) && frames < frameCap && !Quit);
+			return frames;
+		}
+
+		public void Execute(string line)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) return;
+			output.WriteLine("> " + line);
+			try
+			{
+				List<string> words = Split(line);
+				switch (words[0])
+				{
+					case "set": Set(words[1], string.Join(" ", words.Skip(2))); break;
+					case "click": Click(words.Skip(1).ToList()); return;
+					case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
+					case "show": output.Write(Show(string.Join(" ", words.Skip(1)))); return;
+					default: Call(words[0], words[1], words.Skip(2).ToList()); break;
+				}
+			}
+			catch (Exception e)
+			{
+				if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+				output.WriteLine("error: " + e.Message);
+			}
+			RunUntilIdle();
+		}
+
+		static List<string> Split(string line)
+		{
+			List<string> words = new List<string>();
+			StringBuilder word = null;
+			bool quoted = false;
+			foreach (char c in line)
+			{
+				if (c == '"') { quoted = !quoted; if (word == null) word = new StringBuilder(); continue; }
+				if (char.IsWhiteSpace(c) && !quoted) { if (word != null) words.Add(word.ToString()); word = null; continue; }
+				if (word == null) word = new StringBuilder();
+				word.Append(c);
+			}
+			if (word != null) words.Add(word.ToString());
+			return words;
+		}
+
+		// Finds a scene object by name or path, active ones first.
+		public static GameObject Find(string name)
+		{
+			GameObject go = GameObject.Find(name);
+			if (go != null) return go;
+			string last = name.Split('/').Last();
+			foreach (GameObject root in Engine.SceneRoots())
+				foreach (Transform t in root.GetComponentsInChildren<Transform>(true))
+					if (t.name == last && (last == name || Path(t).EndsWith(name))) return t.gameObject;
+			throw new ArgumentException("no object '" + name + "'");
+		}
+
+		static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
+
+		void Call(string objectName, string methodName, List<string> args)
+		{
+			GameObject go = Find(objectName);
+			foreach (Component c in go.GetComponents<MonoBehaviour>())
+				foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
+				{
+					if (m.Name != methodName) continue;
+					ParameterInfo[] ps = m.GetParameters();
+					int needed = ps.Count(p => p.ParameterType != typeof(BaseEventData) && p.ParameterType != typeof(PointerEventData));
+					if (needed != args.Count) continue;
+					object[] values = new object[ps.Length];
+					int a = 0;
+					for (int i = 0; i < ps.Length; i++)
+					{
+						Type t = ps[i].ParameterType;
+						if (t == typeof(BaseEventData) || t == typeof(PointerEventData))
+							values[i] = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+						else values[i] = Convert(args[a++], t);
+					}
+					m.Invoke(c, values);
+					return;
+				}
+			throw new ArgumentException("'" + objectName + "' has no method " + methodName + " taking " + args.Count + " arguments");
+		}
+
+		static object Convert(string text, Type type)
+		{
+			if (type == typeof(string)) return text;
+			if (type == typeof(int)) return int.Parse(text, CultureInfo.InvariantCulture);
+			if (type == typeof(float)) return float.Parse(text, CultureInfo.InvariantCulture);
+			if (type == typeof(bool)) return bool.Parse(text);
+			if (type.IsEnum) return Enum.Parse(type, text, true);
+			if (type == typeof(GameObject)) return Find(text);
+			if (typeof(Component).IsAssignableFrom(type)) return Find(text).GetComponent(type);
+			throw new ArgumentException("cannot pass '" + text + "' as " + type.Name);
+		}
+
+		void Set(string objectName, string value)
+		{
+			GameObject go = Find(objectName);
+			InputField input = go.GetComponent<InputField>();
+			Toggle toggle = go.GetComponent<Toggle>();
+			Slider slider = go.GetComponent<Slider>();
+			Dropdown dropdown = go.GetComponent<Dropdown>();
+			if (input != null) input.text = value;
+			else if (toggle != null) toggle.isOn = bool.Parse(value);
+			else if (slider != null) slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+			else if (dropdown != null)
+			{
+				int index = dropdown.options.FindIndex(o => o.text == value);
+				dropdown.value = index >= 0 ? index : int.Parse(value);
+			}
+			else throw new ArgumentException("'" + objectName + "' takes no value");
+		}
+
+		// A mouse click: pressed in one frame, released in the next, over the map area if one is named.
+		void Click(List<string> words)
+		{
+			int button = words.Contains("right") ? 1 : 0;
+			words.Remove("right");
+			if (words.Count > 0)
+			{
+				Vector3 p = Find(words[0]).transform.position;
+				Input.mousePosition = new Vector3(p.x, p.z, 0f);
+			}
+			Input.PressMouseButton(button);
+			Engine.RunFrame();
+			Input.ReleaseMouseButton(button);
+			RunUntilIdle();
+		}
+
+		// Whether the object is active and visible, and the texts and values under it.
+		public string Show(string objectName)
+		{
+			GameObject go = Find(objectName);
+			StringBuilder s = new StringBuilder();
+			s.AppendLine(objectName + ": " + (go.activeInHierarchy ? "active" : "inactive") + ", " + (Visible(go) ? "visible" : "hidden"));
+			foreach (Transform t in go.GetComponentsInChildren<Transform>(false))
+			{
+				string path = t == go.transform ? "." : Path(t).Substring(Path(go.transform).Length + 1);
+				string value = Describe(t.gameObject);
+				if (value != null) s.AppendLine("  " + path + ": " + value);
+			}
+			return s.ToString();
+		}
+
+		public static bool Visible(GameObject go)
+		{
+			if (!go.activeInHierarchy) return false;
+			for (Transform t = go.transform; t != null; t = t.parent)
+			{
+				CanvasGroup g = t.GetComponent<CanvasGroup>();
+				if (g != null && g.alpha <= 0f) return false;
+			}
+			return true;
+		}
+
+		static string Describe(GameObject go)
+		{
+			List<string> parts = new List<string>();
+			Text text = go.GetComponent<Text>();
+			if (text != null && text.text != "") parts.Add("\"" + text.text + "\"");
+			TMP_Text tmp = go.GetComponent<TMP_Text>();
+			if (tmp != null && tmp.text != "") parts.Add("\"" + tmp.text + "\"");
+			InputField input = go.GetComponent<InputField>();
+			if (input != null) parts.Add("input \"" + input.text + "\"");
+			Toggle toggle = go.GetComponent<Toggle>();
+			if (toggle != null) parts.Add("toggle " + (toggle.isOn ? "on" : "off"));
+			Slider slider = go.GetComponent<Slider>();
+			if (slider != null) parts.Add("slider " + slider.value.ToString(CultureInfo.InvariantCulture));
+			Dropdown dropdown = go.GetComponent<Dropdown>();
+			if (dropdown != null) parts.Add("dropdown " + (dropdown.options.Count > dropdown.value ? dropdown.options[dropdown.value].text : dropdown.value.ToString()));
+			Selectable selectable = go.GetComponent<Selectable>();
+			if (selectable != null && !selectable.interactable) parts.Add("not interactable");
+			UniWebView web = go.GetComponent<UniWebView>();
+			if (web != null) parts.Add("web view " + (web.isShown ? "shown " : "hidden ") + web.loadedUrl);
+			CanvasGroup group = go.GetComponent<CanvasGroup>();
+			if (group != null && group.alpha <= 0f) parts.Add("hidden");
+			return parts.Count == 0 ? null : string.Join(", ", parts);
+		}
+	}
+}

@@ -1,0 +1,23 @@
+// The scenes that the host registers with the engine stand-in: "Splash", "MainMenu" and "Game", and the
+// prefabs that Resources.Load names.
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace HexWar.Host
+{
+	public static class Scenes
+	{
+		public static void Register()
+		{
+			SceneManager.Register("Splash", Splash);
+			SceneManager.Register("MainMenu", MainMenuScene.Build);
+			SceneManager.Register("Game", GameScene.Build);
+			Prefabs.Register();
+		}
+
+		static void Splash()
+		{
+			SceneKit.Obj("Splash").AddComponent<SplashController>();
+		}
+	}
+}

@@ -1,0 +1,143 @@
+// Stand-in for UnityEngine's scene components: Camera, Renderer, colliders, Rigidbody and Physics (no
+// simulation: a Rigidbody sleeps at once and a ray hits the nearest active collider), Animator, AudioSource,
+// Light and ParticleSystem. They hold what they are given.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public class Camera : Behaviour
+	{
+		public static Camera main { get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.tag == "MainCamera") ?? Object.FindObjectOfType<Camera>(); } }
+		public float fieldOfView = 60f;
+		public float orthographicSize = 5f;
+		public bool orthographic;
+		public float nearClipPlane = 0.3f, farClipPlane = 1000f;
+		public Color backgroundColor;
+
+		// Screen point (x, y) looks straight down at the map point (x, z) = (x, y).
+		public Ray ScreenPointToRay(Vector3 p) { return new Ray(new Vector3(p.x, 50f, p.y), Vector3.down); }
+		public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3(p.x, p.z, 0f); }
+		public Vector3 ScreenToWorldPoint(Vector3 p) { return new Vector3(p.x, 0f, p.y); }
+	}
+
+	public class Renderer : Component
+	{
+		Material materialField;
+		public bool enabled = true;
+		public Material sharedMaterial;
+		public Material material
+		{
+			get { if (materialField == null) materialField = sharedMaterial != null ? new Material(sharedMaterial) : new Material(); return materialField; }
+			set { materialField = value; }
+		}
+		public Material[] materials { get { return new[] { material }; } set { if (value.Length > 0) material = value[0]; } }
+		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+	}
+	public class MeshRenderer : Renderer { }
+	public class SkinnedMeshRenderer : Renderer { }
+	public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
+	public class LineRenderer : Renderer { }
+	public class MeshFilter : Component { }
+
+	public class Collider : Component
+	{
+		public bool enabled = true;
+		// The collider's extent around its transform, in world units.
+		public Vector3 size = Vector3.one;
+
+		public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance)
+		{
+			hit = new RaycastHit();
+			if (!enabled || !gameObject.activeInHierarchy) return false;
+			Vector3 c = transform.position;
+			Vector3 h = Vector3.Scale(size, transform.lossyScale) * 0.5f;
+			float tMin = 0f, tMax = maxDistance;
+			float[] o = { ray.origin.x, ray.origin.y, ray.origin.z }, d = { ray.direction.x, ray.direction.y, ray.direction.z };
+			float[] lo = { c.x - Math.Abs(h.x), c.y - Math.Abs(h.y), c.z - Math.Abs(h.z) }, hi = { c.x + Math.Abs(h.x), c.y + Math.Abs(h.y), c.z + Math.Abs(h.z) };
+			for (int i = 0; i < 3; i++)
+			{
+				if (Math.Abs(d[i]) < 1e-6f) { if (o[i] < lo[i] || o[i] > hi[i]) return false; continue; }
+				float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
+				tMin = Math.Max(tMin, Math.Min(t1, t2));
+				tMax = Math.Min(tMax, Math.Max(t1, t2));
+				if (tMin > tMax) return false;
+			}
+			hit = new RaycastHit { point = ray.GetPoint(tMin), distance = tMin, collider = this, textureCoord = new Vector2(0.5f, 0.5f) };
+			return true;
+		}
+	}
+	public class BoxCollider : Collider { public Vector3 center; }
+	public class MeshCollider : Collider { }
+	public class SphereCollider : Collider { public float radius = 0.5f; }
+
+	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+
+	public class Rigidbody : Component
+	{
+		public Vector3 velocity, angularVelocity;
+		public bool isKinematic, useGravity = true;
+		public float mass = 1f;
+		public void AddForce(Vector3 force) { }
+		public void AddForce(Vector3 force, ForceMode mode) { }
+		public void AddTorque(Vector3 torque) { }
+		public void AddTorque(Vector3 torque, ForceMode mode) { }
+		public bool IsSleeping() { return true; }
+		public void Sleep() { }
+		public void WakeUp() { }
+	}
+
+	public struct LayerMask
+	{
+		public int value;
+		public static implicit operator int(LayerMask m) { return m.value; }
+		public static implicit operator LayerMask(int i) { return new LayerMask { value = i }; }
+		public static int GetMask(params string[] names) { return -1; }
+		public static int NameToLayer(string name) { return 0; }
+	}
+
+	public static class Physics
+	{
+		public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray.origin, ray.direction, out hit, Mathf.Infinity); }
+		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) { return Raycast(ray.origin, ray.direction, out hit, maxDistance); }
+		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask) { return Raycast(ray.origin, ray.direction, out hit, maxDistance); }
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask) { return Raycast(origin, direction, out hit, maxDistance); }
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit) { return Raycast(origin, direction, out hit, Mathf.Infinity); }
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance)
+		{
+			Ray ray = new Ray(origin, direction);
+			hit = new RaycastHit();
+			bool found = false;
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+			{
+				RaycastHit h;
+				if (c.Raycast(ray, out h, maxDistance) && (!found || h.distance < hit.distance)) { hit = h; found = true; }
+			}
+			return found;
+		}
+	}
+
+	public class Animator : Behaviour
+	{
+		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+		public float speed = 1f;
+		public void SetFloat(string n, float v) { parameters[n] = v; }
+		public void SetBool(string n, bool v) { parameters[n] = v; }
+		public void SetInteger(string n, int v) { parameters[n] = v; }
+		public void SetTrigger(string n) { parameters[n] = true; }
+		public void ResetTrigger(string n) { parameters.Remove(n); }
+		public void Play(string state) { parameters["state"] = state; }
+		public bool GetBool(string n) { object v; return parameters.TryGetValue(n, out v) && v is bool && (bool)v; }
+		public float GetFloat(string n) { object v; return parameters.TryGetValue(n, out v) && v is float ? (float)v : 0f; }
+	}
+
+	public class Light : Behaviour { public float intensity = 1f; public Color color = Color.white; }
+
+	public class ParticleSystem : Component
+	{
+		public bool isPlaying { get; private set; }
+		public void Play() { isPlaying = true; }
+		public void Stop() { isPlaying = false; }
+	}
+}

@@ -1,0 +1,239 @@
+// Stand-in for UnityEngine.UI and UnityEngine.Events: Text, Image, RawImage, Button, Toggle, Slider (clamped,
+// whole numbers), Dropdown, InputField, CanvasGroup, ScrollRect, Canvas, CanvasScaler. They hold their values;
+// onValueChanged and onClick listeners fire when a value changes or a button is clicked.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public class UnityEvent
+	{
+		readonly List<Action> listeners = new List<Action>();
+		public void AddListener(Action a) { listeners.Add(a); }
+		public void RemoveListener(Action a) { listeners.Remove(a); }
+		public void RemoveAllListeners() { listeners.Clear(); }
+		public void Invoke() { foreach (Action a in listeners.ToArray()) a(); }
+	}
+
+	public class UnityEvent<T>
+	{
+		readonly List<Action<T>> listeners = new List<Action<T>>();
+		public void AddListener(Action<T> a) { listeners.Add(a); }
+		public void RemoveListener(Action<T> a) { listeners.Remove(a); }
+		public void RemoveAllListeners() { listeners.Clear(); }
+		public void Invoke(T value) { foreach (Action<T> a in listeners.ToArray()) a(value); }
+	}
+}
+
+namespace UnityEngine.UI
+{
+	using UnityEngine.Events;
+
+	public class Graphic : MonoBehaviour
+	{
+		public Color color = Color.white;
+		public bool raycastTarget = true;
+		public Material material;
+		public RectTransform rectTransform { get { return (RectTransform)transform; } }
+		public void SetNativeSize() { }
+		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { color.a = alpha; }
+	}
+
+	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+	public class Text : Graphic
+	{
+		public string text = "";
+		public int fontSize = 14;
+		public FontStyle fontStyle;
+		public TextAnchor alignment;
+	}
+
+	public class Image : Graphic
+	{
+		public Sprite sprite;
+		public Sprite overrideSprite;
+		public float fillAmount = 1f;
+		public bool preserveAspect;
+	}
+
+	public class RawImage : Graphic
+	{
+		public Texture texture;
+		public Rect uvRect;
+	}
+
+	public class Selectable : MonoBehaviour
+	{
+		public bool interactable = true;
+		public Graphic targetGraphic;
+		public bool IsInteractable() { return interactable; }
+		public void Select() { }
+	}
+
+	public class Button : Selectable
+	{
+		public class ButtonClickedEvent : UnityEvent { }
+		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+		// A click as the user makes it: nothing happens unless the button is interactable and active.
+		public void Click() { if (interactable && isActiveAndEnabled) onClick.Invoke(); }
+	}
+
+	public class ToggleGroup : MonoBehaviour
+	{
+		public bool allowSwitchOff;
+		internal readonly List<Toggle> toggles = new List<Toggle>();
+		public bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
+	}
+
+	public class Toggle : Selectable
+	{
+		public class ToggleEvent : UnityEvent<bool> { }
+		public ToggleEvent onValueChanged = new ToggleEvent();
+		bool on;
+		ToggleGroup groupField;
+		public Graphic graphic;
+		public ToggleGroup group
+		{
+			get { return groupField; }
+			set { if (groupField != null) groupField.toggles.Remove(this); groupField = value; if (value != null) value.toggles.Add(this); }
+		}
+		public bool isOn
+		{
+			get { return on; }
+			set
+			{
+				if (on == value) return;
+				on = value;
+				if (value && groupField != null)
+					foreach (Toggle t in groupField.toggles.ToArray())
+						if (t != this) t.isOn = false;
+				onValueChanged.Invoke(value);
+			}
+		}
+	}
+
+	public class Slider : Selectable
+	{
+		public class SliderEvent : UnityEvent<float> { }
+		public SliderEvent onValueChanged = new SliderEvent();
+		float current;
+		public float minValue, maxValue = 1f;
+		public bool wholeNumbers;
+		public float value
+		{
+			get { return current; }
+			set
+			{
+				float v = Mathf.Clamp(value, minValue, maxValue);
+				if (wholeNumbers) v = Mathf.Round(v);
+				if (v == current) return;
+				current = v;
+				onValueChanged.Invoke(v);
+			}
+		}
+		public float normalizedValue { get { return maxValue == minValue ? 0f : (current - minValue) / (maxValue - minValue); } }
+	}
+
+	public class Dropdown : Selectable
+	{
+		public class OptionData
+		{
+			public string text;
+			public Sprite image;
+			public OptionData() { }
+			public OptionData(string text) { this.text = text; }
+		}
+		public class DropdownEvent : UnityEvent<int> { }
+		public DropdownEvent onValueChanged = new DropdownEvent();
+		public List<OptionData> options = new List<OptionData>();
+		public Text captionText;
+		int current;
+		public int value
+		{
+			get { return current; }
+			set
+			{
+				int v = Mathf.Clamp(value, 0, Math.Max(0, options.Count - 1));
+				if (v == current) return;
+				current = v;
+				onValueChanged.Invoke(v);
+			}
+		}
+		public void ClearOptions() { options.Clear(); current = 0; }
+		public void AddOptions(List<string> names) { foreach (string n in names) options.Add(new OptionData(n)); }
+		public void AddOptions(List<OptionData> list) { options.AddRange(list); }
+		public void RefreshShownValue() { }
+	}
+
+	public class InputField : Selectable
+	{
+		public class OnChangeEvent : UnityEvent<string> { }
+		public class SubmitEvent : UnityEvent<string> { }
+		public OnChangeEvent onValueChanged = new OnChangeEvent();
+		public SubmitEvent onEndEdit = new SubmitEvent();
+		string current = "";
+		public int characterLimit;
+		public bool isFocused { get { return false; } }
+		public string text
+		{
+			get { return current; }
+			set
+			{
+				string v = value ?? "";
+				if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
+				if (v == current) return;
+				current = v;
+				onValueChanged.Invoke(v);
+			}
+		}
+		public void ActivateInputField() { }
+	}
+
+	public class ScrollRect : MonoBehaviour
+	{
+		public RectTransform content;
+		public Vector2 normalizedPosition;
+		public float verticalNormalizedPosition { get { return normalizedPosition.y; } set { normalizedPosition.y = value; } }
+		public float horizontalNormalizedPosition { get { return normalizedPosition.x; } set { normalizedPosition.x = value; } }
+	}
+
+	public class CanvasScaler : MonoBehaviour
+	{
+		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+		public ScaleMode uiScaleMode;
+		public Vector2 referenceResolution = new Vector2(1920, 1080);
+		public float matchWidthOrHeight;
+		public float scaleFactor = 1f;
+	}
+
+	public class LayoutElement : MonoBehaviour { public float preferredWidth, preferredHeight, minWidth, minHeight; }
+	public class HorizontalLayoutGroup : MonoBehaviour { }
+	public class VerticalLayoutGroup : MonoBehaviour { }
+	public class GridLayoutGroup : MonoBehaviour { }
+	public class ContentSizeFitter : MonoBehaviour { }
+	public class Outline : MonoBehaviour { public Color effectColor; }
+}
+
+namespace UnityEngine
+{
+	public class CanvasGroup : Behaviour
+	{
+		public float alpha = 1f;
+		public bool interactable = true;
+		public bool blocksRaycasts = true;
+		public bool ignoreParentGroups;
+	}
+
+	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+	public class Canvas : Behaviour
+	{
+		public RenderMode renderMode;
+		public Camera worldCamera;
+		public int sortingOrder;
+		public bool overrideSorting;
+		public float scaleFactor = 1f;
+	}
+}
