@@ -1,3 +1,217 @@
-// stub
+// The content of the "Game" scene: the camera, the map (built from Map.xml), the phases, the interface
+// panels and the GameController. The map areas come before the GameController so that each MapArea's
+// Start takes its material before the scenario is set up.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using TMPro;
 using UnityEngine;
-namespace HexWar.Host { public static class GameScene { public static void Build() { } } }
+using UnityEngine.UI;
+using static HexWar.Host.SceneKit;
+
+namespace HexWar.Host
+{
+	public static class GameScene
+	{
+		public static void Build()
+		{
+			GameObject cameraObject = Obj("Main Camera");
+			cameraObject.tag = "MainCamera";
+			cameraObject.transform.position = new Vector3(50, 80, 50);
+			Camera camera = cameraObject.AddComponent<Camera>();
+			CameraController cameraController = cameraObject.AddComponent<CameraController>();
+			cameraController.mainCamera = camera;
+			cameraController.cameraLOD = cameraObject.AddComponent<CameraLOD>();
+
+			GameObject map = Obj("Map");
+			XElement[] areas = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Map.xml")).Root.Elements("MapArea").ToArray();
+			foreach (XElement area in areas) MapArea(area, map);
+			foreach (XElement area in areas) Neighbours(area, map);
+			MapArea fled = SpecialArea("Fled");
+			MapArea reinforcements = SpecialArea("Reinforcements");
+
+			Obj("MapUnits");
+			GameObject mapOverlays = Obj("MapOverlays");
+			GameObject spriteManager = Obj("SpriteManager");
+			spriteManager.AddComponent<SpriteManager>();
+			GameObject unitTypes = Obj("UnitTypes", spriteManager);
+			for (int i = 0; i < Enum.GetNames(typeof(Defines.UnitType)).Length; i++)
+				Add<TextMeshProUGUI>("Count", Obj("UnitCount" + i, unitTypes));
+			Obj("UnitMovingSymbol", spriteManager);
+			Obj("UnitAttackingSymbol", spriteManager);
+
+			GameObject phases = Obj("Phases");
+			phases.AddComponent<AdditionalUnitsPhase>();
+			phases.AddComponent<ReinforcementsPhase>();
+			phases.AddComponent<MovementPhase>();
+			phases.AddComponent<BattlePhase>();
+
+			GameObject canvasObject = Obj("Canvas");
+			Canvas canvas = canvasObject.AddComponent<Canvas>();
+			Label("AmericanColonyCount", canvasObject);
+			Label("BritishColonyCount", canvasObject);
+
+			GameObject gameObject = new GameObject(GameController.gameObjectName);
+			GameController gc = gameObject.AddComponent<GameController>();
+			gc.cameraController = cameraController;
+			gc.canvas = canvas;
+			gc.mapAreaContainer = map;
+			gc.mapOverlays = mapOverlays;
+			gc.fled = fled;
+			gc.reinforcements = reinforcements;
+
+			gc.factionChangeButton = Panel("FactionChangeButton", canvasObject, false);
+			gc.factionChangeButton.AddComponent<FactionChangeButtonController>();
+			Label("FactionNameText", gc.factionChangeButton);
+			gc.scenarioInfoPanel = Panel("ScenarioInfoPanel", canvasObject, true).AddComponent<ScenarioInfoPanelController>();
+			gc.scenarioInfoPanel.GetComponent<Visible>().SetVisible(false);
+			gc.loadingPanel = Panel("LoadingPanel", canvasObject, true).AddComponent<LoadingController>();
+			gc.battleSelector = Panel("BattleSelector", canvasObject, true).AddComponent<BattleSelectorController>();
+			gc.battleSelector.battleSelectorIconPrefab = Prefabs.BattleSelectorIcon;
+			gc.createArmyPanel = Panel("CreateArmyPanel", canvasObject, false).AddComponent<CreateArmyPanelController>();
+			gc.currentArmyPanel = Panel("CurrentArmyPanel", canvasObject, false);
+			Obj("CurrentArmyUnitContainer", gc.currentArmyPanel);
+			gc.gameOverPanel = Panel("GameOverPanel", canvasObject, false);
+			gc.gameOverPanel.AddComponent<GameOverPanelController>().statRowPrefab = Prefabs.StatRow;
+			gc.battlePanel = Panel("BattlePanel", canvasObject, false);
+			BattlePanelController battlePanel = gc.battlePanel.AddComponent<BattlePanelController>();
+			battlePanel.americanPanelPrefab = Prefabs.AmericanBattleSidePanel;
+			battlePanel.britishPanelPrefab = Prefabs.BritishBattleSidePanel;
+			battlePanel.hitSelectorPrefab = Prefabs.HitSelectorIcon;
+			gc.allyCardsPanel = Panel("AllyCardsPanel", canvasObject, false);
+			gc.allyCardsContainer = Obj("AllyCardsContainer", gc.allyCardsPanel);
+			gc.eventHistoryPanel = Panel("EventHistoryPanel", canvasObject, false);
+			gc.eventHistoryText = Label("EventHistoryText", gc.eventHistoryPanel);
+			gc.objectivesPanel = Panel("ObjectivesPanel", canvasObject, false).AddComponent<ObjectivesPanelController>();
+			gc.objectivesPanel.colonyPrefab = Prefabs.ObjectivesColony;
+			gc.cancelButton = Panel("CancelButton", canvasObject, false);
+			gc.cancelButton.AddComponent<CancelButtonController>();
+			gc.cancelButtonText = Label("CancelButtonText", gc.cancelButton);
+			gc.endPhaseButton = Add<Button>("EndPhaseButton", canvasObject);
+			gc.endPhaseButton.gameObject.AddComponent<EndPhaseButtonController>();
+			gc.undoButton = Add<Button>("UndoButton", canvasObject);
+			gc.allyCardsButton = Add<Button>("AllyCardsButton", canvasObject);
+			gc.saveGameButton = Add<Button>("SaveGameButton", canvasObject);
+			gc.toggleColonyViewButtonImage = Add<Image>("Image", Add<Button>("ColonyViewButton", canvasObject).gameObject);
+			gc.diceContainer = Obj("DiceContainer");
+			gc.diceContainer.AddComponent<DiceContainerController>().diceHolder = Obj("DiceHolder", gc.diceContainer);
+			gc.cardHandContainer = Obj("CardHandContainer", canvasObject);
+			gc.cardHand = Obj("CardHand", gc.cardHandContainer);
+			gc.cardsContainer = Obj("CardsContainer", canvasObject, false);
+			gc.cityNamesContainer = Obj("CityNames", canvasObject, false);
+			gc.statusEffectPanel = Obj("StatusEffectPanel", canvasObject);
+			gc.flagContainer = Obj("Flags");
+			gc.flagPrefab = Prefabs.Flag;
+			gc.sliderDivider = Prefabs.SliderDivider;
+			gc.truceIndicators = Enumerable.Range(0, 4).Select(i => Obj("TruceIndicator" + i, canvasObject, false)).ToArray();
+			gc.phaseImages = Enumerable.Range(0, 4).Select(i => new Sprite { name = "Phase" + i }).ToArray();
+
+			GameObject fledCounter = Obj("FledCounter", canvasObject);
+			foreach (string n in new[] { "CA", "PM", "NA", "LM", "Hessians" }) Label(n, fledCounter, "0");
+			fledCounter.AddComponent<FledCounterController>();
+
+			GameObject tutorial = Obj("Tutorial", canvasObject);
+			TutorialController tutorialController = tutorial.AddComponent<TutorialController>();
+			foreach (var f in typeof(TutorialController).GetFields().Where(f => f.FieldType == typeof(GameObject)))
+				f.SetValue(tutorialController, Panel(char.ToUpperInvariant(f.Name[0]) + f.Name.Substring(1), tutorial, false));
+
+			SaveGameController saveGame = Panel("SaveGamePanel", canvasObject, true).AddComponent<SaveGameController>();
+			saveGame.GetComponent<Visible>().SetVisible(false);
+			gc.saveGameController = saveGame;
+			saveGame.saveSlots = Enumerable.Range(0, 4).Select(i => SaveSlot("SaveSlot" + i, saveGame.gameObject)).ToArray();
+			saveGame.saveConfirmController = Panel("SaveConfirmPanel", canvasObject, true).AddComponent<SaveConfirmController>();
+			saveGame.saveConfirmController.GetComponent<Visible>().SetVisible(false);
+			saveGame.saveConfirmController.saveGameController = saveGame;
+			saveGame.saveIncompatiblePanel = Obj("SaveIncompatiblePanel", canvasObject, false);
+
+			InGameSettingsController settings = Panel("InGameSettingsPanel", canvasObject, true).AddComponent<InGameSettingsController>();
+			settings.GetComponent<Visible>().SetVisible(false);
+			settings.cameraController = cameraController;
+			settings.settingsButton = Add<Button>("SettingsButton", canvasObject);
+			settings.masterVolumeSlider = Slider("MasterVolumeSlider", settings.gameObject, 0, 100, 100);
+			settings.musicVolumeSlider = Slider("MusicVolumeSlider", settings.gameObject, 0, 100, 100);
+			settings.effectVolumeSlider = Slider("EffectVolumeSlider", settings.gameObject, 0, 100, 100);
+			settings.panSpeedSlider = Slider("PanSpeedSlider", settings.gameObject, 1, 10, 5);
+			settings.zoomSpeedSlider = Slider("ZoomSpeedSlider", settings.gameObject, 1, 10, 5);
+			settings.cameraStyleDropdown = Add<Dropdown>("CameraStyleDropdown", settings.gameObject);
+			settings.cameraStyleDropdown.AddOptions(Enum.GetNames(typeof(Defines.CameraStyle)).ToList());
+			settings.masterVolumeSlider.onValueChanged.AddListener(settings.MasterVolumeChanged);
+			settings.musicVolumeSlider.onValueChanged.AddListener(settings.MusicVolumeChanged);
+			settings.effectVolumeSlider.onValueChanged.AddListener(settings.EffectsVolumeChanged);
+
+			FillFields(gameObject);
+			FillFields(canvasObject);
+			FillFields(cameraObject);
+		}
+
+		// A panel of the interface; Visible panels stay active and show or hide through their CanvasGroup.
+		static GameObject Panel(string name, GameObject parent, bool visible)
+		{
+			GameObject panel = Obj(name, parent, visible);
+			if (visible) panel.AddComponent<Visible>();
+			return panel;
+		}
+
+		static GameObject SaveSlot(string name, GameObject parent)
+		{
+			GameObject slot = Add<Button>(name, parent).gameObject;
+			GameObject save = Obj("Save", slot);
+			Label("Time", save);
+			Label("ScenarioName", save);
+			Label("Round", save);
+			Label("NoSave", slot, "No Save");
+			return slot;
+		}
+
+		static Vector3 Vector(string text)
+		{
+			if (string.IsNullOrEmpty(text)) return Vector3.zero;
+			float[] v = text.Split(',').Select(s => float.Parse(s.Trim(), CultureInfo.InvariantCulture)).ToArray();
+			return new Vector3(v[0], v[1], v[2]);
+		}
+
+		static MapArea SpecialArea(string name)
+		{
+			GameObject go = Obj(name);
+			go.AddComponent<MeshRenderer>();
+			MapArea area = go.AddComponent<MapArea>();
+			area.specialMapArea = true;
+			area.landNeighbours = new System.Collections.Generic.List<GameObject>();
+			area.waterNeighbours = new System.Collections.Generic.List<GameObject>();
+			return area;
+		}
+
+		static void MapArea(XElement e, GameObject map)
+		{
+			GameObject go = Obj((string)e.Attribute("name"), map);
+			go.transform.position = Vector((string)e.Attribute("position"));
+			go.AddComponent<MeshRenderer>();
+			go.AddComponent<MeshCollider>().size = new Vector3(8, 1, 8);
+			MapArea area = go.AddComponent<MapArea>();
+			area.colony = (Defines.Colony)Enum.Parse(typeof(Defines.Colony), (string)e.Attribute("colony"));
+			area.hasCity = (bool?)e.Attribute("hasCity") ?? false;
+			area.cityName = (string)e.Attribute("cityName");
+			area.unitTrayOffset = Vector((string)e.Attribute("unitTrayOffset"));
+			string path = (string)e.Attribute("boatPath");
+			if (!string.IsNullOrEmpty(path))
+			{
+				area.boatPath = go.AddComponent<LeanTweenPath>();
+				area.boatPath.vec3 = path.Split(';').Select(Vector).ToArray();
+			}
+		}
+
+		static void Neighbours(XElement e, GameObject map)
+		{
+			MapArea area = map.transform.Find((string)e.Attribute("name")).GetComponent<MapArea>();
+			area.landNeighbours = Names((string)e.Attribute("landNeighbours")).Select(n => map.transform.Find(n).gameObject).ToList();
+			area.waterNeighbours = Names((string)e.Attribute("waterNeighbours")).Select(n => map.transform.Find(n).gameObject).ToList();
+		}
+
+		static string[] Names(string list)
+		{
+			return string.IsNullOrEmpty(list) ? new string[0] : list.Split(',').Select(s => s.Trim()).ToArray();
+		}
+	}
+}

@@ -93,9 +93,16 @@ namespace HexWar.Host
 			return words;
 		}
 
-		// Finds a scene object by name or path, active ones first.
+		// Finds a scene object by name or path, active ones first; "name#2" is the second of that name.
 		public static GameObject Find(string name)
 		{
+			int hash = name.LastIndexOf('#');
+			if (hash > 0)
+			{
+				string n = name.Substring(0, hash);
+				return Engine.SceneRoots().SelectMany(r => r.GetComponentsInChildren<Transform>(false))
+					.Where(t => t.name == n.Split('/').Last() && Path(t).EndsWith(n)).ElementAt(int.Parse(name.Substring(hash + 1)) - 1).gameObject;
+			}
 			GameObject go = GameObject.Find(name);
 			if (go != null) return go;
 			string last = name.Split('/').Last();
@@ -221,6 +228,14 @@ namespace HexWar.Host
 			if (dropdown != null) parts.Add("dropdown " + (dropdown.options.Count > dropdown.value ? dropdown.options[dropdown.value].text : dropdown.value.ToString()));
 			Selectable selectable = go.GetComponent<Selectable>();
 			if (selectable != null && !selectable.interactable) parts.Add("not interactable");
+			AudioSource audio = go.GetComponent<AudioSource>();
+			if (audio != null && audio.clip != null) parts.Add("audio " + audio.clip.name + (audio.isPlaying ? " playing" : " stopped"));
+			foreach (MonoBehaviour m in go.GetComponents<MonoBehaviour>())
+				foreach (FieldInfo f in m.GetType().GetFields().Where(f => f.FieldType == typeof(UnityEngine.Audio.AudioMixer)))
+				{
+					UnityEngine.Audio.AudioMixer mixer = (UnityEngine.Audio.AudioMixer)f.GetValue(m);
+					if (mixer != null) parts.Add("mixer " + string.Join(" ", mixer.Values.Select(v => v.Key + "=" + v.Value.ToString("0.#", CultureInfo.InvariantCulture))));
+				}
 			UniWebView web = go.GetComponent<UniWebView>();
 			if (web != null) parts.Add("web view " + (web.isShown ? "shown " : "hidden ") + web.loadedUrl);
 			CanvasGroup group = go.GetComponent<CanvasGroup>();

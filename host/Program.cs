@@ -15,6 +15,7 @@ namespace HexWar.Host
 			string line;
 			while (!host.Quit && (line = Console.ReadLine()) != null)
 				host.Execute(line);
+			if (!host.Quit) UnityEngine.Application.Quit();
 			return 0;
 		}
 	}

@@ -56,7 +56,9 @@ namespace UnityEngine
 		public static bool runInBackground;
 		public static bool isQuitting { get; private set; }
 		public static event Action quitting;
-		public static void Quit() { isQuitting = true; if (quitting != null) quitting(); }
+		// As Unity does on quitting, the settings are written.
+		public static void Quit() { isQuitting = true; PlayerPrefs.Save(); if (quitting != null) quitting(); }
+		internal static void Reset() { isQuitting = false; quitting = null; }
 		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 	}
 

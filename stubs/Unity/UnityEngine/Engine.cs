@@ -59,6 +59,9 @@ namespace UnityEngine
 			roots.Clear(); coroutines.Clear(); invokes.Clear(); tickers.Clear(); endlessTickers.Clear(); awoken.Clear(); started.Clear(); toDestroy.Clear();
 			EndOfFrame = null;
 			Time.Reset();
+			Input.EndFrame();
+			Application.Reset();
+			SceneManagement.SceneManager.Reset();
 			frameCount = 0;
 		}
 

@@ -37,6 +37,7 @@ namespace UnityEngine.Audio
 	public class AudioMixer : Object
 	{
 		readonly Dictionary<string, float> values = new Dictionary<string, float>();
+		public IEnumerable<KeyValuePair<string, float>> Values { get { return values; } }
 		public bool SetFloat(string n, float value) { values[n] = value; return true; }
 		public bool GetFloat(string n, out float value) { return values.TryGetValue(n, out value); }
 	}
@@ -78,6 +79,8 @@ namespace UnityEngine.SceneManagement
 			Engine.EndOfFrame += LoadPending;
 			return pendingOperation;
 		}
+
+		internal static void Reset() { pendingScene = null; pendingOperation = null; activeScene = null; }
 
 		public static bool LoadPendingNow() { if (pendingScene == null) return false; LoadPending(); return true; }
 		public static bool IsLoading { get { return pendingScene != null; } }

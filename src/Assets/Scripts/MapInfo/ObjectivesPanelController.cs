@@ -34,9 +34,6 @@ public class ObjectivesPanelController : MonoBehaviour
 		{
 			foreach (KeyValuePair<Defines.Colony, Defines.Side> p in gs.colonyControl)
 			{
-				if(p.Key == Defines.Colony.None)
-					continue;
-
 				GameObject o;
 				if(p.Value == Defines.Side.American)
 					o = GameObject.Instantiate(colonyPrefab, americanColonyContainer.transform);

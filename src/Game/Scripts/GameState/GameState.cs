@@ -336,13 +336,6 @@ public class GameState
 
         for (int i = 0; i < Enum.GetNames(typeof(Defines.Colony)).Length; i++)
         {
-            // None is no colony: it has no flag and counts for neither side
-            if ((Defines.Colony)i == Defines.Colony.None)
-            {
-                colonyControl[Defines.Colony.None] = Defines.Side.Neutral;
-                continue;
-            }
-
             int americanForceStrength = 0;
             int britishForceStrength = 0;
 
