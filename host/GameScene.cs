@@ -2,6 +2,7 @@
 // panels and the GameController. The map areas come before the GameController so that each MapArea's
 // Start takes its material before the scenario is set up.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -26,11 +27,11 @@ namespace HexWar.Host
 			cameraController.cameraLOD = cameraObject.AddComponent<CameraLOD>();
 
 			GameObject map = Obj("Map");
-			XElement[] areas = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Map.xml")).Root.Elements("MapArea").ToArray();
-			foreach (XElement area in areas) MapArea(area, map);
-			foreach (XElement area in areas) Neighbours(area, map);
-			MapArea fled = SpecialArea("Fled");
-			MapArea reinforcements = SpecialArea("Reinforcements");
+			XElement[] areas = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Map.xml")).Root.Elements("mapArea").ToArray();
+			foreach (XElement area in areas.Where(a => !Special(a))) MapArea(area, map);
+			foreach (XElement area in areas.Where(a => !Special(a))) Neighbours(area, map);
+			MapArea fled = MapArea(areas.First(a => (string)a.Attribute("name") == "Fled"), null);
+			MapArea reinforcements = MapArea(areas.First(a => (string)a.Attribute("name") == "Reinforcements"), null);
 
 			Obj("MapUnits");
 			GameObject mapOverlays = Obj("MapOverlays");
@@ -41,6 +42,9 @@ namespace HexWar.Host
 				Add<TextMeshProUGUI>("Count", Obj("UnitCount" + i, unitTypes));
 			Obj("UnitMovingSymbol", spriteManager);
 			Obj("UnitAttackingSymbol", spriteManager);
+			GameObject cards = Obj("Cards", spriteManager);
+			foreach (string faction in Enum.GetNames(typeof(Defines.Faction)))
+				Add<Image>(faction, cards).sprite = new Sprite { name = faction };
 
 			GameObject phases = Obj("Phases");
 			phases.AddComponent<AdditionalUnitsPhase>();
@@ -172,18 +176,10 @@ namespace HexWar.Host
 			return new Vector3(v[0], v[1], v[2]);
 		}
 
-		static MapArea SpecialArea(string name)
-		{
-			GameObject go = Obj(name);
-			go.AddComponent<MeshRenderer>();
-			MapArea area = go.AddComponent<MapArea>();
-			area.specialMapArea = true;
-			area.landNeighbours = new System.Collections.Generic.List<GameObject>();
-			area.waterNeighbours = new System.Collections.Generic.List<GameObject>();
-			return area;
-		}
+		static bool Special(XElement e) { return (bool?)e.Attribute("specialMapArea") ?? false; }
 
-		static void MapArea(XElement e, GameObject map)
+		// A map area: its mesh and collider (a click on it is a ray that hits the collider), colony, city and tray.
+		static MapArea MapArea(XElement e, GameObject map)
 		{
 			GameObject go = Obj((string)e.Attribute("name"), map);
 			go.transform.position = Vector((string)e.Attribute("position"));
@@ -193,13 +189,18 @@ namespace HexWar.Host
 			area.colony = (Defines.Colony)Enum.Parse(typeof(Defines.Colony), (string)e.Attribute("colony"));
 			area.hasCity = (bool?)e.Attribute("hasCity") ?? false;
 			area.cityName = (string)e.Attribute("cityName");
+			area.specialMapArea = Special(e);
 			area.unitTrayOffset = Vector((string)e.Attribute("unitTrayOffset"));
+			area.unitTrayRotation = (float?)e.Attribute("unitTrayRotation") ?? 0f;
+			area.landNeighbours = new List<GameObject>();
+			area.waterNeighbours = new List<GameObject>();
 			string path = (string)e.Attribute("boatPath");
 			if (!string.IsNullOrEmpty(path))
 			{
 				area.boatPath = go.AddComponent<LeanTweenPath>();
 				area.boatPath.vec3 = path.Split(';').Select(Vector).ToArray();
 			}
+			return area;
 		}
 
 		static void Neighbours(XElement e, GameObject map)
@@ -211,7 +212,7 @@ namespace HexWar.Host
 
 		static string[] Names(string list)
 		{
-			return string.IsNullOrEmpty(list) ? new string[0] : list.Split(',').Select(s => s.Trim()).ToArray();
+			return string.IsNullOrEmpty(list) ? new string[0] : list.Split(';').Select(s => s.Trim()).ToArray();
 		}
 	}
 }

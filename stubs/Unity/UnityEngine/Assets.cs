@@ -14,6 +14,7 @@ namespace UnityEngine
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 		public TextAsset(byte[] bytes) { this.bytes = bytes; }
 		public TextAsset(string text) { bytes = Encoding.UTF8.GetBytes(text); }
+		public override string ToString() { return text; }
 	}
 
 	public class Texture : Object
