@@ -103,7 +103,7 @@ namespace HexWar.Host
 			gc.diceContainer.AddComponent<DiceContainerController>().diceHolder = Obj("DiceHolder", gc.diceContainer);
 			gc.cardHandContainer = Obj("CardHandContainer", canvasObject);
 			gc.cardHand = Obj("CardHand", gc.cardHandContainer);
-			gc.cardsContainer = Obj("CardsContainer", canvasObject, false);
+			gc.cardsContainer = Obj("CardsContainer", canvasObject);
 			gc.cityNamesContainer = Obj("CityNames", canvasObject, false);
 			gc.statusEffectPanel = Obj("StatusEffectPanel", canvasObject);
 			gc.flagContainer = Obj("Flags");

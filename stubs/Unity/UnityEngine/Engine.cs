@@ -58,6 +58,7 @@ namespace UnityEngine
 			foreach (GameObject go in AllSceneObjects().ToList()) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
 			roots.Clear(); coroutines.Clear(); invokes.Clear(); tickers.Clear(); endlessTickers.Clear(); awoken.Clear(); started.Clear(); toDestroy.Clear();
 			EndOfFrame = null;
+			Changed();
 			Time.Reset();
 			Input.EndFrame();
 			Application.Reset();
@@ -76,6 +77,31 @@ namespace UnityEngine
 			if (go.destroyed) return;
 			all.Add(go);
 			foreach (Transform c in go.transform.children) AddTree(c.gameObject, all);
+		}
+
+		// The behaviours of the active objects, in order; made again only after the objects have changed.
+		static List<Behaviour> activeBehaviours;
+		static List<Behaviour> pendingStart = new List<Behaviour>();
+		static readonly Dictionary<string, List<KeyValuePair<Behaviour, MethodInfo>>> frameMethods = new Dictionary<string, List<KeyValuePair<Behaviour, MethodInfo>>>();
+		internal static void Changed() { activeBehaviours = null; frameMethods.Clear(); }
+
+		static List<Behaviour> ActiveBehaviours()
+		{
+			if (activeBehaviours == null)
+			{
+				activeBehaviours = new List<Behaviour>();
+				foreach (GameObject root in roots.ToList()) AddActive(root);
+				pendingStart = activeBehaviours.Where(b => !started.Contains(b)).ToList();
+			}
+			return activeBehaviours;
+		}
+
+		static void AddActive(GameObject go)
+		{
+			if (go.destroyed || !go.activeSelf) return;
+			foreach (Component c in go.components)
+				if (c is Behaviour) activeBehaviours.Add((Behaviour)c);
+			foreach (Transform child in go.transform.children) AddActive(child.gameObject);
 		}
 
 		public static GameObject[] SceneRoots() { return roots.Where(r => !r.destroyed).ToArray(); }
@@ -148,15 +174,11 @@ namespace UnityEngine
 		{
 			frameCount++;
 			Time.Advance(FrameTime);
-			List<GameObject> objects = AllSceneObjects().Where(g => g.activeInHierarchy).ToList();
-			List<Behaviour> behaviours = objects.SelectMany(g => g.components.OfType<Behaviour>()).ToList();
-			foreach (Behaviour b in behaviours)
-				if (!b.destroyed && b.isActiveAndEnabled && started.Add(b)) Call(b, "Start");
-			if (Time.timeScale > 0f)
-				foreach (Behaviour b in behaviours)
-					if (!b.destroyed && b.isActiveAndEnabled && started.Contains(b)) Call(b, "FixedUpdate");
-			foreach (Behaviour b in behaviours)
-				if (!b.destroyed && b.isActiveAndEnabled && started.Contains(b)) Call(b, "Update");
+			ActiveBehaviours();
+			foreach (Behaviour b in pendingStart.ToList())
+				if (!b.destroyed && b.isActiveAndEnabled && started.Add(b)) { pendingStart.Remove(b); Call(b, "Start"); }
+			if (Time.timeScale > 0f) Run("FixedUpdate");
+			Run("Update");
 			foreach (Coroutine c in coroutines.ToList()) c.Step();
 			coroutines.RemoveAll(c => c.finished);
 			foreach (Invocation i in invokes.Where(i => i.time <= Time.time).ToList())
@@ -166,11 +188,33 @@ namespace UnityEngine
 			}
 			foreach (Func<bool> tick in tickers.ToList())
 				if (!tick()) { tickers.Remove(tick); endlessTickers.Remove(tick); }
-			foreach (Behaviour b in behaviours)
-				if (!b.destroyed && b.isActiveAndEnabled && started.Contains(b)) Call(b, "LateUpdate");
+			Run("LateUpdate");
 			if (EndOfFrame != null) EndOfFrame();
 			Input.EndFrame();
 			ProcessDestroys();
+		}
+
+		// Calls the frame method on the started, active and enabled behaviours that have it.
+		static void Run(string name)
+		{
+			List<KeyValuePair<Behaviour, MethodInfo>> list;
+			if (!frameMethods.TryGetValue(name, out list))
+			{
+				list = new List<KeyValuePair<Behaviour, MethodInfo>>();
+				foreach (Behaviour b in ActiveBehaviours())
+				{
+					MethodInfo m = Method(b.GetType(), name);
+					if (m != null) list.Add(new KeyValuePair<Behaviour, MethodInfo>(b, m));
+				}
+				frameMethods[name] = list;
+			}
+			foreach (KeyValuePair<Behaviour, MethodInfo> p in list.ToList())
+			{
+				Behaviour b = p.Key;
+				if (b.destroyed || !started.Contains(b) || !b.isActiveAndEnabled) continue;
+				try { p.Value.Invoke(b, null); }
+				catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+			}
 		}
 
 		// Whether something still waits on frames: a coroutine waiting on time, a tween, an Invoke, a Start not yet run.
@@ -182,7 +226,8 @@ namespace UnityEngine
 				if (invokes.Count > 0 && Time.timeScale > 0f) return true;
 				if (toDestroy.Count > 0) return true;
 				if (coroutines.Any(c => c.IsPending())) return true;
-				return AllSceneObjects().Any(g => g.activeInHierarchy && g.components.OfType<Behaviour>().Any(b => b.enabled && !started.Contains(b)));
+				ActiveBehaviours();
+				return pendingStart.Any(b => b.enabled && !b.destroyed);
 			}
 		}
 
@@ -204,6 +249,7 @@ namespace UnityEngine
 		internal static void DestroyNow(Object obj)
 		{
 			if (ReferenceEquals(obj, null) || obj.destroyed) return;
+			Changed();
 			if (obj is GameObject)
 			{
 				GameObject go = (GameObject)obj;
@@ -232,6 +278,7 @@ namespace UnityEngine
 				c.gameObject.components.Remove(c);
 			}
 			else obj.destroyed = true;
+			foreach (Coroutine c in coroutines.Where(c => c.owner == null)) c.finished = true;
 			coroutines.RemoveAll(c => c.owner == null);
 		}
 
@@ -267,6 +314,7 @@ namespace UnityEngine
 				if (pair.Key is Component && !(pair.Key is Transform)) CopyFields((Component)pair.Key, (Component)pair.Value, map);
 				else if (pair.Key is Transform) CopyTransform((Transform)pair.Key, (Transform)pair.Value);
 			SetAsset(copy, false);
+			Changed();
 			copy.dontDestroy = false;
 			copy.transform.parentField = null;
 			roots.Add(copy);

@@ -110,7 +110,11 @@ namespace UnityEngine
 		internal bool IsPending()
 		{
 			if (finished) return false;
-			if (waitingOn is YieldInstruction) return ((YieldInstruction)waitingOn).Pending;
+			if (waitingOn is YieldInstruction)
+			{
+				YieldInstruction wait = (YieldInstruction)waitingOn;
+				return !wait.KeepWaiting || wait.Pending;
+			}
 			return true;
 		}
 
@@ -136,12 +140,9 @@ namespace UnityEngine
 				}
 				if (y is IEnumerator) { stack.Push((IEnumerator)y); continue; }
 				waitingOn = null;
-				frameWait = true;
 				return;
 			}
 			finished = true;
 		}
-
-		internal bool frameWait;
 	}
 }

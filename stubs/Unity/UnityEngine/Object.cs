@@ -84,7 +84,7 @@ namespace UnityEngine
 			this.name = name;
 			isAsset = Engine.creatingAssets;
 			components.Add(new RectTransform { gameObjectField = this });
-			if (!isAsset) Engine.roots.Add(this);
+			if (!isAsset) { Engine.roots.Add(this); Engine.Changed(); }
 			foreach (Type t in types)
 				if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
 		}
@@ -107,6 +107,7 @@ namespace UnityEngine
 			if (activeSelfField == value) return;
 			bool wasActive = activeInHierarchy;
 			activeSelfField = value;
+			Engine.Changed();
 			bool isActive = activeInHierarchy;
 			if (wasActive != isActive) Engine.ActiveChanged(this, isActive);
 		}
@@ -119,6 +120,7 @@ namespace UnityEngine
 			Component c = (Component)Activator.CreateInstance(type);
 			c.gameObjectField = this;
 			components.Add(c);
+			Engine.Changed();
 			foreach (object attr in type.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type req in ((RequireComponent)attr).types)
 					if (req != null && GetComponent(req) == null) AddComponent(req);

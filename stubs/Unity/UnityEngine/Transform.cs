@@ -32,6 +32,7 @@ namespace UnityEngine
 			if (parentField != null) parentField.children.Remove(this);
 			else Engine.roots.Remove(gameObject);
 			parentField = p;
+			Engine.Changed();
 			if (p != null) p.children.Add(this);
 			else if (!gameObject.isAsset) Engine.roots.Add(gameObject);
 			if (p != null && p.gameObject.isAsset != gameObject.isAsset) Engine.SetAsset(gameObject, p.gameObject.isAsset);
@@ -100,7 +101,7 @@ namespace UnityEngine
 		public Transform FindChild(string n) { return Find(n); }
 
 		public int GetSiblingIndex() { return parentField == null ? 0 : parentField.children.IndexOf(this); }
-		public void SetSiblingIndex(int i) { if (parentField == null) return; parentField.children.Remove(this); parentField.children.Insert(Mathf.Clamp(i, 0, parentField.children.Count), this); }
+		public void SetSiblingIndex(int i) { if (parentField == null) return; Engine.Changed(); parentField.children.Remove(this); parentField.children.Insert(Mathf.Clamp(i, 0, parentField.children.Count), this); }
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentField) if (t == p) return true; return false; }

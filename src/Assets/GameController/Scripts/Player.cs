@@ -48,7 +48,7 @@ public class Player {
                 break;
 
             for (int i = 0; i < this.cardsInHand.Count; i++) {
-                if (this.cardsInHand[i].type == Defines.CardType.Event) {
+                if (this.cardsInHand[i].type == Defines.CardType.Movement) {
                     foundWarshipMovement = true;
                     break;
                 }
