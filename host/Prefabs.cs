@@ -71,7 +71,7 @@ namespace HexWar.Host
 			Slider slider = Slider("Slider", panel, 0, 1, 0);
 			Obj("Background", slider.gameObject);
 			CreateArmySliderController controller = slider.gameObject.AddComponent<CreateArmySliderController>();
-			slider.gameObject.AddComponent<SliderListener>();
+			slider.onValueChanged.AddListener(controller.OnValueChanged);
 			controller.unitsOnArea = Label("UnitsOnArea", panel);
 			controller.unitsToMove = Label("UnitsToMove", panel);
 			return panel;
@@ -120,12 +120,11 @@ namespace HexWar.Host
 			return unit;
 		}
 
-		// A die of the unit type: six faces at ±0.5 on each axis, each a small collider with the side of Dice's table for
+		// A die of the unit type: six faces at ±0.5 on each axis, each a flat collider with the side of Dice's table for
 		// the type. DiceController reads the face that its upward ray from the die's centre hits.
 		static GameObject Die(Defines.UnitType type)
 		{
 			GameObject die = Obj("Die" + (int)type);
-			die.AddComponent<DieRest>();
 			die.AddComponent<DiceController>().unitType = type;
 			die.AddComponent<Rigidbody>();
 			Vector3[] normals = { Vector3.right, -Vector3.right, Vector3.up, Vector3.down, Vector3.forward, -Vector3.forward };
@@ -133,7 +132,7 @@ namespace HexWar.Host
 			{
 				GameObject face = Obj("Face" + i, die);
 				face.transform.localPosition = normals[i] * 0.5f;
-				face.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
+				face.AddComponent<BoxCollider>().size = Vector3.one - Vector3.Scale(normals[i], normals[i]) * 0.98f;
 				face.AddComponent<DiceValue>().value = Dice.diceValueLookupByUnitType[type][i];
 			}
 			return die;
@@ -174,36 +173,6 @@ namespace HexWar.Host
 			data.flagCloth = Add<MeshRenderer>("FlagCloth", flag).gameObject;
 			data.counter = Add<MeshRenderer>("Counter", flag).gameObject;
 			return Filled(flag);
-		}
-	}
-
-	// Unity keeps the listener that the editor gave a prefab's slider; here each copy gives its slider its own.
-	public class SliderListener : MonoBehaviour
-	{
-		void Awake()
-		{
-			Slider slider = GetComponent<Slider>();
-			slider.onValueChanged = new Slider.SliderEvent();
-			slider.onValueChanged.AddListener(GetComponent<CreateArmySliderController>().OnValueChanged);
-		}
-	}
-
-	// A rolled die comes to rest on a face: before DiceController's ray reads it, the face that points most up is
-	// turned to point straight up, as the engine stand-in's colliders are boxes that do not turn with the die.
-	public class DieRest : MonoBehaviour
-	{
-		void Update()
-		{
-			Vector3 up = Vector3.zero;
-			foreach (DiceValue face in GetComponentsInChildren<DiceValue>())
-			{
-				Vector3 d = face.transform.position - transform.position;
-				if (d.y > up.y) up = d;
-			}
-			Vector3 axis = Vector3.Cross(up, Vector3.up);
-			if (up.sqrMagnitude < 1e-12f || axis.sqrMagnitude < 1e-12f * up.sqrMagnitude) return;
-			float angle = (float)(Math.Acos(Mathf.Clamp(up.normalized.y, -1f, 1f)) * 180.0 / Math.PI);
-			transform.rotation = Quaternion.AngleAxis(angle, axis) * transform.rotation;
 		}
 	}
 }

@@ -47,19 +47,21 @@ namespace UnityEngine
 		// The collider's extent around its transform, in world units.
 		public Vector3 size = Vector3.one;
 
+		// The ray against the box of `size` around the transform, turned and scaled with it.
 		public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance)
 		{
 			hit = new RaycastHit();
 			if (!enabled || !gameObject.activeInHierarchy) return false;
-			Vector3 c = transform.position;
-			Vector3 h = Vector3.Scale(size, transform.lossyScale) * 0.5f;
+			Vector3 scale = transform.lossyScale;
+			Quaternion inverse = Quaternion.Inverse(transform.rotation);
+			Vector3 o = inverse * (ray.origin - transform.position), d = inverse * ray.direction;
+			float[] oo = { o.x / scale.x, o.y / scale.y, o.z / scale.z }, dd = { d.x / scale.x, d.y / scale.y, d.z / scale.z };
+			float[] half = { size.x * 0.5f, size.y * 0.5f, size.z * 0.5f };
 			float tMin = 0f, tMax = maxDistance;
-			float[] o = { ray.origin.x, ray.origin.y, ray.origin.z }, d = { ray.direction.x, ray.direction.y, ray.direction.z };
-			float[] lo = { c.x - Math.Abs(h.x), c.y - Math.Abs(h.y), c.z - Math.Abs(h.z) }, hi = { c.x + Math.Abs(h.x), c.y + Math.Abs(h.y), c.z + Math.Abs(h.z) };
 			for (int i = 0; i < 3; i++)
 			{
-				if (Math.Abs(d[i]) < 1e-6f) { if (o[i] < lo[i] || o[i] > hi[i]) return false; continue; }
-				float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
+				if (Math.Abs(dd[i]) < 1e-9f) { if (Math.Abs(oo[i]) > half[i]) return false; continue; }
+				float t1 = (-half[i] - oo[i]) / dd[i], t2 = (half[i] - oo[i]) / dd[i];
 				tMin = Math.Max(tMin, Math.Min(t1, t2));
 				tMax = Math.Min(tMax, Math.Max(t1, t2));
 				if (tMin > tMax) return false;

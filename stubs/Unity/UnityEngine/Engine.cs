@@ -391,6 +391,7 @@ namespace UnityEngine
 				Object mapped;
 				return map.TryGetValue((Object)value, out mapped) ? mapped : value;
 			}
+			if (value is Events.ICopiedEvent) return ((Events.ICopiedEvent)value).CopyFor(o => o is Object ? CopyValue(o, map) : o);
 			Type type = value.GetType();
 			if (value is Array)
 			{

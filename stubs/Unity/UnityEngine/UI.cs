@@ -6,22 +6,40 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-	public class UnityEvent
+	// Instantiate gives a copy its own event, whose listeners on objects inside the copied tree point at the copies.
+	internal interface ICopiedEvent
+	{
+		object CopyFor(Func<object, object> map);
+	}
+
+	public class UnityEvent : ICopiedEvent
 	{
 		readonly List<Action> listeners = new List<Action>();
 		public void AddListener(Action a) { listeners.Add(a); }
 		public void RemoveListener(Action a) { listeners.Remove(a); }
 		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke() { foreach (Action a in listeners.ToArray()) a(); }
+		object ICopiedEvent.CopyFor(Func<object, object> map)
+		{
+			UnityEvent copy = (UnityEvent)Activator.CreateInstance(GetType());
+			foreach (Action a in listeners) copy.listeners.Add(a.Target == null ? a : (Action)Delegate.CreateDelegate(typeof(Action), map(a.Target), a.Method));
+			return copy;
+		}
 	}
 
-	public class UnityEvent<T>
+	public class UnityEvent<T> : ICopiedEvent
 	{
 		readonly List<Action<T>> listeners = new List<Action<T>>();
 		public void AddListener(Action<T> a) { listeners.Add(a); }
 		public void RemoveListener(Action<T> a) { listeners.Remove(a); }
 		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke(T value) { foreach (Action<T> a in listeners.ToArray()) a(value); }
+		object ICopiedEvent.CopyFor(Func<object, object> map)
+		{
+			UnityEvent<T> copy = (UnityEvent<T>)Activator.CreateInstance(GetType());
+			foreach (Action<T> a in listeners) copy.listeners.Add(a.Target == null ? a : (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), map(a.Target), a.Method));
+			return copy;
+		}
 	}
 }
 

@@ -515,7 +515,7 @@ public class FullAI : BaseAI
             else if ((difficultyRoll < 95 && difficulty == Defines.AIDifficulty.Hard) ||
                      (difficultyRoll < 60 && difficulty == Defines.AIDifficulty.Normal))
             {
-                int bestWeight = 0;
+                int bestWeight = -1;
                 for (int i = 0; i < movementCardList.Count; i++)
                 {
                     Card card = movementCardList[i];
