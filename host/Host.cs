@@ -234,7 +234,7 @@ namespace HexWar.Host
 				foreach (FieldInfo f in m.GetType().GetFields().Where(f => f.FieldType == typeof(UnityEngine.Audio.AudioMixer)))
 				{
 					UnityEngine.Audio.AudioMixer mixer = (UnityEngine.Audio.AudioMixer)f.GetValue(m);
-					if (mixer != null) parts.Add("mixer " + string.Join(" ", mixer.Values.Select(v => v.Key + "=" + v.Value.ToString("0.#", CultureInfo.InvariantCulture))));
+					if (mixer != null) parts.Add("mixer " + string.Join(" ", mixer.Values.Select(v => v.Key + "=" + (v.Value + 0f).ToString("0.#", CultureInfo.InvariantCulture))));
 				}
 			UniWebView web = go.GetComponent<UniWebView>();
 			if (web != null) parts.Add("web view " + (web.isShown ? "shown " : "hidden ") + web.loadedUrl);
