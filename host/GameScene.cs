@@ -144,6 +144,12 @@ namespace HexWar.Host
 			settings.masterVolumeSlider.onValueChanged.AddListener(settings.MasterVolumeChanged);
 			settings.musicVolumeSlider.onValueChanged.AddListener(settings.MusicVolumeChanged);
 			settings.effectVolumeSlider.onValueChanged.AddListener(settings.EffectsVolumeChanged);
+			settings.masterVolumeValueText = Label("MasterVolumeValueText", settings.gameObject);
+			settings.musicVolumeValueText = Label("MusicVolumeValueText", settings.gameObject);
+			settings.effectVolumeValueText = Label("EffectVolumeValueText", settings.gameObject);
+			settings.masterVolumeSlider.onValueChanged.AddListener(settings.masterVolumeValueText.gameObject.AddComponent<UpdateText>().SetText);
+			settings.musicVolumeSlider.onValueChanged.AddListener(settings.musicVolumeValueText.gameObject.AddComponent<UpdateText>().SetText);
+			settings.effectVolumeSlider.onValueChanged.AddListener(settings.effectVolumeValueText.gameObject.AddComponent<UpdateText>().SetText);
 
 			FillFields(gameObject);
 			FillFields(canvasObject);

@@ -4,7 +4,6 @@
 using System;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 
 namespace HexWar.Host
@@ -53,7 +52,7 @@ namespace HexWar.Host
 			GameObject settingsPanel = Panel("SettingsPanel", canvas, false);
 			SettingsMenuController settings = settingsPanel.AddComponent<SettingsMenuController>();
 			settings.mainMenuPanel = mainMenu;
-			settings.audioMixer = new AudioMixer { name = "AudioMixer" };
+			settings.audioMixer = Scenes.audioMixer;
 			settings.masterVolumeValueText = SceneKit.Label("MasterVolumeValueText", settingsPanel);
 			settings.musicVolumeValueText = SceneKit.Label("MusicVolumeValueText", settingsPanel);
 			settings.effectVolumeValueText = SceneKit.Label("EffectVolumeValueText", settingsPanel);

@@ -102,7 +102,7 @@ namespace HexWar.Host
 			if (t == typeof(Material)) return new Material { name = name };
 			if (t == typeof(Shader)) return new Shader { name = name };
 			if (t == typeof(AudioClip)) return AudioClip.Create(name, 44100, 1, 44100, false);
-			if (t == typeof(AudioMixer)) return new AudioMixer { name = name };
+			if (t == typeof(AudioMixer)) return Scenes.audioMixer;
 			return null;
 		}
 	}

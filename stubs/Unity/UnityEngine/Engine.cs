@@ -169,7 +169,8 @@ namespace UnityEngine
 			foreach (Transform c in go.transform.children) SetAsset(c.gameObject, asset);
 		}
 
-		// One frame: time moves on, then Start, Update, coroutines, Invoke, tickers, LateUpdate, and the destroys.
+		// One frame: time moves on, then Start, Update, coroutines, Invoke, tickers, LateUpdate, the destroys, and a
+		// scene load (as in Unity, a scene loads after the frame's destroys).
 		public static void RunFrame()
 		{
 			frameCount++;
@@ -189,9 +190,9 @@ namespace UnityEngine
 			foreach (Func<bool> tick in tickers.ToList())
 				if (!tick()) { tickers.Remove(tick); endlessTickers.Remove(tick); }
 			Run("LateUpdate");
+			ProcessDestroys();
 			if (EndOfFrame != null) EndOfFrame();
 			Input.EndFrame();
-			ProcessDestroys();
 		}
 
 		// Calls the frame method on the started, active and enabled behaviours that have it.
