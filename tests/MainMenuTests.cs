@@ -172,8 +172,8 @@ public class MainMenuTests
 			int first = System.Array.IndexOf(music.musicList, music.audioSource.clip);
 			Assert.Contains("audio " + music.audioSource.clip.name + " playing", run.Show("Music"));
 
-			// Each line runs a frame; the clip ends after its length in simulated time.
-			run.Run(Enumerable.Repeat("CreditsPanel Back", (int)(MainMenuScene.MusicLength / Engine.FrameTime) + 1).ToArray());
+			// The clip ends after its length in simulated time.
+			for (int i = 0; i <= MainMenuScene.MusicLength / Engine.FrameTime; i++) Engine.RunFrame();
 			Assert.Equal(music.musicList[(first + 1) % music.musicList.Length], music.audioSource.clip);
 			Assert.True(music.audioSource.isPlaying);
 		}
