@@ -24,8 +24,9 @@ public class NetworkController
         form.AddField("clientid", HWMultiplayerManager.clientId);
         form.AddField("clientversion", HWMultiplayerManager.clientVersion);
 
+        // Each frame waits for the reply as long as a frame lasts, so frames keep pace with the clock meanwhile
         Task<string> request = Post(serverUrl.TrimEnd('/') + "/" + path, form.fields);
-        while (!request.IsCompleted)
+        while (!((IAsyncResult)request).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(Time.unscaledDeltaTime)))
         {
             yield return null;
         }
