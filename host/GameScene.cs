@@ -65,6 +65,17 @@ namespace HexWar.Host
 			gc.mapOverlays = mapOverlays;
 			gc.fled = fled;
 			gc.reinforcements = reinforcements;
+			gc.mapColorClear = new Color32(255, 255, 255, 255);
+			gc.mapColorSelected = new Color32(255, 255, 0, 255);
+			gc.mapColorSelectable = new Color32(0, 255, 0, 255);
+			gc.mapColorCombat = new Color32(255, 128, 0, 255);
+			gc.mapColorAIHighlight = new Color32(0, 255, 255, 255);
+			gc.mapColorDisabled = new Color32(96, 96, 96, 255);
+			gc.mapColorAmericanControl = new Color32(25, 91, 153, 255);
+			gc.mapColorBritishControl = new Color32(211, 23, 27, 255);
+			gc.sideHistoryColors = new Color32[] { new Color32(211, 23, 27, 255), new Color32(87, 167, 251, 255), new Color32(160, 160, 160, 255), new Color32(255, 255, 255, 255) };
+			gc.factionHistoryColors = Enum.GetValues(typeof(Defines.Faction)).Cast<Defines.Faction>().Select(f => (Color32)GameController.cardGlowColorByFaction[f]).ToArray();
+			gc.unitTypeHistoryColors = Enum.GetValues(typeof(Defines.UnitType)).Cast<Defines.UnitType>().Select(t => (Color32)GameController.colorByUnitType[t]).ToArray();
 
 			gc.factionChangeButton = Panel("FactionChangeButton", canvasObject, false);
 			gc.factionChangeButton.AddComponent<FactionChangeButtonController>();
@@ -106,6 +117,9 @@ namespace HexWar.Host
 			gc.cardsContainer = Obj("CardsContainer", canvasObject);
 			gc.cityNamesContainer = Obj("CityNames", canvasObject, false);
 			gc.statusEffectPanel = Obj("StatusEffectPanel", canvasObject);
+			gc.gameManual = Obj("GameManual", canvasObject, false);
+			gc.mobileBrowser = Obj("MobileBrowser", gc.gameManual, false);
+			gc.mobileBrowser.AddComponent<UniWebView>();
 			gc.flagContainer = Obj("Flags");
 			gc.flagPrefab = Prefabs.Flag;
 			gc.sliderDivider = Prefabs.SliderDivider;

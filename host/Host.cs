@@ -1,5 +1,6 @@
 // The host's frame loop and input lines (../shared/DESIGN.md, "The host"):
-//   <object> <method> [args]   calls that public method of the named object's component, as a button would
+//   <object> <method> [args]   calls that public method of the named object's component (or of the object, e.g.
+//                              SetActive), as a button would
 //   set <object> <value>       types into an InputField, or sets a Toggle, Slider or Dropdown
 //   click [<map area>] [right] a mouse click, taken by MapArea.Update's own mouse and ray check
 //   key <KeyCode>              a key press
@@ -117,7 +118,7 @@ namespace HexWar.Host
 		void Call(string objectName, string methodName, List<string> args)
 		{
 			GameObject go = Find(objectName);
-			foreach (Component c in go.GetComponents<MonoBehaviour>())
+			foreach (object c in go.GetComponents<MonoBehaviour>().Cast<object>().Append(go))
 				foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
 				{
 					if (m.Name != methodName) continue;
@@ -226,6 +227,10 @@ namespace HexWar.Host
 			if (slider != null) parts.Add("slider " + slider.value.ToString(CultureInfo.InvariantCulture));
 			Dropdown dropdown = go.GetComponent<Dropdown>();
 			if (dropdown != null) parts.Add("dropdown " + (dropdown.options.Count > dropdown.value ? dropdown.options[dropdown.value].text : dropdown.value.ToString()));
+			Image image = go.GetComponent<Image>();
+			if (image != null && image.sprite != null) parts.Add("image " + (string.IsNullOrEmpty(image.sprite.name) && image.sprite.texture != null ? image.sprite.texture.name : image.sprite.name));
+			MapArea area = go.GetComponent<MapArea>();
+			if (area != null) parts.Add("colour " + (Color32)go.GetComponent<Renderer>().material.GetColor("_MainColor"));
 			Selectable selectable = go.GetComponent<Selectable>();
 			if (selectable != null && !selectable.interactable) parts.Add("not interactable");
 			AudioSource audio = go.GetComponent<AudioSource>();

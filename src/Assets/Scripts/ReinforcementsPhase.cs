@@ -153,7 +153,7 @@ public class ReinforcementsPhase : BasePhase {
 					if (gs.round >= 2) {
 						TutorialController.Instance.Show(Tutorial.TutorialFlags.GameManual);
 					}
-					else if (gs.round >= 3) {
+					if (gs.round >= 3) {
 						TutorialController.Instance.Show(Tutorial.TutorialFlags.AllyCards);
 					}
 					gc.SetHelpText("All reinforcements and fled units placed", "");

@@ -61,6 +61,7 @@ namespace UnityEngine
 			Changed();
 			Time.Reset();
 			Input.EndFrame();
+			Input.mousePosition = Vector3.zero;
 			Application.Reset();
 			SceneManagement.SceneManager.Reset();
 			frameCount = 0;
