@@ -124,7 +124,8 @@ namespace HexWar.Host
 			SaveGameController saveGame = Panel("SaveGamePanel", canvasObject, true).AddComponent<SaveGameController>();
 			saveGame.GetComponent<Visible>().SetVisible(false);
 			gc.saveGameController = saveGame;
-			saveGame.saveSlots = Enumerable.Range(0, 4).Select(i => SaveSlot("SaveSlot" + i, saveGame.gameObject)).ToArray();
+			gc.saveGameButton.onClick.AddListener(() => saveGame.Show(false));
+			saveGame.saveSlots = Enumerable.Range(0, 4).Select(i => SaveSlot("SaveSlot" + i, saveGame, i)).ToArray();
 			saveGame.saveConfirmController = Panel("SaveConfirmPanel", canvasObject, true).AddComponent<SaveConfirmController>();
 			saveGame.saveConfirmController.GetComponent<Visible>().SetVisible(false);
 			saveGame.saveConfirmController.saveGameController = saveGame;
@@ -158,9 +159,12 @@ namespace HexWar.Host
 			return panel;
 		}
 
-		static GameObject SaveSlot(string name, GameObject parent)
+		// A save slot: its button saves into the slot; "Save" holds the time, scenario name and round, "NoSave" the empty slot
+		static GameObject SaveSlot(string name, SaveGameController saveGame, int index)
 		{
-			GameObject slot = Add<Button>(name, parent).gameObject;
+			Button button = Add<Button>(name, saveGame.gameObject);
+			button.onClick.AddListener(() => saveGame.Save(index));
+			GameObject slot = button.gameObject;
 			GameObject save = Obj("Save", slot);
 			Label("Time", save);
 			Label("ScenarioName", save);

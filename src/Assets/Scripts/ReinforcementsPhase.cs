@@ -691,6 +691,9 @@ public class ReinforcementsPhase : BasePhase {
 	}
 
 	public override void Load (ES2Reader reader) {
+		// SetupPhase took this turn's reinforcements from the pool again; the saved pool had them taken already
+		if (totalReinforcements > 0)
+			gc.reinforcements.AddMapUnit(new MapUnit(gs.playerOrder[gs.playerOrderIndex], totalReinforcements));
 		reinforcementsToPlace = reader.Read<int>("reinforcementsPhase_reinforcementsToPlace");
 		totalReinforcements = reader.Read<int>("reinforcementsPhase_totalReinforcements");
 		fledUnitsToPlace = reader.Read<int>("reinforcementsPhase_fledUnitsToPlace");

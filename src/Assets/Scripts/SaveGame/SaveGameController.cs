@@ -114,7 +114,7 @@ public class SaveGameController : MonoBehaviour
                     Debug.Log("Save Version was not compatible");
 
 					ES2.Delete(filename);
-                    RefreshSlots(false);
+                    RefreshSlots(true);
 					saveIncompatiblePanel.SetActive(true);
 
 					return;
