@@ -212,7 +212,7 @@ public class SaveLoadTests
 			Assert.Contains("SaveSlot2: not interactable", panel);
 			Assert.Contains("SaveSlot2/NoSave: \"No Save\"", panel);
 			Assert.Contains("SaveIncompatiblePanel/Info: \"Save incompatible\"", panel);
-			Assert.Contains("MainMenu: active", run.Show("MainMenu"));
+			Assert.Null(GameState.currentGameState);
 		}
 	}
 
