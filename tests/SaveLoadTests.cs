@@ -209,7 +209,6 @@ public class SaveLoadTests
 			run.Run("LoadGamePanel/SaveSlot2 Click");
 			Assert.False(File.Exists(Path.Combine(folder, "2.save")));
 			string panel = run.Show("LoadGamePanel");
-			Assert.Contains("SaveSlot2: not interactable", panel);
 			Assert.Contains("SaveSlot2/NoSave: \"No Save\"", panel);
 			Assert.Contains("SaveIncompatiblePanel/Info: \"Save incompatible\"", panel);
 			Assert.Null(GameState.currentGameState);

@@ -114,7 +114,7 @@ public class SaveGameController : MonoBehaviour
                     Debug.Log("Save Version was not compatible");
 
 					ES2.Delete(filename);
-                    RefreshSlots(true);
+                    RefreshSlots(false);
 					saveIncompatiblePanel.SetActive(true);
 
 					return;
