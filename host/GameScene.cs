@@ -94,8 +94,9 @@ namespace HexWar.Host
 			gc.cancelButton.AddComponent<CancelButtonController>();
 			gc.cancelButtonText = Label("CancelButtonText", gc.cancelButton);
 			gc.endPhaseButton = Add<Button>("EndPhaseButton", canvasObject);
-			gc.endPhaseButton.gameObject.AddComponent<EndPhaseButtonController>();
+			gc.endPhaseButton.onClick.AddListener(gc.endPhaseButton.gameObject.AddComponent<EndPhaseButtonController>().EndPhase);
 			gc.undoButton = Add<Button>("UndoButton", canvasObject);
+			gc.undoButton.onClick.AddListener(gc.OnUndo);
 			gc.allyCardsButton = Add<Button>("AllyCardsButton", canvasObject);
 			gc.saveGameButton = Add<Button>("SaveGameButton", canvasObject);
 			gc.toggleColonyViewButtonImage = Add<Image>("Image", Add<Button>("ColonyViewButton", canvasObject).gameObject);
@@ -148,6 +149,7 @@ namespace HexWar.Host
 			FillFields(gameObject);
 			FillFields(canvasObject);
 			FillFields(cameraObject);
+			gc.createArmyPanel.createButton.onClick.AddListener(gc.createArmyPanel.OnCreateClick);
 		}
 
 		// A panel of the interface; Visible panels stay active and show or hide through their CanvasGroup.
@@ -184,7 +186,7 @@ namespace HexWar.Host
 			GameObject go = Obj((string)e.Attribute("name"), map);
 			go.transform.position = Vector((string)e.Attribute("position"));
 			go.AddComponent<MeshRenderer>();
-			go.AddComponent<MeshCollider>().size = new Vector3(8, 1, 8);
+			go.AddComponent<MeshCollider>().size = new Vector3(3, 1, 3);
 			MapArea area = go.AddComponent<MapArea>();
 			area.colony = (Defines.Colony)Enum.Parse(typeof(Defines.Colony), (string)e.Attribute("colony"));
 			area.hasCity = (bool?)e.Attribute("hasCity") ?? false;

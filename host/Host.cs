@@ -25,6 +25,9 @@ namespace HexWar.Host
 
 		// Frames run after an input line until nothing is pending, or this many have run.
 		public int frameCap = 200000;
+		// A user's next action comes at least this long (simulated seconds) after the last one: what moves in
+		// frames without a coroutine or tween to wait on (a card sliding to the centre, the camera) has arrived.
+		public float userDelay = 1f;
 		public bool Quit { get { return Application.isQuitting; } }
 
 		public Host(TextWriter output)
@@ -41,14 +44,14 @@ namespace HexWar.Host
 		}
 
 		// Runs frames until nothing waits on them; returns the count run.
-		public int RunUntilIdle()
+		public int RunUntilIdle(float minTime = 0f)
 		{
 			int frames = 0;
 			do
 			{
 				Engine.RunFrame();
 				frames++;
-			} while ((Engine.Pending || SceneManager.IsLoading) && frames < frameCap && !Quit);
+			} while ((frames * Engine.FrameTime < minTime || Engine.Pending || SceneManager.IsLoading) && frames < frameCap && !Quit);
 			return frames;
 		}
 
@@ -74,7 +77,7 @@ namespace HexWar.Host
 				if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
 				output.WriteLine("error: " + e.Message);
 			}
-			RunUntilIdle();
+			RunUntilIdle(userDelay);
 		}
 
 		static List<string> Split(string line)
@@ -182,7 +185,7 @@ namespace HexWar.Host
 			Input.PressMouseButton(button);
 			Engine.RunFrame();
 			Input.ReleaseMouseButton(button);
-			RunUntilIdle();
+			RunUntilIdle(userDelay);
 		}
 
 		// Whether the object is active and visible, and the texts and values under it.
@@ -193,11 +196,20 @@ namespace HexWar.Host
 			s.AppendLine(objectName + ": " + (go.activeInHierarchy ? "active" : "inactive") + ", " + (Visible(go) ? "visible" : "hidden"));
 			foreach (Transform t in go.GetComponentsInChildren<Transform>(false))
 			{
+				if (Shrunk(t, go.transform)) continue;
 				string path = t == go.transform ? "." : Path(t).Substring(Path(go.transform).Length + 1);
 				string value = Describe(t.gameObject);
 				if (value != null) s.AppendLine("  " + path + ": " + value);
 			}
 			return s.ToString();
+		}
+
+		// Whether t or a parent of it below top is scaled to nothing, as a pip that has shrunk away.
+		static bool Shrunk(Transform t, Transform top)
+		{
+			for (; t != top; t = t.parent)
+				if (t.localScale.x == 0f || t.localScale.y == 0f) return true;
+			return false;
 		}
 
 		public static bool Visible(GameObject go)
@@ -207,6 +219,7 @@ namespace HexWar.Host
 			{
 				CanvasGroup g = t.GetComponent<CanvasGroup>();
 				if (g != null && g.alpha <= 0f) return false;
+				if (t.localScale.x == 0f || t.localScale.y == 0f) return false;
 			}
 			return true;
 		}
@@ -240,6 +253,14 @@ namespace HexWar.Host
 			if (web != null) parts.Add("web view " + (web.isShown ? "shown " : "hidden ") + web.loadedUrl);
 			CanvasGroup group = go.GetComponent<CanvasGroup>();
 			if (group != null && group.alpha <= 0f) parts.Add("hidden");
+			Image image = go.GetComponent<Image>();
+			if (image != null && image.overrideSprite != null) parts.Add("shows " + image.overrideSprite.name);
+			Tooltip tooltip = go.GetComponent<Tooltip>();
+			if (tooltip != null && !string.IsNullOrEmpty(tooltip.tip)) parts.Add("tooltip \"" + tooltip.tip + "\"");
+			MapArea area = go.GetComponent<MapArea>();
+			if (area != null && area.mapUnits.Count > 0) parts.Add("units " + string.Join(", ", area.mapUnits.Select(u => u.side + " " + u)));
+			if (area != null && area.movingUnits.Count > 0) parts.Add("moving " + string.Join(", ", area.movingUnits.Select(u => u.side + " " + u)));
+			if (area != null && area.highlighted) parts.Add("highlighted");
 			return parts.Count == 0 ? null : string.Join(", ", parts);
 		}
 	}

@@ -260,9 +260,8 @@ public class ReinforcementsPhase : BasePhase {
 			if (mapArea.hasCity) {
 				if (eventCard != null && eventCard.allowAnyOccupiedCity) {
 					if (mapArea.GetUnitTypeCount(currentPlayer.side) > 0) {
-						if (currentPlayer.isAI) {
-							validPlacementList.Add(mapArea);
-						} else {
+						validPlacementList.Add(mapArea);
+						if (!currentPlayer.isAI) {
 							mapArea.SetHighlighted(true, gc.mapColorSelectable);
 						}
 					}
@@ -270,18 +269,16 @@ public class ReinforcementsPhase : BasePhase {
 				else {
 					if (gs.scenario.victoryType == Defines.VictoryType.ColonyControl) {
 						if (gs.colonyControl[mapArea.colony] == currentPlayer.side) {
-							if (currentPlayer.isAI) {
-								validPlacementList.Add(mapArea);
-							} else {
+							validPlacementList.Add(mapArea);
+							if (!currentPlayer.isAI) {
 								mapArea.SetHighlighted(true, gc.mapColorSelectable);
 							}
 						}
 					}
 					else if (gs.scenario.victoryType == Defines.VictoryType.VictoryPoints) {
 						if (mapArea.GetUnitTypeCount(currentPlayer.side) > 0) {
-							if (currentPlayer.isAI) {
-								validPlacementList.Add(mapArea);
-							} else {
+							validPlacementList.Add(mapArea);
+							if (!currentPlayer.isAI) {
 								mapArea.SetHighlighted(true, gc.mapColorSelectable);
 							}
 						}
@@ -615,7 +612,7 @@ public class ReinforcementsPhase : BasePhase {
 				case Defines.CardSubType.Spawn:
 					gs.RemoveEvents(undoEventCount);
 					if (eventCard.allowAnyOccupiedCity) {
-						spawnUnitList = null;
+						spawnUnitList.Clear();
 					} else {
 						UnitSpawn unitSpawn = null;
 						for (int i = 0; i < eventCard.unitSpawnList.Length; i++) {
@@ -629,7 +626,7 @@ public class ReinforcementsPhase : BasePhase {
 							
 							MapArea mapAreaToChange = null;
 							if (unitSpawn.mapArea == "Reinforcements") {
-								spawnUnitList = null;
+								spawnUnitList.Clear();
 							} else {
 								mapAreaToChange = gc.GetMapArea(unitSpawn.mapArea);
 								mapAreaToChange.RemoveMapUnit(unitSpawn.mapUnit);

@@ -136,8 +136,10 @@ namespace UnityEngine.UI
 	{
 		public class SliderEvent : UnityEvent<float> { }
 		public SliderEvent onValueChanged = new SliderEvent();
-		float current;
-		public float minValue, maxValue = 1f;
+		[SerializeField] float current, min, max = 1f;
+		// As in Unity, a new minimum or maximum clamps the value again, and a change is announced.
+		public float minValue { get { return min; } set { if (min == value) return; min = value; this.value = current; } }
+		public float maxValue { get { return max; } set { if (max == value) return; max = value; this.value = current; } }
 		public bool wholeNumbers;
 		public float value
 		{

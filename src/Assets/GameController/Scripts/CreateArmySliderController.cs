@@ -23,7 +23,7 @@ public class CreateArmySliderController : MonoBehaviour {
         unitsToMove.text = (slider.value).ToString();
 
         MovementPhase mp = (MovementPhase)GameState.currentGameState.phaseLookup[Defines.Phase.Movement];
-        if(mp.selectedCard.subType == Defines.CardSubType.BoatMovement)
+        if(GameState.currentGameState.currentPhase == Defines.Phase.Movement && mp.selectedCard.subType == Defines.CardSubType.BoatMovement)
             this.createArmyPanelController.UpdateMovementLimit(MovementPhase.boatUnitLimit);
         else
             this.createArmyPanelController.UpdateMovementLimit(0);
