@@ -12,7 +12,7 @@ public class HumanTurnTests
 	static readonly string[] shortGame = {
 		"MainMenu NewGame", "set NewGamePanel/Scenario1775Short true",
 		"set ArmyBritishRegulars 0", "set ArmyLoyalistMilitia 0", "set ArmyContinentalArmy 0", "set ArmyPatriotMilitia 0",
-		"NewGamePanel StartGame", "ScenarioInfoPanel OnClose", "click" };
+		"NewGamePanel StartGame", "ScenarioInfoPanel OnClose", "click FactionChangeButton" };
 
 	static GameRun ShortGame(int seed, Dictionary<string, int> prefs = null)
 	{
@@ -64,7 +64,7 @@ public class HumanTurnTests
 			run.Run("MainMenu NewGame", "set ArmyBritishRegulars 0", "set ArmyLoyalistMilitia 1", "set ArmyContinentalArmy 0",
 				"set ArmyPatriotMilitia 1", "NewGamePanel StartGame", "ScenarioInfoPanel OnClose");
 			Assert.Contains("FactionNameText: \"British Regulars\"", run.Show("FactionChangeButton"));
-			run.Run("click");
+			run.Run("click FactionChangeButton");
 			Assert.False(Active("FactionChangeButton"));
 			Assert.Contains("2 additional units available.", run.Show("GameController"));
 			Assert.Equal(Game.gc.GetMapAreas().Where(a => a.GetUnitTypeCount(Defines.Side.British) > 0).Select(a => a.name).OrderBy(n => n), Highlighted());
@@ -106,6 +106,7 @@ public class HumanTurnTests
 
 			run.Run("BR09(Clone) OnClick");
 			Assert.True(GameRun.Find<CardController>("CardHand/BR09(Clone)").highlighted);
+			Assert.True(Active("BR09(Clone)/CardGlowPrefab(Clone)"));
 			Assert.True(Active("BR09(Clone)/Tick(Clone)"));
 			run.Run("Tick(Clone) OnTickClick");
 			Assert.Equal(5, Units("Quebec", Defines.UnitType.BritishRegulars));
@@ -164,7 +165,11 @@ public class HumanTurnTests
 			Assert.Contains("Armies to move: 3", run.Show("GameController"));
 
 			run.Run("click Boston", "set CreateArmyFactionPanel(Clone)/Slider 5", "CreateButton Click", "click Providence");
-			run.Run("click NewYork", "CreateButton Click", "click NewHaven");
+			run.Run("click NewYork");
+			UnityEngine.UI.Slider regulars = GameRun.Find<UnityEngine.UI.Slider>("CreateArmyFactionPanel(Clone)/Slider");
+			Assert.Equal(1f, regulars.value);
+			Assert.False(regulars.interactable);
+			run.Run("CreateButton Click", "click NewHaven");
 			run.Run("click Quebec", "set CreateArmyFactionPanel(Clone)/Slider 2", "CreateButton Click", "click Montreal");
 			Assert.Contains("All armies moved!", run.Show("GameController"));
 			Assert.Empty(Highlighted());
@@ -261,9 +266,356 @@ public class HumanTurnTests
 			Assert.Contains("FactionText: \"British Regulars\"", run.Show("GameController"));
 			Assert.Contains("FactionNameText: \"British Regulars\"", run.Show("FactionChangeButton"));
 			Assert.Contains("BR15(Clone)", run.Show("CardHand"));
-			run.Run("click");
+			run.Run("click FactionChangeButton");
 			Assert.False(Active("FactionChangeButton"));
 			Assert.True(Active("TruceIndicator1"));
+		}
+	}
+
+	// ---------------------------------------------------------------------------------------------------------------
+	// The rules and branches the jobs rest on
+
+	[Fact]
+	public void SpawnCardsFillReinforcementsOrAnyOccupiedCityAndUndoCleanly()
+	{
+		// Seed 26: British Regulars hold BR10 (3 Hessians to the Reinforcements); played and undone, the phase still ends.
+		using (GameRun run = ShortGame(26))
+		{
+			run.Run("BR10(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.Equal(Defines.ReinforcementsPhaseStage.Spawn, Phase<ReinforcementsPhase>().stage);
+			Assert.Equal(new[] { "Halifax", "Montreal", "Quebec", "Savannah" }, Highlighted());
+			Assert.False(GameRun.Find<UnityEngine.UI.Button>("EndPhaseButton").interactable);
+			run.Run("UndoButton Click");
+			Assert.Empty(Phase<ReinforcementsPhase>().spawnUnitList);
+			Assert.Contains("BR10(Clone)", run.Show("CardHand"));
+			run.Run("click Quebec", "click Quebec", "click Quebec", "EndPhaseButton Click");
+			Assert.Equal(Defines.Phase.Movement, Game.currentPhase);
+			Assert.Equal(0, Game.gc.GetMapAreas().Sum(a => a.GetUnitTypeCount(Defines.UnitType.Hessians)));
+		}
+		// Seed 28: Patriot Militia hold PM10 (3 Patriot Militia to any one city that the side occupies): one click
+		// places all three; undo takes them back and asks again.
+		using (GameRun run = ShortGame(28))
+		{
+			run.Run("PM10(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.Contains("Add 3 PatriotMilitia reinforcements to any one City", run.Show("GameController"));
+			Assert.Equal(Game.gc.GetMapAreas().Where(a => a.hasCity && a.GetUnitTypeCount(Defines.Side.American) > 0).Select(a => a.name).OrderBy(n => n), Highlighted());
+			run.Run("click Providence");
+			Assert.Equal(5, Units("Providence", Defines.UnitType.PatriotMilitia));
+			Assert.Equal(Defines.ReinforcementsPhaseStage.PlaceReinforcements, Phase<ReinforcementsPhase>().stage);
+			run.Run("UndoButton Click");
+			Assert.Equal(2, Units("Providence", Defines.UnitType.PatriotMilitia));
+			Assert.Equal(Defines.ReinforcementsPhaseStage.Spawn, Phase<ReinforcementsPhase>().stage);
+			run.Run("click Trenton");
+			Assert.Equal(5, Units("Trenton", Defines.UnitType.PatriotMilitia));
+			Assert.Equal(3, Events<UnitPlacedEvent>().Sum(e => e.count));
+		}
+	}
+
+	[Fact]
+	public void RedistributionMovesUnitsWithinAControlledColonyUntilCancelled()
+	{
+		// Seed 23: Loyalist Militia first, holding LM10 (redistribute within each colony the side controls).
+		using (GameRun run = ShortGame(23))
+		{
+			run.Run("LM10(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.Equal(new[] { "Cumberland", "Halifax", "Montreal", "Quebec", "Savannah" }, Highlighted());
+			Assert.Contains("CancelButtonText: \"Cancel\"", run.Show("CancelButton"));
+
+			run.Run("click Halifax");
+			string panel = run.Show("CreateArmyPanel");
+			Assert.Contains("MapAreaText: \"NovaScotia\"", panel);
+			Assert.DoesNotContain("slider 1", panel);
+			run.Run("set CreateArmyFactionPanel(Clone)/Slider 1", "CancelButton OnClick");
+			Assert.False(Active("CreateArmyPanel"));
+			Assert.Equal(1, Units("Halifax", Defines.UnitType.LoyalistMilitia));
+
+			run.Run("click Quebec", "set CreateArmyFactionPanel(Clone)/Slider#2 2", "CreateButton Click");
+			Assert.Equal(new[] { "Montreal", "Quebec", "SaintJean" }, Highlighted());
+			Assert.False(Active("CancelButton"));
+			run.Run("click Montreal");
+			Assert.Equal(3, Units("Montreal", Defines.UnitType.BritishRegulars));
+			Assert.Equal(1, Units("Quebec", Defines.UnitType.BritishRegulars));
+			Assert.Contains("Select a map area to redistribute units", run.Show("GameController"));
+
+			run.Run("CancelButton OnClick");
+			Assert.Equal(Defines.ReinforcementsPhaseStage.PlaceReinforcements, Phase<ReinforcementsPhase>().stage);
+			List<RedistributeEvent> moves = Events<RedistributeEvent>();
+			Assert.Equal(2, moves.Count);
+			Assert.Contains(moves, e => e.mapArea.name == "Montreal" && e.count == 2);
+			Assert.Contains(moves, e => e.mapArea.name == "Quebec" && e.count == -2);
+			Assert.Contains("2 units available.", run.Show("GameController"));
+		}
+	}
+
+	[Fact]
+	public void FleeAndReplaceCardsFollowTheirRulesAndFledUnitsComeBack()
+	{
+		// Seed 5: British Regulars hold BR04 (land), BR11 (flee Patriot Militia in New York but 1 an area) and BR12
+		// (replace 1 Loyalist Militia with 1 British Regulars); Patriot Militia play next.
+		using (GameRun run = ShortGame(5))
+		{
+			run.Run("click Quebec", "click Quebec", "click Quebec", "EndPhaseButton Click");
+			run.Run("BR11(Clone) OnClick");
+			Assert.False(Active("Cross(Clone)") && HexWar.Host.Host.Find("Cross(Clone)").transform.parent.Find("Tick(Clone)") != null);
+			run.Run("Cross(Clone) OnCrossClick", "BR04(Clone) OnClick", "Tick(Clone) OnTickClick");
+
+			run.Run("BR11(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.Equal(1, Units("Albany", Defines.UnitType.PatriotMilitia));
+			Assert.Equal(1, Units("Ticonderoga", Defines.UnitType.PatriotMilitia));
+			Assert.Equal(1, Units("NewHaven", Defines.UnitType.PatriotMilitia));
+			Assert.Equal(1, Game.gc.fled.GetUnitTypeCount(Defines.UnitType.PatriotMilitia));
+			Assert.Contains("PM: \"1\"", run.Show("FledCounter"));
+
+			run.Run("BR12(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.Equal(Game.gc.GetMapAreas().Where(a => a.GetUnitTypeCount(Defines.UnitType.LoyalistMilitia) >= 1).Select(a => a.name).OrderBy(n => n), Highlighted());
+			run.Run("click NewYork");
+			Assert.Equal(2, Units("NewYork", Defines.UnitType.LoyalistMilitia));
+			Assert.Equal(2, Units("NewYork", Defines.UnitType.BritishRegulars));
+			UnitReplacedEvent replaced = Events<UnitReplacedEvent>().Single();
+			Assert.Equal(Defines.UnitType.LoyalistMilitia, replaced.sourceUnitType);
+			Assert.Equal(Defines.UnitType.BritishRegulars, replaced.targetUnitType);
+			Assert.False(Active("CancelButton"));
+
+			run.Run("EndPhaseButton Click", "EndPhaseButton Click", "click FactionChangeButton");
+			Assert.Contains("3 units available. (2 reinforcements, 1 fled units)", run.Show("GameController"));
+			Assert.Equal(0, Game.gc.fled.GetUnitTypeCount(Defines.UnitType.PatriotMilitia));
+			run.Run("click Trenton", "click Trenton", "click Trenton");
+			Assert.Equal(5, Units("Trenton", Defines.UnitType.PatriotMilitia));
+			run.Run("UndoButton Click");
+			Assert.Contains("1 units available. (0 reinforcements, 1 fled units)", run.Show("GameController"));
+		}
+	}
+
+	[Fact]
+	public void BoatAndWarshipArmiesKeepToTheirLimitsAndWaters()
+	{
+		// Seed 28: Patriot Militia hold PM05 (2 armies by fishing boat, at most 3 units each, all to one area).
+		using (GameRun run = ShortGame(28))
+		{
+			run.Run("click Providence", "click Providence", "EndPhaseButton Click", "PM05(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.Equal(Game.gc.GetMapAreas().Where(a => a.waterNeighbours.Count > 0 && a.GetUnitTypeCount(Defines.UnitType.PatriotMilitia) > 0).Select(a => a.name).OrderBy(n => n), Highlighted());
+			run.Run("click Providence");
+			Assert.Contains("Unit Limit: 1 / 3", run.Show("CreateArmyPanel"));
+			run.Run("set CreateArmyFactionPanel(Clone)/Slider 4", "CreateButton Click");
+			Assert.Contains("Unit Limit: 4 / 3", run.Show("CreateArmyPanel"));
+			Assert.True(Active("CreateArmyPanel"));
+			run.Run("set CreateArmyFactionPanel(Clone)/Slider 3", "CreateButton Click");
+			Assert.Equal(new[] { "Boston", "NewLondon", "Newport", "Providence" }, Highlighted());
+			run.Run("click Boston");
+			Assert.Equal(3, Moving("Boston", Defines.UnitType.PatriotMilitia, Defines.Side.American));
+			Assert.DoesNotContain("Boston", Highlighted());
+			run.Run("click Newport", "CreateButton Click");
+			Assert.Equal(new[] { "Boston", "Newport" }, Highlighted());
+			run.Run("click Boston");
+			Assert.Equal(4, Moving("Boston", Defines.UnitType.PatriotMilitia, Defines.Side.American));
+			Assert.Contains("All armies moved!", run.Show("GameController"));
+		}
+		// Seed 19: Loyalist Militia hold LM06 (1 army by warship, up to 3 water areas); enemy waters stop it.
+		using (GameRun run = ShortGame(19))
+		{
+			run.Run("click Savannah", "click Savannah", "EndPhaseButton Click", "LM06(Clone) OnClick", "Tick(Clone) OnTickClick", "click NewYork");
+			run.Run("set CreateArmyFactionPanel(Clone)/Slider 3", "CreateButton Click");
+			Assert.Equal(new[] { "Elizabethtown", "NewHaven", "NewYork", "Wilmington" }, Highlighted());
+			run.Run("click Norfolk");
+			Assert.Equal(Defines.MovementPhaseStage.MoveArmy, Phase<MovementPhase>().stage);
+			run.Run("click Wilmington");
+			Assert.Equal(3, Moving("Wilmington", Defines.UnitType.LoyalistMilitia, Defines.Side.British));
+			Assert.Equal(1, Units("NewYork", Defines.UnitType.BritishRegulars));
+		}
+	}
+
+	[Fact]
+	public void MovementEventCardsChangeHowFarAndHowManyArmiesMove()
+	{
+		// Seed 76: Loyalist Militia hold LM01 (1 army, 3 areas), LM07 (+1 movement) and LM11 (ignore enemies).
+		using (GameRun run = ShortGame(76))
+		{
+			run.Run("click Savannah", "click Savannah", "EndPhaseButton Click");
+			run.Run("LM07(Clone) OnClick");
+			Assert.False(GameRun.Find<CardController>("CardHand/LM07(Clone)").highlighted);
+			run.Run("LM01(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.True(GameRun.Find<CardController>("CardHand/LM07(Clone)").highlighted);
+			run.Run("LM07(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.Contains("Armies to move: 1 (4 x Land Movement)", run.Show("GameController"));
+			Assert.False(GameRun.Find<CardController>("CardHand/LM11(Clone)").highlighted);
+			run.Run("click Hillsborough", "CreateButton Click");
+			Assert.Contains("Philadelphia", Highlighted());
+			Assert.DoesNotContain("Norfolk", Highlighted());
+			run.Run("CancelButton OnClick", "UndoButton Click");
+			Assert.Contains("Armies to move: 1 (3 x Land Movement)", run.Show("GameController"));
+
+			run.Run("LM11(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.Contains("NameText: \"Movement Ignores Enemies\"", run.Show("StatusEffectPanel"));
+			run.Run("click Hillsborough", "CreateButton Click");
+			Assert.Contains("Norfolk", Highlighted());
+			Assert.DoesNotContain("Philadelphia", Highlighted());
+		}
+		// Seed 46: Patriot Militia hold PM06 (1 army) and PM08 (2 armies more).
+		using (GameRun run = ShortGame(46))
+		{
+			run.Run("click Providence", "click Providence", "EndPhaseButton Click", "PM06(Clone) OnClick", "Tick(Clone) OnTickClick",
+				"PM08(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.Contains("Armies to move: 3 (2 x Land Movement)", run.Show("GameController"));
+			run.Run("UndoButton Click");
+			Assert.Contains("Armies to move: 1 (2 x Land Movement)", run.Show("GameController"));
+		}
+	}
+
+	// Seed 2: British Regulars move 5 regulars from Boston into the named area with BR03, and open its battle.
+	static GameRun BritishAttack(string target, Dictionary<string, int> prefs = null, params string[] battleLines)
+	{
+		GameRun run = ShortGame(2, prefs);
+		run.Run("click Quebec", "click Quebec", "click Quebec", "EndPhaseButton Click", "BR03(Clone) OnClick", "Tick(Clone) OnTickClick",
+			"click Boston", "set CreateArmyFactionPanel(Clone)/Slider 5", "CreateButton Click", "click " + target, "EndPhaseButton Click");
+		run.Run(battleLines);
+		run.Run("BattleSelectorIcon(Clone) OnClick");
+		return run;
+	}
+
+	[Fact]
+	public void HitsGoOnTheHitSelectorWhenTheyLeaveAChoiceAndOtherwiseInUnitOrder()
+	{
+		// With BR08's free roll the British roll first, so all American units wait in reserve.
+		using (GameRun run = BritishAttack("Worcester", null, "BR08(Clone) OnClick", "Tick(Clone) OnTickClick"))
+		{
+			// British hits on 2 Continental Army and 4 Patriot Militia: one hit leaves a choice.
+			int reserve = Game.gc.reinforcements.GetUnitTypeCount(Defines.UnitType.PatriotMilitia);
+			BattlePhase battle = Phase<BattlePhase>();
+			battle.currentSide = Defines.Side.British;
+			battle.hitsToAssign = 1;
+			battle.stage = Defines.BattlePhaseStage.AssignHits;
+			battle.UpdatePhase();
+			run.host.RunUntilIdle();
+			Assert.Contains("Choose 1 American unit(s) to remove.", run.Show("GameController"));
+			HitSelectorIconController[] icons = GameRun.Find<BattlePanelController>("BattlePanel").hitSelectorContainer.GetComponentsInChildren<HitSelectorIconController>();
+			Assert.Equal(new Color[] { GameController.colorByUnitType[Defines.UnitType.ContinentalArmy], GameController.colorByUnitType[Defines.UnitType.PatriotMilitia] },
+				icons.Select(i => i.buttonImage.color));
+			run.Run("HitSelectorIcon(Clone)#2 OnClick");
+			Assert.Equal(3, Units("Worcester", Defines.UnitType.PatriotMilitia));
+			Assert.Equal(2, Units("Worcester", Defines.UnitType.ContinentalArmy));
+			Assert.Equal(reserve + 1, Game.gc.reinforcements.GetUnitTypeCount(Defines.UnitType.PatriotMilitia));
+			Assert.Equal(1, Game.stats[Defines.Side.British][Defines.Stat.UnitsDefeated]);
+			Assert.False(Active("BattlePanel/HitSelector"));
+			Assert.True(Active("BattlePanel/RollDiceButton"));
+
+			// As many hits as units: no choice, they fall in unit order and the battle is won.
+			battle.currentSide = Defines.Side.British;
+			battle.hitsToAssign = 5;
+			battle.stage = Defines.BattlePhaseStage.AssignHits;
+			battle.UpdatePhase();
+			run.host.RunUntilIdle();
+			Assert.Equal(new[] { Defines.UnitType.PatriotMilitia, Defines.UnitType.ContinentalArmy, Defines.UnitType.ContinentalArmy,
+				Defines.UnitType.PatriotMilitia, Defines.UnitType.PatriotMilitia, Defines.UnitType.PatriotMilitia }, Events<BattleHitEvent>().Select(h => h.unitType));
+			Assert.Equal(0, Area("Worcester").GetUnitTypeCount(Defines.Side.American));
+			Assert.Equal(Defines.Side.British, Events<BattleResultEvent>().Single().winningSide);
+			Assert.False(Active("BattlePanel"));
+		}
+	}
+
+	[Fact]
+	public void BattleCardsChangeWhatTheDiceDo()
+	{
+		// BR08: the attacker's free roll before the battle counts its hits only.
+		using (GameRun run = BritishAttack("Providence", null, "BR08(Clone) OnClick", "Tick(Clone) OnTickClick"))
+		{
+			Assert.Contains("Free attack roll for: British", run.Show("GameController"));
+			FightBattle(run);
+			Assert.Single(Events<BattleFreeAttackEvent>());
+			List<BaseEvent> battle = Game.events.SkipWhile(e => !(e is BattleFreeAttackEvent)).ToList();
+			BattleDiceResultEvent free = (BattleDiceResultEvent)battle[1];
+			Assert.Equal(Defines.Side.British, free.sourceSide);
+			List<BaseEvent> afterFree = battle.Skip(2).TakeWhile(e => !(e is BattleDiceResultEvent)).ToList();
+			Assert.All(afterFree, e => Assert.IsType<BattleHitEvent>(e));
+			Assert.Equal(Math.Min(2, free.diceResults.Count(d => d.diceSide == Defines.DiceSide.Hit)), afterFree.Count);
+			Assert.Equal(Defines.Side.American, ((BattleDiceResultEvent)battle[2 + afterFree.Count]).sourceSide);
+		}
+		// PM07, seed 46: Patriot Militia attack Boston with 10 militia; their Flee results are ignored.
+		using (GameRun run = ShortGame(46))
+		{
+			run.Run("click Providence", "click Providence", "EndPhaseButton Click", "PM06(Clone) OnClick", "Tick(Clone) OnTickClick",
+				"PM08(Clone) OnClick", "Tick(Clone) OnTickClick",
+				"click Worcester", "set CreateArmyFactionPanel(Clone)/Slider 4", "CreateButton Click", "click Boston",
+				"click Providence", "set CreateArmyFactionPanel(Clone)/Slider 4", "CreateButton Click", "click Boston",
+				"click Portsmouth", "set CreateArmyFactionPanel(Clone)/Slider 2", "CreateButton Click", "click Boston",
+				"EndPhaseButton Click", "PM07(Clone) OnClick", "Tick(Clone) OnTickClick", "BattleSelectorIcon(Clone) OnClick");
+			FightBattle(run);
+			int flees = Events<BattleDiceResultEvent>().Where(r => r.sourceSide == Defines.Side.American)
+				.Sum(r => r.diceResults.Count(d => d.diceSide == Defines.DiceSide.Flee));
+			Assert.True(flees > 0);
+			Assert.Equal(flees, Events<BattleIgnoredFleeEvent>().Count);
+			Assert.DoesNotContain(Events<BattleFleeEvent>(), f => f.unitType == Defines.UnitType.PatriotMilitia);
+			Assert.Equal(0, Game.gc.fled.GetUnitTypeCount(Defines.UnitType.PatriotMilitia));
+		}
+		// CA08, seed 27: Continental Army attack 2 Loyalist Militia in Camden; a fleeing loyalist turns patriot.
+		using (GameRun run = ShortGame(27))
+		{
+			run.Run("click Philadelphia", "click Philadelphia", "click Philadelphia", "EndPhaseButton Click", "CA03(Clone) OnClick", "Tick(Clone) OnTickClick",
+				"click Charleston", "set CreateArmyFactionPanel(Clone)/Slider#2 2", "CreateButton Click", "click Camden",
+				"EndPhaseButton Click", "CA08(Clone) OnClick", "Tick(Clone) OnTickClick", "BattleSelectorIcon(Clone) OnClick");
+			FightBattle(run);
+			int flees = Events<BattleDiceResultEvent>().Where(r => r.sourceSide == Defines.Side.British)
+				.Sum(r => r.diceResults.Count(d => d.unitType == Defines.UnitType.LoyalistMilitia && d.diceSide == Defines.DiceSide.Flee));
+			Assert.True(flees > 0);
+			Assert.Equal(flees, Events<BattleFleeingUnitReplacedEvent>().Count(e => e.targetUnitType == Defines.UnitType.PatriotMilitia));
+			Assert.DoesNotContain(Events<BattleFleeEvent>(), f => f.unitType == Defines.UnitType.LoyalistMilitia);
+			Assert.Equal(0, Game.gc.fled.GetUnitTypeCount(Defines.UnitType.LoyalistMilitia));
+		}
+	}
+
+	[Fact]
+	public void AWinnerMayFollowUpIntoANeighbourAfterPursuit()
+	{
+		// Seed 19: Loyalist Militia move 3 militia and a regular from NewYork into NewHaven and play LM08.
+		using (GameRun run = ShortGame(19))
+		{
+			run.Run("click Savannah", "click Savannah", "EndPhaseButton Click", "LM03(Clone) OnClick", "Tick(Clone) OnTickClick",
+				"click NewYork", "set CreateArmyFactionPanel(Clone)/Slider 3", "set CreateArmyFactionPanel(Clone)/Slider#2 1", "CreateButton Click",
+				"click NewHaven", "EndPhaseButton Click", "LM08(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.Contains("NameText: \"Allow Move After Battle\"", run.Show("StatusEffectPanel"));
+			run.Run("BattleSelectorIcon(Clone) OnClick");
+			FightBattle(run);
+			Assert.Equal(Defines.Side.British, Events<BattleResultEvent>().Single().winningSide);
+			Assert.Contains("Optional follow up move", run.Show("GameController"));
+			Assert.Contains("CancelButtonText: \"Done\"", run.Show("CancelButton"));
+			Assert.Equal(new[] { "NewHaven" }, Highlighted());
+
+			int militia = Units("NewHaven", Defines.UnitType.LoyalistMilitia);
+			run.Run("click NewHaven", "set CreateArmyFactionPanel(Clone)/Slider " + militia, "CreateButton Click");
+			Assert.Equal(new[] { "Hartford", "NewLondon", "NewYork" }, Highlighted());
+			run.Run("click Hartford");
+			Assert.Equal(militia, Units("Hartford", Defines.UnitType.LoyalistMilitia));
+			Assert.Equal(0, Units("NewHaven", Defines.UnitType.LoyalistMilitia));
+			Assert.DoesNotContain(Defines.StatusEffect.AllowMoveAfterBattle, Game.activeStatusEffects);
+			Assert.Equal(new[] { "Hartford" }, Highlighted());
+			Assert.Contains("tooltip \"Connecticut\"", run.Show("BattleSelector"));
+		}
+	}
+
+	[Fact]
+	public void ACommandDecisionMovesAUnitOutAndSkippingDiceRollsWithoutThem()
+	{
+		using (GameRun run = BritishAttack("Providence"))
+		{
+			run.Run("BattlePanel OnRollDiceClick");
+			Assert.Contains("Patriot Militia command decision (Move up to 1 unit(s))", run.Show("GameController"));
+			Assert.True(Active("BattlePanel/CommandDecisionDoneButton"));
+			Assert.Equal(new[] { "NewLondon", "Newport", "Worcester" }, Highlighted());
+			run.Run("click Newport");
+			BattleCommandDecisionEvent decision = Events<BattleCommandDecisionEvent>().Single();
+			Assert.Equal("Newport", decision.targetMapArea.name);
+			Assert.Equal(2, Units("Newport", Defines.UnitType.PatriotMilitia));
+			Assert.Equal(Defines.Side.British, Events<BattleResultEvent>().Single().winningSide);
+			Assert.Contains("All battles resolved", run.Show("GameController"));
+			Assert.True(GameRun.Find<UnityEngine.UI.Button>("EndPhaseButton").interactable);
+		}
+		Dictionary<string, int> prefs = GameRun.TutorialsSeen();
+		prefs[Defines.Setting.SkipDiceRolling.ToString()] = 1;
+		using (GameRun run = BritishAttack("Providence", prefs))
+		{
+			FightBattle(run);
+			Assert.Empty(Phase<BattlePhase>().diceList);
+			Assert.NotEmpty(Events<BattleDiceResultEvent>());
+			Assert.Single(Events<BattleResultEvent>());
 		}
 	}
 }

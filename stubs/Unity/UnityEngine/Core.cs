@@ -187,5 +187,7 @@ namespace UnityEngine
 		public static void PressKey(KeyCode k) { keysDown.Add(k); }
 		// Clears the presses of the frame that has run.
 		public static void EndFrame() { buttonsDown.Clear(); buttonsUp.Clear(); keysDown.Clear(); }
+		// No button held and the mouse at the corner, as when the player starts (between tests).
+		internal static void Reset() { EndFrame(); buttonsHeld.Clear(); mousePosition = Vector3.zero; mouseScrollDelta = Vector2.zero; }
 	}
 }

@@ -60,7 +60,7 @@ namespace UnityEngine
 			EndOfFrame = null;
 			Changed();
 			Time.Reset();
-			Input.EndFrame();
+			Input.Reset();
 			Application.Reset();
 			SceneManagement.SceneManager.Reset();
 			frameCount = 0;
