@@ -144,6 +144,9 @@ public class HumanTurnTests
 			run.Run("Tick(Clone) OnTickClick");
 			Assert.Contains("Armies to move: 3 (1 x Land Movement)", run.Show("GameController"));
 
+			run.Run("click Boston", "CancelButton OnClick");
+			Assert.False(Active("CreateArmyPanel"));
+			Assert.Contains("Boston", Highlighted());
 			run.Run("click Boston");
 			string panel = run.Show("CreateArmyPanel");
 			Assert.Contains("MapAreaText: \"Massachusetts\"", panel);
