@@ -60,8 +60,7 @@ namespace UnityEngine
 			EndOfFrame = null;
 			Changed();
 			Time.Reset();
-			Input.EndFrame();
-			Input.mousePosition = Vector3.zero;
+			Input.Reset();
 			Application.Reset();
 			SceneManagement.SceneManager.Reset();
 			frameCount = 0;
