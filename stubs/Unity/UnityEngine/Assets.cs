@@ -93,7 +93,6 @@ namespace UnityEngine
 
 		// Registers a prefab under its Resources path; build makes it as an asset (no frames, not found by Find).
 		public static void AddPrefab(string path, Func<GameObject> build) { prefabs[path] = Engine.CreateAsset(build); }
-		public static bool HasPrefab(string path) { return prefabs.ContainsKey(path); }
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }

@@ -82,7 +82,6 @@ namespace UnityEngine.SceneManagement
 
 		internal static void Reset() { pendingScene = null; pendingOperation = null; activeScene = null; }
 
-		public static bool LoadPendingNow() { if (pendingScene == null) return false; LoadPending(); return true; }
 		public static bool IsLoading { get { return pendingScene != null; } }
 
 		static void LoadPending()
