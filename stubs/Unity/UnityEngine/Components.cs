@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's scene components: Camera, Renderer, colliders, Rigidbody and Physics (no
-// simulation: a Rigidbody sleeps at once and a ray hits the nearest active collider), Animator, AudioSource,
-// Light and ParticleSystem. They hold what they are given.
+// simulation: a Rigidbody sleeps at once, clear of the other bodies, and a ray hits the nearest active
+// collider), Animator, AudioSource, Light and ParticleSystem. They hold what they are given.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,13 +81,51 @@ namespace UnityEngine
 		public Vector3 velocity, angularVelocity;
 		public bool isKinematic, useGravity = true;
 		public float mass = 1f;
-		public void AddForce(Vector3 force) { }
-		public void AddForce(Vector3 force, ForceMode mode) { }
-		public void AddTorque(Vector3 torque) { }
-		public void AddTorque(Vector3 torque, ForceMode mode) { }
+		public void AddForce(Vector3 force) { Wake(); }
+		public void AddForce(Vector3 force, ForceMode mode) { Wake(); }
+		public void AddTorque(Vector3 torque) { Wake(); }
+		public void AddTorque(Vector3 torque, ForceMode mode) { Wake(); }
 		public bool IsSleeping() { return true; }
 		public void Sleep() { }
-		public void WakeUp() { }
+		public void WakeUp() { Wake(); }
+
+		// Bodies pushed since the last physics step. The step lets each come to rest clear of the other bodies, as
+		// Unity's collisions keep bodies from resting inside one another.
+		internal static readonly List<Rigidbody> woken = new List<Rigidbody>();
+		void Wake() { if (!woken.Contains(this)) woken.Add(this); }
+
+		// The radius of a sphere around the body that holds its colliders.
+		float Radius()
+		{
+			float r = 0f;
+			foreach (Collider c in gameObject.GetComponentsInChildren<Collider>())
+				r = Math.Max(r, Vector3.Distance(c.transform.position, transform.position) + Vector3.Scale(c.size, c.transform.lossyScale).magnitude * 0.5f);
+			return r;
+		}
+
+		internal static void Settle()
+		{
+			if (woken.Count == 0) return;
+			Rigidbody[] bodies = Object.FindObjectsOfType<Rigidbody>();
+			foreach (Rigidbody body in woken)
+			{
+				if (body.destroyed || !body.gameObject.activeInHierarchy) continue;
+				for (int pass = 0, moved = 1; pass < 10 && moved > 0; pass++)
+				{
+					moved = 0;
+					foreach (Rigidbody other in bodies)
+					{
+						if (other == body) continue;
+						float apart = body.Radius() + other.Radius();
+						Vector3 d = body.transform.position - other.transform.position;
+						if (d.magnitude >= apart) continue;
+						body.transform.position = other.transform.position + (d.magnitude > 0f ? d.normalized : Vector3.right) * apart;
+						moved++;
+					}
+				}
+			}
+			woken.Clear();
+		}
 	}
 
 	public struct LayerMask

@@ -57,6 +57,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in AllSceneObjects().ToList()) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
 			roots.Clear(); coroutines.Clear(); invokes.Clear(); tickers.Clear(); endlessTickers.Clear(); awoken.Clear(); started.Clear(); toDestroy.Clear();
+			Rigidbody.woken.Clear();
 			EndOfFrame = null;
 			Changed();
 			Time.Reset();
@@ -170,8 +171,8 @@ namespace UnityEngine
 			foreach (Transform c in go.transform.children) SetAsset(c.gameObject, asset);
 		}
 
-		// One frame: time moves on, then Start, Update, coroutines, Invoke, tickers, LateUpdate, the destroys, and a
-		// scene load (as in Unity, a scene loads after the frame's destroys).
+		// One frame: time moves on, then Start, the physics step, Update, coroutines, Invoke, tickers, LateUpdate, the
+		// destroys, and a scene load (as in Unity, a scene loads after the frame's destroys).
 		public static void RunFrame()
 		{
 			frameCount++;
@@ -179,6 +180,7 @@ namespace UnityEngine
 			ActiveBehaviours();
 			foreach (Behaviour b in pendingStart.ToList())
 				if (!b.destroyed && b.isActiveAndEnabled && started.Add(b)) { pendingStart.Remove(b); Call(b, "Start"); }
+			Rigidbody.Settle();
 			if (Time.timeScale > 0f) Run("FixedUpdate");
 			Run("Update");
 			foreach (Coroutine c in coroutines.ToList()) c.Step();

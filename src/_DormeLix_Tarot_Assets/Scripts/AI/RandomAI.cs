@@ -90,13 +90,13 @@ public class RandomAI : BaseAI
 
             player.cardsInHand.Remove(selectedCard);
 
-            Object.Destroy(cardObj);
-
             CardController cardController = cardObj.GetComponent<CardController>();
 
             cardController.card = selectedCard;
 
-            phase.UseCard(cardController);
+            yield return phase.StartCoroutine(phase.UseCard(cardController));
+
+            Object.Destroy(cardObj);
 
             phase.movementCardPicked = true;
             phase.UpdatePhase();
@@ -154,8 +154,6 @@ public class RandomAI : BaseAI
             phase.MoveCurrentArmyToMapArea(targetMapArea);
 
             yield return new WaitForSeconds(aiDelay);
-
-            phase.UpdatePhase();
         }
     }
 
@@ -200,38 +198,38 @@ public class RandomAI : BaseAI
                 {
                     if (phase.selectedMapArea.GetUnitTypeCount(Defines.UnitType.BritishRegulars, Defines.Side.British) > 0)
                     {
-                        phase.AssignHitToUnit(Defines.Side.British, Defines.UnitType.BritishRegulars);
+                        yield return phase.StartCoroutine(phase.AssignHitToUnit(Defines.Side.British, Defines.UnitType.BritishRegulars));
                     }
                     else if (phase.selectedMapArea.GetUnitTypeCount(Defines.UnitType.Hessians, Defines.Side.British) > 0)
                     {
-                        phase.AssignHitToUnit(Defines.Side.British, Defines.UnitType.Hessians);
+                        yield return phase.StartCoroutine(phase.AssignHitToUnit(Defines.Side.British, Defines.UnitType.Hessians));
                     }
                     else if (phase.selectedMapArea.GetUnitTypeCount(Defines.UnitType.LoyalistMilitia, Defines.Side.British) > 0)
                     {
-                        phase.AssignHitToUnit(Defines.Side.British, Defines.UnitType.LoyalistMilitia);
+                        yield return phase.StartCoroutine(phase.AssignHitToUnit(Defines.Side.British, Defines.UnitType.LoyalistMilitia));
                     }
                     else if (phase.selectedMapArea.GetUnitTypeCount(Defines.UnitType.NativeAmericans, Defines.Side.British) > 0)
                     {
-                        phase.AssignHitToUnit(Defines.Side.British, Defines.UnitType.NativeAmericans);
+                        yield return phase.StartCoroutine(phase.AssignHitToUnit(Defines.Side.British, Defines.UnitType.NativeAmericans));
                     }
                 }
                 else
                 {
                     if (phase.selectedMapArea.GetUnitTypeCount(Defines.UnitType.ContinentalArmy, Defines.Side.American) > 0)
                     {
-                        phase.AssignHitToUnit(Defines.Side.American, Defines.UnitType.ContinentalArmy);
+                        yield return phase.StartCoroutine(phase.AssignHitToUnit(Defines.Side.American, Defines.UnitType.ContinentalArmy));
                     }
                     else if (phase.selectedMapArea.GetUnitTypeCount(Defines.UnitType.French, Defines.Side.American) > 0)
                     {
-                        phase.AssignHitToUnit(Defines.Side.American, Defines.UnitType.French);
+                        yield return phase.StartCoroutine(phase.AssignHitToUnit(Defines.Side.American, Defines.UnitType.French));
                     }
                     else if (phase.selectedMapArea.GetUnitTypeCount(Defines.UnitType.PatriotMilitia, Defines.Side.American) > 0)
                     {
-                        phase.AssignHitToUnit(Defines.Side.American, Defines.UnitType.PatriotMilitia);
+                        yield return phase.StartCoroutine(phase.AssignHitToUnit(Defines.Side.American, Defines.UnitType.PatriotMilitia));
                     }
                     else if (phase.selectedMapArea.GetUnitTypeCount(Defines.UnitType.NativeAmericans, Defines.Side.American) > 0)
                     {
-                        phase.AssignHitToUnit(Defines.Side.American, Defines.UnitType.NativeAmericans);
+                        yield return phase.StartCoroutine(phase.AssignHitToUnit(Defines.Side.American, Defines.UnitType.NativeAmericans));
                     }
                 }
             }
@@ -248,11 +246,12 @@ public class RandomAI : BaseAI
 
                 yield return new WaitForSeconds(aiDelay);
 
-                phase.MoveCurrentUnitWithCommandDecision(commandDecisionTargetMapArea);
+                yield return phase.StartCoroutine(phase.MoveCurrentUnitWithCommandDecision(commandDecisionTargetMapArea));
 
                 yield return new WaitForSeconds(aiDelay);
 
                 commandDecisionTargetMapArea.SetHighlighted(false, gc.mapColorClear);
+                yield break;
             }
             else
             {

@@ -324,6 +324,10 @@ public class FullAI : BaseAI
                     {
                         MapUnit mapUnit = mapArea.mapUnits[k];
 
+                        if (mapUnit.side != player.side) {
+                            continue;
+                        }
+
                         if (colonyUnits.ContainsKey(mapUnit.type)) {
                             colonyUnits[mapUnit.type] += mapUnit.count;
                         } else {
@@ -386,6 +390,9 @@ public class FullAI : BaseAI
                     for (int k = 0; k < mapArea.mapUnits.Count; k++)
                     {
                         MapUnit mapUnit = mapArea.mapUnits[k];
+                        if (mapUnit.side != player.side) {
+                            continue;
+                        }
                         if (!targetUnitMap.ContainsKey(mapUnit.type)) {
                             // Unit does not want to be here, all of it is excess
                             if (!excessUnits.ContainsKey(mapUnit.type)) {
@@ -777,7 +784,7 @@ public class FullAI : BaseAI
                                 if (p.battleMapAreaList.Count >= 2) {
                                     for (int j = 0; j < p.battleMapAreaList.Count; j++) {
                                         if (p.battleMapAreaList[j].GetUnitTypeCount(Defines.UnitType.LoyalistMilitia) > 0) {
-                                            yield return p.StartCoroutine(ShowAndUseCard(p, eventCard, true));
+                                            yield return p.StartCoroutine(ShowAndUseCard(p, eventCard, false));
                                             break;
                                         }
                                     }
@@ -794,13 +801,13 @@ public class FullAI : BaseAI
                                         totalPatriots += p.battleMapAreaList[j].GetUnitTypeCount(Defines.UnitType.PatriotMilitia);
                                     }
                                     if (totalPatriots >= 5) {
-                                        yield return p.StartCoroutine(ShowAndUseCard(p, eventCard, true));
+                                        yield return p.StartCoroutine(ShowAndUseCard(p, eventCard, false));
                                         break;
                                     }
                                 }
                             } else if (eventCard.statusEffect == Defines.StatusEffect.AllowMoveAfterBattle) {
                                 if (p.battleMapAreaList.Count >= 1) {
-                                    yield return p.StartCoroutine(ShowAndUseCard(p, eventCard, true));
+                                    yield return p.StartCoroutine(ShowAndUseCard(p, eventCard, false));
                                     break;
                                 }
 							}
