@@ -140,7 +140,7 @@ namespace HexWar.Host
 			saveGame.GetComponent<Visible>().SetVisible(false);
 			gc.saveGameController = saveGame;
 			gc.saveGameButton.onClick.AddListener(() => saveGame.Show(false));
-			saveGame.saveSlots = Enumerable.Range(0, 4).Select(i => SaveSlot("SaveSlot" + i, saveGame, i)).ToArray();
+			saveGame.saveSlots = Enumerable.Range(0, 4).Select(i => SaveSlot("SaveSlot" + i, saveGame.gameObject, () => saveGame.Save(i))).ToArray();
 			saveGame.saveConfirmController = Panel("SaveConfirmPanel", canvasObject, true).AddComponent<SaveConfirmController>();
 			saveGame.saveConfirmController.GetComponent<Visible>().SetVisible(false);
 			saveGame.saveConfirmController.saveGameController = saveGame;
@@ -179,20 +179,6 @@ namespace HexWar.Host
 			GameObject panel = Obj(name, parent, visible);
 			if (visible) panel.AddComponent<Visible>();
 			return panel;
-		}
-
-		// A save slot: its button saves into the slot; "Save" holds the time, scenario name and round, "NoSave" the empty slot
-		static GameObject SaveSlot(string name, SaveGameController saveGame, int index)
-		{
-			Button button = Add<Button>(name, saveGame.gameObject);
-			button.onClick.AddListener(() => saveGame.Save(index));
-			GameObject slot = button.gameObject;
-			GameObject save = Obj("Save", slot);
-			Label("Time", save);
-			Label("ScenarioName", save);
-			Label("Round", save);
-			Label("NoSave", slot, "No Save");
-			return slot;
 		}
 
 		static Vector3 Vector(string text)

@@ -2,6 +2,7 @@
 // multiplayer, loading), the game manual's web view, NewGameParams and the music player. Panels are shown and
 // hidden through Visible; the ones that start hidden are set so as Visible.SetVisible(false) leaves them.
 using System;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -66,9 +67,7 @@ namespace HexWar.Host
 			SaveGameController saveGame = loadGamePanel.AddComponent<SaveGameController>();
 			saveGame.newGameParams = newGameParams;
 			saveGame.loadingPanel = loading;
-			saveGame.saveSlots = new GameObject[SaveSlots];
-			for (int i = 0; i < SaveSlots; i++)
-				saveGame.saveSlots[i] = SaveSlot("SaveSlot" + i, loadGamePanel, saveGame, i);
+			saveGame.saveSlots = Enumerable.Range(0, SaveSlots).Select(i => SceneKit.SaveSlot("SaveSlot" + i, loadGamePanel, () => saveGame.Load(i))).ToArray();
 			GameObject saveIncompatiblePanel = SceneKit.Obj("SaveIncompatiblePanel", loadGamePanel, false);
 			SceneKit.Label("Info", saveIncompatiblePanel, "Save incompatible");
 			SceneKit.Add<Button>("OkButton", saveIncompatiblePanel).onClick.AddListener(() => saveIncompatiblePanel.SetActive(false));
@@ -162,19 +161,6 @@ namespace HexWar.Host
 			s.onValueChanged.AddListener(changed);
 			s.onValueChanged.AddListener(valueText.gameObject.AddComponent<UpdateText>().SetText);
 			return s;
-		}
-
-		// A save slot: its button loads the slot; "Save" holds the time, scenario name and round, "NoSave" the empty slot
-		static GameObject SaveSlot(string name, GameObject parent, SaveGameController saveGame, int slot)
-		{
-			GameObject go = SceneKit.Obj(name, parent);
-			go.AddComponent<Button>().onClick.AddListener(() => saveGame.Load(slot));
-			GameObject save = SceneKit.Obj("Save", go, false);
-			SceneKit.Label("Time", save);
-			SceneKit.Label("ScenarioName", save);
-			SceneKit.Label("Round", save);
-			SceneKit.Label("NoSave", go, "No Save");
-			return go;
 		}
 
 		// A row of the multiplayer game lists (an asset that the list panels instantiate)

@@ -46,6 +46,19 @@ namespace HexWar.Host
 			return s;
 		}
 
+		// A save slot: its button saves or loads; "Save" holds the time, scenario name and round, "NoSave" the empty slot.
+		public static GameObject SaveSlot(string name, GameObject parent, Action click)
+		{
+			Button button = Add<Button>(name, parent);
+			button.onClick.AddListener(click);
+			GameObject save = Obj("Save", button.gameObject, false);
+			Label("Time", save);
+			Label("ScenarioName", save);
+			Label("Round", save);
+			Label("NoSave", button.gameObject, "No Save");
+			return button.gameObject;
+		}
+
 		// Fills the null public fields of every game component under root (and of those it creates) with plain
 		// objects named after the fields: game components already in the scene are found, others are made.
 		public static void FillFields(GameObject root, bool searchScene = true)

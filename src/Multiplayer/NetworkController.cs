@@ -38,14 +38,7 @@ public class NetworkController
         }
         else
         {
-            try
-            {
-                jsonResult = JsonMapper.ToObject(request.Result);
-            }
-            catch (Exception)
-            {
-                jsonResult = Error("The server sent an unreadable reply.");
-            }
+            jsonResult = JsonMapper.ToObject(request.Result);
         }
 
         callback(jsonResult);

@@ -19,7 +19,7 @@ public static class ObjectCopier
 		}
 
 		Type type = source.GetType();
-		if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal))
+		if (type.IsPrimitive || type.IsEnum || type == typeof(string))
 		{
 			return source;
 		}
@@ -35,10 +35,9 @@ public static class ObjectCopier
 			Array sourceArray = (Array)source;
 			Array copyArray = (Array)sourceArray.Clone();
 			copies[source] = copyArray;
-			if (!type.GetElementType().IsPrimitive)
+			for (int i = 0; i < sourceArray.Length; i++)
 			{
-				int[] index = new int[sourceArray.Rank];
-				CopyArray(sourceArray, copyArray, 0, index, copies);
+				copyArray.SetValue(Copy(sourceArray.GetValue(i), copies), i);
 			}
 			return copyArray;
 		}
@@ -57,21 +56,5 @@ public static class ObjectCopier
 			}
 		}
 		return copy;
-	}
-
-	private static void CopyArray(Array source, Array copy, int dimension, int[] index, Dictionary<object, object> copies)
-	{
-		for (int i = source.GetLowerBound(dimension); i <= source.GetUpperBound(dimension); i++)
-		{
-			index[dimension] = i;
-			if (dimension < source.Rank - 1)
-			{
-				CopyArray(source, copy, dimension + 1, index, copies);
-			}
-			else
-			{
-				copy.SetValue(Copy(source.GetValue(index), copies), index);
-			}
-		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for DOTween (DG.Tweening): nothing moves in between; a tween lands on its end value when its
-// duration has passed in simulated time, then calls OnComplete; WaitForCompletion waits for it.
+// duration has passed in simulated time; WaitForCompletion waits for it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -11,8 +11,6 @@ namespace DG.Tweening
 	public enum PathType { Linear, CatmullRom }
 	public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
 	public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
-	public enum LoopType { Restart, Yoyo, Incremental }
-	public delegate void TweenCallback();
 	public delegate T DOGetter<T>();
 	public delegate void DOSetter<T>(T value);
 
@@ -23,7 +21,6 @@ namespace DG.Tweening
 		internal int loops = 1;
 		internal bool started, completed, killed;
 		internal Action land = delegate { };
-		internal TweenCallback onComplete;
 
 		internal Tween() { }
 		internal Tween(float duration, Action land)
@@ -51,15 +48,9 @@ namespace DG.Tweening
 			return false;
 		}
 
-		internal void Complete()
-		{
-			completed = true;
-			if (onComplete != null) onComplete();
-		}
+		internal void Complete() { completed = true; }
 
-		public bool IsActive() { return started && !completed && !killed; }
-		public bool IsPlaying() { return IsActive(); }
-		public void Kill(bool complete = false) { if (complete && !completed && !killed) { land(); Complete(); } killed = true; }
+		public void Kill(bool complete) { killed = true; }
 		public YieldInstruction WaitForCompletion() { return new WaitUntil(() => completed || killed); }
 	}
 
@@ -108,30 +99,19 @@ namespace DG.Tweening
 		{
 			return new Tweener(duration, () => setter(endValue));
 		}
-		public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
-		{
-			return new Tweener(duration, () => setter(endValue));
-		}
-		public static void KillAll() { }
 	}
 
 	public static class TweenSettingsExtensions
 	{
 		public static T SetEase<T>(this T t, Ease ease) where T : Tween { return t; }
 		public static T SetLoops<T>(this T t, int loops) where T : Tween { t.loops = loops; return t; }
-		public static T SetLoops<T>(this T t, int loops, LoopType type) where T : Tween { t.loops = loops; return t; }
-		public static T SetDelay<T>(this T t, float delay) where T : Tween { t.duration += delay; return t; }
 		public static T SetLookAt<T>(this T t, float lookAhead) where T : Tween { return t; }
-		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
 	}
 
 	public static class ShortcutExtensions
 	{
-		public static Tweener DOMove(this Transform t, Vector3 end, float duration) { return new Tweener(duration, () => t.position = end); }
-		public static Tweener DOLocalMove(this Transform t, Vector3 end, float duration) { return new Tweener(duration, () => t.localPosition = end); }
 		public static Tweener DORotate(this Transform t, Vector3 end, float duration, RotateMode mode = RotateMode.Fast) { return new Tweener(duration, () => t.eulerAngles = end); }
 		public static Tweener DOScale(this Transform t, float end, float duration) { return new Tweener(duration, () => t.localScale = new Vector3(end, end, end)); }
-		public static Tweener DOScale(this Transform t, Vector3 end, float duration) { return new Tweener(duration, () => t.localScale = end); }
 		public static Tweener DOAnchorPosY(this RectTransform t, float end, float duration, bool snapping = false) { return new Tweener(duration, () => t.anchoredPosition = new Vector2(t.anchoredPosition.x, end)); }
 		public static Tweener DOPivotY(this RectTransform t, float end, float duration) { return new Tweener(duration, () => t.pivot = new Vector2(t.pivot.x, end)); }
 		public static Tweener DOFade(this Graphic g, float end, float duration) { return new Tweener(duration, () => g.color = new Color(g.color.r, g.color.g, g.color.b, end)); }

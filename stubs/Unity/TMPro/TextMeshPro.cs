@@ -7,10 +7,7 @@ namespace TMPro
 	public class TMP_Text : Graphic
 	{
 		public string text = "";
-		public float fontSize = 14f;
-		public void SetText(string value) { text = value; }
 	}
 
 	public class TextMeshProUGUI : TMP_Text { }
-	public class TextMeshPro : TMP_Text { }
 }

@@ -22,50 +22,27 @@ namespace UnityEngine
 		public int width = 1, height = 1;
 	}
 
-	public enum TextureFormat { RGBA32, ARGB32, RGB24 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-
 	public class Texture2D : Texture
 	{
-		Color fill = Color.white;
-		public FilterMode filterMode;
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
-		public Color GetPixel(int x, int y) { return fill; }
-		public Color GetPixelBilinear(float u, float v) { return fill; }
-		public void SetPixel(int x, int y, Color c) { fill = c; }
-		public void Apply() { }
-		public bool LoadImage(byte[] data) { return true; }
+		public Color GetPixelBilinear(float u, float v) { return Color.white; }
 	}
 
 	public class Sprite : Object
 	{
 		public Texture2D texture;
-		public Rect rect;
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect }; }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot); }
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture }; }
 	}
 
-	public class Shader : Object
-	{
-		public static Shader Find(string name) { return new Shader { name = name }; }
-	}
+	public class Shader : Object { }
 
 	public class Material : Object
 	{
 		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 		public Shader shader;
 		public Texture mainTexture = new Texture2D(1, 1);
-		public Material() { }
-		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source) { shader = source.shader; mainTexture = source.mainTexture; color = source.color; }
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public void SetColor(string n, Color c) { colors[n] = c; }
 		public Color GetColor(string n) { Color c; return colors.TryGetValue(n, out c) ? c : Color.white; }
-		public void SetFloat(string n, float f) { floats[n] = f; }
-		public float GetFloat(string n) { float f; return floats.TryGetValue(n, out f) ? f : 0f; }
-		public void SetTexture(string n, Texture t) { mainTexture = t; }
 	}
 
 	public class AudioClip : Object
@@ -89,7 +66,7 @@ namespace UnityEngine
 		static readonly string[] textExtensions = { ".xml", ".txt", ".json", ".bytes", ".csv" };
 
 		// The game data folder: Resources beside the build.
-		public static string dataFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+		static readonly string dataFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		// Registers a prefab under its Resources path; build makes it as an asset (no frames, not found by Find).
 		public static void AddPrefab(string path, Func<GameObject> build) { prefabs[path] = Engine.CreateAsset(build); }

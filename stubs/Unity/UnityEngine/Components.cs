@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's scene components: Camera, Renderer, colliders, Rigidbody and Physics (no
 // simulation: a Rigidbody sleeps at once, clear of the other bodies, and a ray hits the nearest active
-// collider), Animator, AudioSource, Light and ParticleSystem. They hold what they are given.
+// collider) and Animator. They hold what they are given.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,37 +9,17 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public static Camera main { get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.tag == "MainCamera") ?? Object.FindObjectOfType<Camera>(); } }
-		public float fieldOfView = 60f;
-		public float orthographicSize = 5f;
-		public bool orthographic;
-		public float nearClipPlane = 0.3f, farClipPlane = 1000f;
-		public Color backgroundColor;
 
 		// Screen point (x, y) looks straight down at the map point (x, z) = (x, y).
 		public Ray ScreenPointToRay(Vector3 p) { return new Ray(new Vector3(p.x, 50f, p.y), Vector3.down); }
-		public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3(p.x, p.z, 0f); }
-		public Vector3 ScreenToWorldPoint(Vector3 p) { return new Vector3(p.x, 0f, p.y); }
 	}
 
 	public class Renderer : Component
 	{
-		Material materialField;
 		public bool enabled = true;
-		public Material sharedMaterial;
-		public Material material
-		{
-			get { if (materialField == null) materialField = sharedMaterial != null ? new Material(sharedMaterial) : new Material(); return materialField; }
-			set { materialField = value; }
-		}
-		public Material[] materials { get { return new[] { material }; } set { if (value.Length > 0) material = value[0]; } }
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+		public Material material = new Material();
 	}
 	public class MeshRenderer : Renderer { }
-	public class SkinnedMeshRenderer : Renderer { }
-	public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
-	public class LineRenderer : Renderer { }
-	public class MeshFilter : Component { }
 
 	public class Collider : Component
 	{
@@ -70,24 +50,18 @@ namespace UnityEngine
 			return true;
 		}
 	}
-	public class BoxCollider : Collider { public Vector3 center; }
+	public class BoxCollider : Collider { }
 	public class MeshCollider : Collider { }
-	public class SphereCollider : Collider { public float radius = 0.5f; }
 
 	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
 	public class Rigidbody : Component
 	{
-		public Vector3 velocity, angularVelocity;
-		public bool isKinematic, useGravity = true;
-		public float mass = 1f;
 		public void AddForce(Vector3 force) { Wake(); }
 		public void AddForce(Vector3 force, ForceMode mode) { Wake(); }
 		public void AddTorque(Vector3 torque) { Wake(); }
 		public void AddTorque(Vector3 torque, ForceMode mode) { Wake(); }
 		public bool IsSleeping() { return true; }
-		public void Sleep() { }
-		public void WakeUp() { Wake(); }
 
 		// Bodies pushed since the last physics step. The step lets each come to rest clear of the other bodies, as
 		// Unity's collisions keep bodies from resting inside one another.
@@ -133,8 +107,6 @@ namespace UnityEngine
 		public int value;
 		public static implicit operator int(LayerMask m) { return m.value; }
 		public static implicit operator LayerMask(int i) { return new LayerMask { value = i }; }
-		public static int GetMask(params string[] names) { return -1; }
-		public static int NameToLayer(string name) { return 0; }
 	}
 
 	public static class Physics
@@ -164,20 +136,9 @@ namespace UnityEngine
 		public float speed = 1f;
 		public void SetFloat(string n, float v) { parameters[n] = v; }
 		public void SetBool(string n, bool v) { parameters[n] = v; }
-		public void SetInteger(string n, int v) { parameters[n] = v; }
 		public void SetTrigger(string n) { parameters[n] = true; }
-		public void ResetTrigger(string n) { parameters.Remove(n); }
 		public void Play(string state) { parameters["state"] = state; }
-		public bool GetBool(string n) { object v; return parameters.TryGetValue(n, out v) && v is bool && (bool)v; }
 		public float GetFloat(string n) { object v; return parameters.TryGetValue(n, out v) && v is float ? (float)v : 0f; }
 	}
 
-	public class Light : Behaviour { public float intensity = 1f; public Color color = Color.white; }
-
-	public class ParticleSystem : Component
-	{
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
-	}
 }

@@ -13,21 +13,17 @@ namespace UnityEngine
 	{
 		static float scale = 1f;
 		public static float time { get; private set; }
-		public static float unscaledTime { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
-		public static float fixedDeltaTime = 0.02f;
 		public static float timeScale { get { return scale; } set { scale = value; } }
-		public static int frameCount { get { return Engine.frameCount; } }
 
 		internal static void Advance(float dt)
 		{
 			unscaledDeltaTime = dt;
-			unscaledTime += dt;
 			deltaTime = dt * scale;
 			time += deltaTime;
 		}
-		internal static void Reset() { time = 0; unscaledTime = 0; deltaTime = 0; unscaledDeltaTime = 0; scale = 1f; }
+		internal static void Reset() { time = 0; deltaTime = 0; unscaledDeltaTime = 0; scale = 1f; }
 	}
 
 	public static class Debug
@@ -35,31 +31,21 @@ namespace UnityEngine
 		public static Action<string> output = Console.WriteLine;
 		public static void Log(object message) { output(message == null ? "Null" : message.ToString()); }
 		public static void Log(object message, Object context) { Log(message); }
-		public static void LogWarning(object message) { Log(message); }
 		public static void LogError(object message) { Log("Error: " + message); }
 		public static void LogException(Exception e) { Log("Exception: " + e); }
-		public static void Assert(bool condition) { if (!condition) Log("Assertion failed"); }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
 	}
 
-	public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, OSXPlayer, Android, IPhonePlayer, WebGLPlayer }
 
 	public static class Application
 	{
 		static string dataPath = Path.Combine(Path.GetTempPath(), "HexWar");
 		public static string persistentDataPath { get { Directory.CreateDirectory(dataPath); return dataPath; } set { dataPath = value; PlayerPrefs.Reload(); } }
-		public static string version = "1.7.1";
 		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-		public static bool isMobilePlatform { get { return false; } }
 		public static int targetFrameRate = -1;
-		public static bool runInBackground;
 		public static bool isQuitting { get; private set; }
-		public static event Action quitting;
 		// As Unity does on quitting, the settings are written.
-		public static void Quit() { isQuitting = true; PlayerPrefs.Save(); if (quitting != null) quitting(); }
-		internal static void Reset() { isQuitting = false; quitting = null; }
-		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
+		public static void Quit() { isQuitting = true; PlayerPrefs.Save(); }
+		internal static void Reset() { isQuitting = false; }
 	}
 
 	public static class PlayerPrefs
@@ -88,16 +74,11 @@ namespace UnityEngine
 		internal static void Reload() { values = null; }
 
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { string v; int i; return Values.TryGetValue(key, out v) && int.TryParse(v, out i) ? i : defaultValue; }
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
-		public static float GetFloat(string key, float defaultValue) { string v; float f; return Values.TryGetValue(key, out v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : defaultValue; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { string v; return Values.TryGetValue(key, out v) ? v : defaultValue; }
 		public static void SetInt(string key, int value) { Values[key] = value.ToString(CultureInfo.InvariantCulture); }
-		public static void SetFloat(string key, float value) { Values[key] = value.ToString(CultureInfo.InvariantCulture); }
 		public static void SetString(string key, string value) { Values[key] = value ?? ""; }
 		public static void Save()
 		{
@@ -123,29 +104,19 @@ namespace UnityEngine
 			}
 		}
 		public static Vector3 onUnitSphere { get { return new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)).normalized; } }
-		public static Vector3 insideUnitSphere { get { return new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)) * 0.57f; } }
 	}
 
-	public struct Resolution
-	{
-		public int width, height, refreshRate;
-		public override string ToString() { return width + " x " + height; }
-	}
+	public struct Resolution { }
 
 	public static class Screen
 	{
 		public static int width = 1920;
 		public static int height = 1080;
-		public static bool fullScreen = true;
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-		public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
-		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
 	}
 
 	public static class QualitySettings
 	{
 		public static int vSyncCount = 1;
-		public static int antiAliasing;
 	}
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -169,7 +140,6 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static Vector3 mousePosition;
-		public static Vector2 mouseScrollDelta;
 		public static int touchCount { get { return 0; } }
 		static readonly HashSet<int> buttonsDown = new HashSet<int>(), buttonsHeld = new HashSet<int>(), buttonsUp = new HashSet<int>();
 		static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
@@ -179,8 +149,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonUp(int b) { return buttonsUp.Contains(b); }
 		public static bool GetMouseButton(int b) { return buttonsHeld.Contains(b); }
 		public static bool GetKeyDown(KeyCode k) { return keysDown.Contains(k); }
-		public static bool GetKey(KeyCode k) { return keysDown.Contains(k); }
-		public static float GetAxis(string axis) { return axis == "Mouse ScrollWheel" ? mouseScrollDelta.y : 0f; }
 
 		public static void PressMouseButton(int b) { buttonsDown.Add(b); buttonsHeld.Add(b); }
 		public static void ReleaseMouseButton(int b) { buttonsHeld.Remove(b); buttonsUp.Add(b); }
@@ -188,6 +156,6 @@ namespace UnityEngine
 		// Clears the presses of the frame that has run.
 		public static void EndFrame() { buttonsDown.Clear(); buttonsUp.Clear(); keysDown.Clear(); }
 		// No button held and the mouse at the corner, as when the player starts (between tests).
-		internal static void Reset() { EndFrame(); buttonsHeld.Clear(); mousePosition = Vector3.zero; mouseScrollDelta = Vector2.zero; }
+		internal static void Reset() { EndFrame(); buttonsHeld.Clear(); mousePosition = Vector3.zero; }
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop: the scene's objects, Awake/OnEnable/Start/Update/LateUpdate, coroutines,
-// Invoke, tweens' tickers, Destroy at the end of the frame and the copying of objects by Instantiate.
+// tweens' tickers, Destroy at the end of the frame and the copying of objects by Instantiate.
 // The host drives it with Engine.RunFrame and asks Engine.Pending whether anything still waits on frames.
 using System;
 using System.Collections;
@@ -16,7 +16,6 @@ namespace UnityEngine
 
 		internal static readonly List<GameObject> roots = new List<GameObject>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-		internal static readonly List<Invocation> invokes = new List<Invocation>();
 		static readonly List<Func<bool>> tickers = new List<Func<bool>>();
 		static readonly HashSet<Func<bool>> endlessTickers = new HashSet<Func<bool>>();
 		static readonly HashSet<Component> awoken = new HashSet<Component>();
@@ -28,19 +27,11 @@ namespace UnityEngine
 		internal static bool buildingScene;
 		public static int frameCount;
 
-		internal class Invocation
-		{
-			public MonoBehaviour owner;
-			public string method;
-			public float time;
-		}
-
 		// Called after each frame's Update, for things (scene loads, input) that the host or a stand-in runs.
 		public static event Action EndOfFrame;
 
 		// Registers a function called every frame until it returns false (tweens use it).
 		// An endless one (a tween that loops for ever) does not count as pending.
-		public static void AddTicker(Func<bool> tick) { tickers.Add(tick); }
 		public static void AddTicker(Func<bool> tick, bool endless) { tickers.Add(tick); if (endless) endlessTickers.Add(tick); }
 
 		// Creates objects that are assets (prefabs): no Awake, Start or Update, not found by Find.
@@ -56,7 +47,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject go in AllSceneObjects().ToList()) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
-			roots.Clear(); coroutines.Clear(); invokes.Clear(); tickers.Clear(); endlessTickers.Clear(); awoken.Clear(); started.Clear(); toDestroy.Clear();
+			roots.Clear(); coroutines.Clear(); tickers.Clear(); endlessTickers.Clear(); awoken.Clear(); started.Clear(); toDestroy.Clear();
 			Rigidbody.woken.Clear();
 			EndOfFrame = null;
 			Changed();
@@ -133,11 +124,6 @@ namespace UnityEngine
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
 		}
 
-		internal static void Send(GameObject go, string name)
-		{
-			foreach (Component c in go.components.ToList()) Call(c, name);
-		}
-
 		internal static void Awaken(Component c)
 		{
 			if (c.destroyed || buildingScene) return;
@@ -170,7 +156,7 @@ namespace UnityEngine
 			foreach (Transform c in go.transform.children) SetAsset(c.gameObject, asset);
 		}
 
-		// One frame: time moves on, then Start, the physics step, Update, coroutines, Invoke, tickers, LateUpdate, the
+		// One frame: time moves on, then Start, the physics step, Update, coroutines, tickers, LateUpdate, the
 		// destroys, and a scene load (as in Unity, a scene loads after the frame's destroys).
 		public static void RunFrame()
 		{
@@ -184,11 +170,6 @@ namespace UnityEngine
 			Run("Update");
 			foreach (Coroutine c in coroutines.ToList()) c.Step();
 			coroutines.RemoveAll(c => c.finished);
-			foreach (Invocation i in invokes.Where(i => i.time <= Time.time).ToList())
-			{
-				invokes.Remove(i);
-				if (i.owner != null && i.owner.gameObject.activeInHierarchy) Call(i.owner, i.method);
-			}
 			foreach (Func<bool> tick in tickers.ToList())
 				if (!tick()) { tickers.Remove(tick); endlessTickers.Remove(tick); }
 			Run("LateUpdate");
@@ -220,13 +201,12 @@ namespace UnityEngine
 			}
 		}
 
-		// Whether something still waits on frames: a coroutine waiting on time, a tween, an Invoke, a Start not yet run.
+		// Whether something still waits on frames: a coroutine waiting on time, a tween, a Start not yet run.
 		public static bool Pending
 		{
 			get
 			{
 				if (tickers.Count > endlessTickers.Count && Time.timeScale > 0f) return true;
-				if (invokes.Count > 0 && Time.timeScale > 0f) return true;
 				if (toDestroy.Count > 0) return true;
 				if (coroutines.Any(c => c.IsPending())) return true;
 				ActiveBehaviours();
@@ -338,7 +318,6 @@ namespace UnityEngine
 		{
 			GameObject copy = new GameObject(name);
 			copy.tag = source.tag;
-			copy.layer = source.layer;
 			copy.activeSelfField = source.activeSelf;
 			map[source] = copy;
 			map[source.transform] = copy.transform;

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.MonoBehaviour, coroutines and their yield instructions (WaitForSeconds on scaled
-// simulated time, WaitUntil, nested IEnumerator, a started Coroutine, CustomYieldInstruction) and Invoke.
+// simulated time, WaitUntil, nested IEnumerator, a started Coroutine, CustomYieldInstruction).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,29 +15,6 @@ namespace UnityEngine
 			c.Step();
 			return c;
 		}
-		public Coroutine StartCoroutine(string methodName)
-		{
-			return StartCoroutine((IEnumerator)GetType().GetMethod(methodName, Engine.Flags).Invoke(this, null));
-		}
-		public void StopCoroutine(Coroutine c) { if (c != null) c.finished = true; }
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in Engine.coroutines)
-				if (c.owner == this && c.Runs(routine)) c.finished = true;
-		}
-		public void StopCoroutine(string methodName) { }
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine c in Engine.coroutines)
-				if (c.owner == this) c.finished = true;
-		}
-
-		public void Invoke(string methodName, float time) { Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, time = Time.time + time }); }
-		public void CancelInvoke() { Engine.invokes.RemoveAll(i => i.owner == this); }
-		public void CancelInvoke(string methodName) { Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
-		public bool IsInvoking(string methodName) { return Engine.invokes.Exists(i => i.owner == this && i.method == methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction
@@ -56,16 +33,6 @@ namespace UnityEngine
 		internal override bool Pending { get { return Time.timeScale > 0f; } }
 	}
 
-	public sealed class WaitForSecondsRealtime : YieldInstruction
-	{
-		readonly float until;
-		public WaitForSecondsRealtime(float seconds) { until = Time.unscaledTime + seconds; }
-		internal override bool KeepWaiting { get { return Time.unscaledTime < until; } }
-	}
-
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
-
 	public abstract class CustomYieldInstruction : YieldInstruction, IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -83,13 +50,6 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return !predicate(); } }
 	}
 
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return predicate(); } }
-	}
-
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour owner;
@@ -103,7 +63,6 @@ namespace UnityEngine
 			stack.Push(routine);
 		}
 
-		internal bool Runs(IEnumerator routine) { return stack.Contains(routine); }
 		internal override bool KeepWaiting { get { return !finished; } }
 		internal override bool Pending { get { return !finished && IsPending(); } }
 

@@ -16,7 +16,6 @@ namespace UnityEngine
 		readonly int instanceId = nextId++;
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
-		public int GetInstanceID() { return instanceId; }
 
 		public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
 		public static bool operator ==(Object a, Object b)
@@ -33,27 +32,15 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null, false); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Clone(original, parent, false); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Engine.Clone(original, parent, worldPositionStays); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-		{
-			T copy = (T)Engine.Clone(original, null, false);
-			Transform t = copy is GameObject ? ((GameObject)(Object)copy).transform : ((Component)(Object)copy).transform;
-			t.position = position;
-			t.rotation = rotation;
-			return copy;
-		}
-		public static Object Instantiate(Object original) { return Engine.Clone(original, null, false); }
 
 		public static void Destroy(Object obj) { Engine.Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { Engine.Destroy(obj, t); }
-		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object obj)
 		{
 			GameObject go = obj is Component ? ((Component)obj).gameObject : obj as GameObject;
 			if (go != null) go.transform.root.gameObject.dontDestroy = true;
 		}
 
-		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 		public static Object[] FindObjectsOfType(Type type)
 		{
@@ -76,7 +63,6 @@ namespace UnityEngine
 		internal bool isAsset;
 		internal bool dontDestroy;
 		public string tag = "Untagged";
-		public int layer;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] types)
@@ -111,8 +97,6 @@ namespace UnityEngine
 			bool isActive = activeInHierarchy;
 			if (wasActive != isActive) Engine.ActiveChanged(this, isActive);
 		}
-
-		public bool CompareTag(string t) { return tag == t; }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type)
@@ -153,17 +137,6 @@ namespace UnityEngine
 			foreach (Transform child in go.transform.children)
 				Collect(child.gameObject, includeInactive, list);
 		}
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = transform; t != null; t = t.parent)
-			{
-				T c = t.gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
-		}
-
-		public void SendMessage(string methodName) { Engine.Send(this, methodName); }
 
 		// Finds an active object by name, or by a path "A/B/C" from a root.
 		public static GameObject Find(string name)
@@ -188,8 +161,6 @@ namespace UnityEngine
 		{
 			return Engine.AllSceneObjects().Where(go => go.tag == tag && go.activeInHierarchy).ToArray();
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 	}
 
 	public class Component : Object
@@ -199,7 +170,6 @@ namespace UnityEngine
 		public Transform transform { get { return gameObjectField.transform; } }
 		public override string name { get { return gameObjectField.name; } set { gameObjectField.name = value; } }
 		public string tag { get { return gameObjectField.tag; } set { gameObjectField.tag = value; } }
-		public bool CompareTag(string t) { return gameObjectField.tag == t; }
 		public T GetComponent<T>() { return gameObjectField.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return gameObjectField.GetComponent(type); }
 		public T[] GetComponents<T>() { return gameObjectField.GetComponents<T>(); }
@@ -207,8 +177,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive) { return gameObjectField.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return gameObjectField.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectField.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return gameObjectField.GetComponentInParent<T>(); }
-		public void SendMessage(string methodName) { gameObjectField.SendMessage(methodName); }
 	}
 
 	public class Behaviour : Component
@@ -232,13 +200,8 @@ namespace UnityEngine
 	{
 		public Type[] types;
 		public RequireComponent(Type t) { types = new[] { t }; }
-		public RequireComponent(Type t, Type t2) { types = new[] { t, t2 }; }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int a, int b) { } }
 }

@@ -11,29 +11,20 @@ namespace UnityEngine
 	{
 		public bool isDone { get; internal set; }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation = true;
 		internal override bool KeepWaiting { get { return !isDone; } }
 	}
 
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public float volume = 1f;
-		public bool loop, playOnAwake = true, mute;
-		public Audio.AudioMixerGroup outputAudioMixerGroup;
 		float playStarted = -1f;
-		public bool isPlaying { get { return playStarted >= 0f && (loop || clip == null || Time.time - playStarted < clip.length); } }
+		public bool isPlaying { get { return playStarted >= 0f && (clip == null || Time.time - playStarted < clip.length); } }
 		public void Play() { playStarted = Time.time; }
-		public void PlayOneShot(AudioClip c) { }
-		public void Stop() { playStarted = -1f; }
-		public void Pause() { playStarted = -1f; }
 	}
 }
 
 namespace UnityEngine.Audio
 {
-	public class AudioMixerGroup : Object { }
-
 	public class AudioMixer : Object
 	{
 		readonly Dictionary<string, float> values = new Dictionary<string, float>();
@@ -45,30 +36,16 @@ namespace UnityEngine.Audio
 
 namespace UnityEngine.SceneManagement
 {
-	public struct Scene
-	{
-		public string name;
-		public bool IsValid() { return name != null; }
-	}
-
-	public enum LoadSceneMode { Single, Additive }
-
 	public static class SceneManager
 	{
 		static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-		static string activeScene;
 		static string pendingScene;
 		static AsyncOperation pendingOperation;
-
-		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
 		// The host registers each scene's content by name.
 		public static void Register(string name, Action build) { scenes[name] = build; }
 
-		public static Scene GetActiveScene() { return new Scene { name = activeScene }; }
-
 		public static void LoadScene(string name) { LoadSceneAsync(name); }
-		public static void LoadScene(int index) { throw new NotSupportedException("scenes are loaded by name"); }
 
 		public static AsyncOperation LoadSceneAsync(string name)
 		{
@@ -80,7 +57,7 @@ namespace UnityEngine.SceneManagement
 			return pendingOperation;
 		}
 
-		internal static void Reset() { pendingScene = null; pendingOperation = null; activeScene = null; }
+		internal static void Reset() { pendingScene = null; pendingOperation = null; }
 
 		public static bool IsLoading { get { return pendingScene != null; } }
 
@@ -92,10 +69,8 @@ namespace UnityEngine.SceneManagement
 			AsyncOperation op = pendingOperation;
 			pendingScene = null;
 			Engine.UnloadScene();
-			activeScene = name;
 			Engine.BuildScene(scenes[name]);
 			op.isDone = true;
-			if (sceneLoaded != null) sceneLoaded(new Scene { name = name }, LoadSceneMode.Single);
 		}
 	}
 }
@@ -108,13 +83,10 @@ namespace UnityEngine.EventSystems
 		public static EventSystem current
 		{
 			get { if (currentField == null) currentField = new GameObject("EventSystem").AddComponent<EventSystem>(); return currentField; }
-			set { currentField = value; }
 		}
-		public GameObject currentSelectedGameObject { get; private set; }
 		// The host's clicks on map areas are never over the interface.
 		public bool IsPointerOverGameObject() { return false; }
 		public bool IsPointerOverGameObject(int pointerId) { return false; }
-		public void SetSelectedGameObject(GameObject go) { currentSelectedGameObject = go; }
 	}
 
 	public class BaseEventData
@@ -126,16 +98,6 @@ namespace UnityEngine.EventSystems
 	{
 		public enum InputButton { Left, Right, Middle }
 		public InputButton button;
-		public Vector2 position;
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 	}
-
-	public interface IEventSystemHandler { }
-	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-
-	public class EventTrigger : MonoBehaviour { }
 }

@@ -16,8 +16,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<Action> listeners = new List<Action>();
 		public void AddListener(Action a) { listeners.Add(a); }
-		public void RemoveListener(Action a) { listeners.Remove(a); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke() { foreach (Action a in listeners.ToArray()) a(); }
 		object ICopiedEvent.CopyFor(Func<object, object> map)
 		{
@@ -31,8 +29,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<Action<T>> listeners = new List<Action<T>>();
 		public void AddListener(Action<T> a) { listeners.Add(a); }
-		public void RemoveListener(Action<T> a) { listeners.Remove(a); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke(T value) { foreach (Action<T> a in listeners.ToArray()) a(value); }
 		object ICopiedEvent.CopyFor(Func<object, object> map)
 		{
@@ -50,44 +46,29 @@ namespace UnityEngine.UI
 	public class Graphic : MonoBehaviour
 	{
 		public Color color = Color.white;
-		public bool raycastTarget = true;
-		public Material material;
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 		public void SetNativeSize() { }
-		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { color.a = alpha; }
 	}
-
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
 	public class Text : Graphic
 	{
 		public string text = "";
-		public int fontSize = 14;
-		public FontStyle fontStyle;
-		public TextAnchor alignment;
 	}
 
 	public class Image : Graphic
 	{
 		public Sprite sprite;
 		public Sprite overrideSprite;
-		public float fillAmount = 1f;
-		public bool preserveAspect;
 	}
 
 	public class RawImage : Graphic
 	{
 		public Texture texture;
-		public Rect uvRect;
 	}
 
 	public class Selectable : MonoBehaviour
 	{
 		public bool interactable = true;
-		public Graphic targetGraphic;
-		public bool IsInteractable() { return interactable; }
-		public void Select() { }
 	}
 
 	public class Button : Selectable
@@ -100,9 +81,7 @@ namespace UnityEngine.UI
 
 	public class ToggleGroup : MonoBehaviour
 	{
-		public bool allowSwitchOff;
 		internal readonly List<Toggle> toggles = new List<Toggle>();
-		public bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
 	}
 
 	public class Toggle : Selectable
@@ -111,7 +90,6 @@ namespace UnityEngine.UI
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		bool on;
 		ToggleGroup groupField;
-		public Graphic graphic;
 		public ToggleGroup group
 		{
 			get { return groupField; }
@@ -153,7 +131,6 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(v);
 			}
 		}
-		public float normalizedValue { get { return maxValue == minValue ? 0f : (current - minValue) / (maxValue - minValue); } }
 	}
 
 	public class Dropdown : Selectable
@@ -161,14 +138,11 @@ namespace UnityEngine.UI
 		public class OptionData
 		{
 			public string text;
-			public Sprite image;
-			public OptionData() { }
 			public OptionData(string text) { this.text = text; }
 		}
 		public class DropdownEvent : UnityEvent<int> { }
 		public DropdownEvent onValueChanged = new DropdownEvent();
 		public List<OptionData> options = new List<OptionData>();
-		public Text captionText;
 		int current;
 		public int value
 		{
@@ -183,57 +157,34 @@ namespace UnityEngine.UI
 		}
 		public void ClearOptions() { options.Clear(); current = 0; }
 		public void AddOptions(List<string> names) { foreach (string n in names) options.Add(new OptionData(n)); }
-		public void AddOptions(List<OptionData> list) { options.AddRange(list); }
-		public void RefreshShownValue() { }
 	}
 
 	public class InputField : Selectable
 	{
 		public class OnChangeEvent : UnityEvent<string> { }
-		public class SubmitEvent : UnityEvent<string> { }
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
-		public SubmitEvent onEndEdit = new SubmitEvent();
 		string current = "";
-		public int characterLimit;
-		public bool isFocused { get { return false; } }
 		public string text
 		{
 			get { return current; }
 			set
 			{
 				string v = value ?? "";
-				if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
 				if (v == current) return;
 				current = v;
 				onValueChanged.Invoke(v);
 			}
 		}
-		public void ActivateInputField() { }
 	}
 
 	public class ScrollRect : MonoBehaviour
 	{
 		public RectTransform content;
 		public Vector2 normalizedPosition;
-		public float verticalNormalizedPosition { get { return normalizedPosition.y; } set { normalizedPosition.y = value; } }
-		public float horizontalNormalizedPosition { get { return normalizedPosition.x; } set { normalizedPosition.x = value; } }
 	}
 
-	public class CanvasScaler : MonoBehaviour
-	{
-		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-		public ScaleMode uiScaleMode;
-		public Vector2 referenceResolution = new Vector2(1920, 1080);
-		public float matchWidthOrHeight;
-		public float scaleFactor = 1f;
-	}
+	public class CanvasScaler : MonoBehaviour { }
 
-	public class LayoutElement : MonoBehaviour { public float preferredWidth, preferredHeight, minWidth, minHeight; }
-	public class HorizontalLayoutGroup : MonoBehaviour { }
-	public class VerticalLayoutGroup : MonoBehaviour { }
-	public class GridLayoutGroup : MonoBehaviour { }
-	public class ContentSizeFitter : MonoBehaviour { }
-	public class Outline : MonoBehaviour { public Color effectColor; }
 }
 
 namespace UnityEngine
@@ -243,17 +194,7 @@ namespace UnityEngine
 		public float alpha = 1f;
 		public bool interactable = true;
 		public bool blocksRaycasts = true;
-		public bool ignoreParentGroups;
 	}
 
-	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
-	public class Canvas : Behaviour
-	{
-		public RenderMode renderMode;
-		public Camera worldCamera;
-		public int sortingOrder;
-		public bool overrideSorting;
-		public float scaleFactor = 1f;
-	}
+	public class Canvas : Behaviour { }
 }
