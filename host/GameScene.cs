@@ -109,8 +109,11 @@ namespace HexWar.Host
 			gc.undoButton = Add<Button>("UndoButton", canvasObject);
 			gc.undoButton.onClick.AddListener(gc.OnUndo);
 			gc.allyCardsButton = Add<Button>("AllyCardsButton", canvasObject);
+			gc.allyCardsButton.onClick.AddListener(gc.ToggleAllyCardsPanel);
 			gc.saveGameButton = Add<Button>("SaveGameButton", canvasObject);
-			gc.toggleColonyViewButtonImage = Add<Image>("Image", Add<Button>("ColonyViewButton", canvasObject).gameObject);
+			Button colonyViewButton = Add<Button>("ColonyViewButton", canvasObject);
+			colonyViewButton.onClick.AddListener(gc.ToggleColonyView);
+			gc.toggleColonyViewButtonImage = Add<Image>("Image", colonyViewButton.gameObject);
 			gc.diceContainer = Obj("DiceContainer");
 			gc.diceContainer.AddComponent<DiceContainerController>().diceHolder = Obj("DiceHolder", gc.diceContainer);
 			gc.cardHandContainer = Obj("CardHandContainer", canvasObject);
@@ -140,7 +143,7 @@ namespace HexWar.Host
 			saveGame.GetComponent<Visible>().SetVisible(false);
 			gc.saveGameController = saveGame;
 			gc.saveGameButton.onClick.AddListener(() => saveGame.Show(false));
-			saveGame.saveSlots = Enumerable.Range(0, 4).Select(i => SaveSlot("SaveSlot" + i, saveGame.gameObject, () => saveGame.Save(i))).ToArray();
+			saveGame.saveSlots = Enumerable.Range(0, MainMenuScene.SaveSlots).Select(i => SaveSlot("SaveSlot" + i, saveGame.gameObject, () => saveGame.Save(i))).ToArray();
 			saveGame.saveConfirmController = Panel("SaveConfirmPanel", canvasObject, true).AddComponent<SaveConfirmController>();
 			saveGame.saveConfirmController.GetComponent<Visible>().SetVisible(false);
 			saveGame.saveConfirmController.saveGameController = saveGame;

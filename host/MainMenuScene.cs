@@ -174,13 +174,15 @@ namespace HexWar.Host
 				row.AddComponent<HWJoinGameData>();
 				return row;
 			}
-			row.AddComponent<HWActiveGameData>();
+			HWActiveGameData data = row.AddComponent<HWActiveGameData>();
 			SceneKit.Label("Ranked", row);
 			SceneKit.Label("Round", row);
 			SceneKit.Label("Status", row);
 			GameObject buttons = SceneKit.Obj("ButtonContainer", row);
-			SceneKit.Label("PlayButton", buttons, "Play").gameObject.AddComponent<Button>();
-			SceneKit.Label("CancelButton", buttons, "Cancel").gameObject.AddComponent<Button>().gameObject.SetActive(false);
+			SceneKit.Label("PlayButton", buttons, "Play").gameObject.AddComponent<Button>().onClick.AddListener(data.PlayGame);
+			Button cancel = SceneKit.Label("CancelButton", buttons, "Cancel").gameObject.AddComponent<Button>();
+			cancel.onClick.AddListener(data.CancelGame);
+			cancel.gameObject.SetActive(false);
 			return row;
 		}
 	}

@@ -726,6 +726,7 @@ public class MovementPhase : BasePhase
 			army.targetMapArea.UpdateMapUnits();
 
 			movementArmies += 1;
+			gs.RemoveEvent(lastMoveArmyEvent);
 		} else if (undoType == MovementUndoType.CardUsed) {			
 			gs.RemoveEvents(1);
 

@@ -166,6 +166,7 @@ public class HumanTurnTests
 			Assert.Equal(5, Units("Boston", Defines.UnitType.BritishRegulars));
 			Assert.Equal(0, Moving("Providence", Defines.UnitType.BritishRegulars, Defines.Side.British));
 			Assert.Contains("Armies to move: 3", run.Show("GameController"));
+			Assert.Empty(Events<MoveArmyEvent>());
 
 			run.Run("click Boston", "set CreateArmyFactionPanel(Clone)/Slider 5", "CreateButton Click", "click Providence");
 			run.Run("click NewYork");
@@ -312,6 +313,17 @@ public class HumanTurnTests
 			Assert.Equal(5, Units("Trenton", Defines.UnitType.PatriotMilitia));
 			Assert.Equal(3, Events<UnitPlacedEvent>().Sum(e => e.count));
 		}
+		// Seed 70: Loyalist Militia hold LM12 (2 Loyalist Militia and the fled ones to the Reinforcements); undone,
+		// the fled ones go back to the fled area and the card to the hand.
+		using (GameRun run = ShortGame(70))
+		{
+			run.Run("LM12(Clone) OnClick", "Tick(Clone) OnTickClick");
+			Assert.Equal(Defines.ReinforcementsPhaseStage.Spawn, Phase<ReinforcementsPhase>().stage);
+			run.Run("UndoButton Click");
+			Assert.Equal(Defines.ReinforcementsPhaseStage.PlaceReinforcements, Phase<ReinforcementsPhase>().stage);
+			Assert.Contains("LM12(Clone)", run.Show("CardHand"));
+			Assert.Empty(Phase<ReinforcementsPhase>().spawnUnitList);
+		}
 	}
 
 	[Fact]
@@ -386,6 +398,9 @@ public class HumanTurnTests
 			Assert.Equal(5, Units("Trenton", Defines.UnitType.PatriotMilitia));
 			run.Run("UndoButton Click");
 			Assert.Contains("1 units available. (0 reinforcements, 1 fled units)", run.Show("GameController"));
+			// The history holds each placement once, with its faction; undo took back the last one.
+			Assert.Equal(new[] { "BritishRegulars Quebec", "BritishRegulars Quebec", "BritishRegulars Quebec", "PatriotMilitia Trenton", "PatriotMilitia Trenton" },
+				Events<UnitPlacedEvent>().Select(e => e.sourceFaction + " " + e.mapArea.name));
 		}
 	}
 

@@ -188,7 +188,7 @@ public class MultiplayerTests
 			Assert.Contains("ActiveGameRow(Clone)/ButtonContainer/CancelButton: \"Cancel\"", list);
 			Assert.DoesNotContain("PlayButton", list);
 
-			run.Run("HWModalErrorPanel Hide", "ActiveGameRow(Clone) CancelGame");
+			run.Run("HWModalErrorPanel Hide", "ButtonContainer/CancelButton Click");
 			Assert.Contains("Info: \"Game Cancelled\"", run.Show("HWModalErrorPanel"));
 			Assert.DoesNotContain("ActiveGameRow", run.Show("HWGameListPanel"));
 		}
@@ -286,7 +286,7 @@ public class MultiplayerTests
 			using (GameRun run = Player(first.folder))
 			{
 				Login(run, first.user, first.password);
-				run.Run("ActiveGameRow(Clone) PlayGame");
+				run.Run("PlayButton Click");
 				GameState gs = GameState.currentGameState;
 				Assert.True(gs.isMultiplayer);
 				Assert.Equal("Quebec", gs.scenarioXMLName);
@@ -307,7 +307,7 @@ public class MultiplayerTests
 			{
 				Login(run, second.user, second.password);
 				Assert.Contains("Your Turn #1", run.Show("HWGameListPanel"));
-				run.Run("ActiveGameRow(Clone) PlayGame");
+				run.Run("PlayButton Click");
 				GameState gs = GameState.currentGameState;
 				Assert.Contains("ScenarioInfoPanel: active, hidden", run.Show("ScenarioInfoPanel"));
 				Assert.Equal(0, gs.round);
@@ -336,12 +336,12 @@ public class MultiplayerTests
 			using (GameRun run = Player(first.folder))
 			{
 				Login(run, first.user, first.password);
-				run.Run("ActiveGameRow(Clone) PlayGame", "ScenarioInfoPanel OnClose", "click " + first.area, "EndPhaseButton EndPhase", "click " + first.area, "EndPhaseButton EndPhase");
+				run.Run("PlayButton Click", "ScenarioInfoPanel OnClose", "click " + first.area, "EndPhaseButton EndPhase", "click " + first.area, "EndPhaseButton EndPhase");
 			}
 			using (GameRun run = Player(second.folder))
 			{
 				Login(run, second.user, second.password);
-				run.Run("ActiveGameRow(Clone) PlayGame", "click " + second.area, "EndPhaseButton EndPhase", "click " + second.area);
+				run.Run("PlayButton Click", "click " + second.area, "EndPhaseButton EndPhase", "click " + second.area);
 
 				// The round that now ends is the scenario's last.
 				GameState gs = GameState.currentGameState;
@@ -357,7 +357,7 @@ public class MultiplayerTests
 			{
 				Login(run, first.user, first.password);
 				Assert.Contains("Your Turn #1", run.Show("HWGameListPanel"));
-				run.Run("ActiveGameRow(Clone) PlayGame");
+				run.Run("PlayButton Click");
 				Assert.True(GameState.currentGameState.mpGameEnded);
 				Assert.Contains("GameOverPanel: active, visible", run.Show("GameOverPanel"));
 				Assert.Contains("ResultText: \"British Victory!\"", run.Show("GameOverPanel"));
@@ -368,6 +368,8 @@ public class MultiplayerTests
 				Login(run, second.user, second.password);
 				Assert.Contains("Their Turn #1", run.Show("HWGameListPanel"));
 				Assert.False(GameRun.Find<Button>("PlayButton").interactable);
+				run.Run("PlayButton Click");
+				Assert.Null(GameState.currentGameState);
 			}
 		}
 	}

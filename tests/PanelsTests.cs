@@ -86,7 +86,7 @@ public class PanelsTests
 			Assert.Equal(Defines.Faction.BritishRegulars, gs.GetCurrentPlayer().faction);
 			Assert.DoesNotContain("not interactable", run.Show("AllyCardsButton"));
 
-			run.Run("GameController ToggleAllyCardsPanel");
+			run.Run("AllyCardsButton Click");
 			List<Card> hand = gs.players[(int)Defines.Faction.LoyalistMilitia].cardsInHand;
 			string shown = run.Show("AllyCardsPanel");
 			Assert.Contains("AllyCardsPanel: active", shown);
@@ -97,14 +97,15 @@ public class PanelsTests
 			run.Run(hand[0].uid + "(Clone) OnClick");
 			Assert.Null(gs.GetCurrentPlayer().selectedCard);
 			Assert.Contains("AllyCardsPanel: active", run.Show("AllyCardsPanel"));
-			run.Run("GameController ToggleAllyCardsPanel");
+			run.Run("AllyCardsButton Click");
 			Assert.Contains("AllyCardsPanel: inactive", run.Show("AllyCardsPanel"));
 
 			// The Loyalist computer player's battle waits on the user's hits: the button is off and the panel closed.
-			run.Run("GameController ToggleAllyCardsPanel");
+			run.Run("AllyCardsButton Click");
 			run.Run(britishAdditionalUnits);
 			Assert.True(gs.GetCurrentPlayer().isAI);
 			Assert.Contains("not interactable", run.Show("AllyCardsButton"));
+			run.Run("AllyCardsButton Click");
 			Assert.Contains("AllyCardsPanel: inactive", run.Show("AllyCardsPanel"));
 		}
 	}
@@ -140,10 +141,10 @@ public class PanelsTests
 			Assert.Equal(Defines.Side.American, gs.colonyControl[Defines.Colony.Maryland]);
 			Assert.False(gs.gc.GetMapArea("Baltimore").highlighted);
 			Assert.Contains("colour " + (Color32)gs.gc.mapColorAmericanControl, run.Show("Baltimore"));
-			run.Run("GameController ToggleColonyView");
+			run.Run("ColonyViewButton Click");
 			Assert.Contains("colour " + ColonyData.colonyColors[Defines.Colony.Maryland], run.Show("Baltimore"));
 			Assert.Contains("colour " + ColonyData.colonyColors[Defines.Colony.NovaScotia], run.Show("Cumberland"));
-			run.Run("GameController ToggleColonyView");
+			run.Run("ColonyViewButton Click");
 			Assert.Contains("colour " + (Color32)gs.gc.mapColorAmericanControl, run.Show("Baltimore"));
 		}
 	}

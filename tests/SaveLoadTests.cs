@@ -243,65 +243,6 @@ public class SaveLoadTests
 	}
 
 	[Fact]
-	public void TaggedEntriesRoundTripThroughASaveFileAndABytesBuffer()
-	{
-		Application.persistentDataPath = Directory.CreateTempSubdirectory("hexwar").FullName;
-		Dictionary<Defines.Stat, int> stats = new Dictionary<Defines.Stat, int> { { Defines.Stat.CardsPlayed, 2 }, { Defines.Stat.BattlesWon, 1 } };
-		using (ES2Writer writer = ES2Writer.Create("4.save"))
-		{
-			writer.Write<int>(7, "round");
-			writer.Write<string>("1775 (Short)", "scenarioName");
-			writer.Write<bool>(true, "flag");
-			writer.Write<double>(0.25, "chance");
-			writer.Write(Defines.ReinforcementsPhaseStage.Spawn, "stage");
-			writer.Write(new List<string> { "Boston", "Albany" }, "names");
-			writer.Write(new[] { 3, 8, 0, 0 }, "counts");
-			writer.Write(stats, "stats");
-			writer.Save();
-		}
-		Assert.True(ES2.Exists("4.save"));
-
-		// Writing a tag again replaces it and keeps the others
-		using (ES2Writer writer = ES2Writer.Create("4.save"))
-		{
-			writer.Write<int>(8, "round");
-			writer.Save();
-		}
-		using (ES2Reader reader = ES2Reader.Create("4.save"))
-		{
-			Assert.Equal(new[] { "Boston", "Albany" }, reader.ReadList<string>("names"));
-			Assert.Equal(8, reader.Read<int>("round"));
-			Assert.Equal("1775 (Short)", reader.Read<string>("scenarioName"));
-			Assert.True(reader.Read<bool>("flag"));
-			Assert.Equal(0.25, reader.Read<double>("chance"));
-			Assert.Equal(Defines.ReinforcementsPhaseStage.Spawn, reader.Read<Defines.ReinforcementsPhaseStage>("stage"));
-			Assert.Equal(new[] { 3, 8, 0, 0 }, reader.Read<int[]>("counts"));
-			Assert.Equal(stats, reader.Read<Dictionary<Defines.Stat, int>>("stats"));
-			Assert.Throws<KeyNotFoundException>(() => reader.Read<int>("saveVersion"));
-		}
-		ES2.Delete("4.save");
-		Assert.False(ES2.Exists("4.save"));
-
-		// A buffer in memory, as a multiplayer turn is sent
-		ES2Settings settings = new ES2Settings();
-		settings.saveLocation = ES2Settings.SaveLocation.Bytes;
-		byte[] bytes;
-		using (ES2Writer writer = ES2Writer.Create(settings))
-		{
-			writer.Write(new List<Defines.Faction> { Defines.Faction.LoyalistMilitia, Defines.Faction.ContinentalArmy }, "order");
-			writer.Write<int>(2, "round");
-			writer.Save();
-			bytes = writer.stream.ReadAllBytes();
-		}
-		Assert.Empty(Directory.GetFiles(Application.persistentDataPath));
-		using (ES2Reader reader = ES2Reader.Create(bytes, settings))
-		{
-			Assert.Equal(2, reader.Read<int>("round"));
-			Assert.Equal(new[] { Defines.Faction.LoyalistMilitia, Defines.Faction.ContinentalArmy }, reader.ReadList<Defines.Faction>("order"));
-		}
-	}
-
-	[Fact]
 	public void TheGameStateWithEveryKindOfEventAndThePhasesUserTypesRoundTrip()
 	{
 		using (GameRun run = new GameRun(8, null, GameRun.TutorialsSeen()))

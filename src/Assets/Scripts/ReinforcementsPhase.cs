@@ -389,6 +389,7 @@ public class ReinforcementsPhase : BasePhase {
 			if (!player.isAI) {
 				lastPlacementMapArea.Clear();
 				lastMapUnitPlaced.Clear();
+				lastUnitPlacedEvent.Clear();
 				gc.UndoEnabled(true);
 				lastPlacementMapArea.Add(mapArea);
 				if (reinforcementsToPlace > 0) {
@@ -402,6 +403,7 @@ public class ReinforcementsPhase : BasePhase {
 		} else if (stage == Defines.ReinforcementsPhaseStage.Spawn) {
 			lastPlacementMapArea.Clear();
 			lastMapUnitPlaced.Clear();
+			lastUnitPlacedEvent.Clear();
 			undoType = ReinforcementsUndoType.SpawnPlacement;
 			gc.UndoEnabled(true);
 			lastSpawnIndex = spawnUnitListIndex;

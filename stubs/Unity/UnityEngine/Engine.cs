@@ -201,13 +201,14 @@ namespace UnityEngine
 			}
 		}
 
-		// Whether something still waits on frames: a coroutine waiting on time, a tween, a Start not yet run.
+		// Whether something still waits on frames: a coroutine waiting on time, a tween, a Start not yet run,
+		// a Destroy that can come due (not a delayed one while time is stopped).
 		public static bool Pending
 		{
 			get
 			{
 				if (tickers.Count > endlessTickers.Count && Time.timeScale > 0f) return true;
-				if (toDestroy.Count > 0) return true;
+				if (toDestroy.Exists(d => d.Value <= Time.time || Time.timeScale > 0f)) return true;
 				if (coroutines.Any(c => c.IsPending())) return true;
 				ActiveBehaviours();
 				return pendingStart.Any(b => b.enabled && !b.destroyed);

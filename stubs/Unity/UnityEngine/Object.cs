@@ -138,7 +138,7 @@ namespace UnityEngine
 				Collect(child.gameObject, includeInactive, list);
 		}
 
-		// Finds an active object by name, or by a path "A/B/C" from a root.
+		// Finds an active object by name, or by a path "A/B/C" from a root; "/A" names the root A.
 		public static GameObject Find(string name)
 		{
 			if (name.Contains("/"))
@@ -147,6 +147,7 @@ namespace UnityEngine
 				foreach (GameObject root in Engine.roots)
 				{
 					if (root.name != parts[0] || !root.activeInHierarchy) continue;
+					if (parts.Length == 1) return root;
 					Transform t = root.transform.Find(parts[1]);
 					if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
 				}

@@ -100,7 +100,8 @@ namespace UnityEngine.UI
 			get { return on; }
 			set
 			{
-				if (on == value) return;
+				// As in Unity's group without switch-off, the group's last toggle that is on stays on.
+				if (on == value || (!value && groupField != null && !groupField.toggles.Exists(t => t != this && t.on))) return;
 				on = value;
 				if (value && groupField != null)
 					foreach (Toggle t in groupField.toggles.ToArray())

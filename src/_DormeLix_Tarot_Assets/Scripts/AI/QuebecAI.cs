@@ -105,6 +105,7 @@ public class QuebecAI : FullAI
             }
 
             phase.lastMapUnitPlaced.Clear();
+            phase.lastUnitPlacedEvent.Clear();
             mapArea.SetHighlighted(true, gc.mapColorAIHighlight);
 
             yield return new WaitForSeconds(aiDelay);

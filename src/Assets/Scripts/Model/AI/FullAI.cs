@@ -201,6 +201,7 @@ public class FullAI : BaseAI
             }
             
             p.lastMapUnitPlaced.Clear();
+            p.lastUnitPlacedEvent.Clear();
             reinforcementMapArea.SetHighlighted(true, gc.mapColorAIHighlight);
             yield return new WaitForSeconds(aiDelay);
             p.PlaceUnit(reinforcementMapArea);
