@@ -314,7 +314,7 @@ public class HumanTurnTests
 			Assert.Equal(3, Events<UnitPlacedEvent>().Sum(e => e.count));
 		}
 		// Seed 70: Loyalist Militia hold LM12 (2 Loyalist Militia and the fled ones to the Reinforcements); undone,
-		// the fled ones go back to the fled area and the card to the hand.
+		// the card goes back to the hand and the phase places reinforcements again.
 		using (GameRun run = ShortGame(70))
 		{
 			run.Run("LM12(Clone) OnClick", "Tick(Clone) OnTickClick");
