@@ -346,7 +346,7 @@ public class MultiplayerTests
 				// The round that now ends is the scenario's last.
 				GameState gs = GameState.currentGameState;
 				gs.round = gs.scenario.gameMaxTurn;
-				run.Run("EndPhaseButton EndPhase");
+				Assert.DoesNotContain("error:", run.Run("EndPhaseButton Click"));
 				Assert.True(gs.mpGameEnded);
 				Assert.Contains("GameOverPanel: active, visible", run.Show("GameOverPanel"));
 				Assert.Contains("ResultText: \"British Victory!\"", run.Show("GameOverPanel"));

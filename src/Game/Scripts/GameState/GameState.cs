@@ -463,6 +463,7 @@ public class GameState
 
         gc.UndoEnabled(false);
 
+        var localSide = mpCurrentSide;
         mpCurrentSide = (mpCurrentSide == Defines.Side.British ? Defines.Side.American : Defines.Side.British);
         mpGameEnded = true;
 
@@ -498,8 +499,7 @@ public class GameState
 
         if (isMultiplayer)
         {
-            var local = GetCurrentPlayer();
-            var winningSide = local.side;
+            var winningSide = localSide;
             if (winningSide == Defines.Side.American && americanWin)
             {
                 AchievementManager.Unlock(AchievementManager.multiplayerWin);
