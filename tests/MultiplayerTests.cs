@@ -116,8 +116,9 @@ public class MultiplayerTests
 				run.Run("MainMenu Multiplayer");
 				string login = run.Show("HWLoginPanel");
 				Assert.Contains("UsernameInput: input \"alice\"", login);
-				Assert.Contains("PasswordInput: input \"pw1\"", login);
-				run.Run("set HWLoginPanel/RememberMeToggle false", "HWLoginPanel Login");
+				Assert.Contains("PasswordInput: input \"\"", login);
+				Assert.DoesNotContain("pw1", File.ReadAllText(Path.Combine(folder, "PlayerPrefs.txt")));
+				run.Run("set HWLoginPanel/PasswordInput pw1", "set HWLoginPanel/RememberMeToggle false", "HWLoginPanel Login");
 				Assert.Contains("Logged in as: alice", run.Show("HWGameListPanel"));
 				run.Run("MainMenu ExitGame");
 			}
@@ -250,6 +251,17 @@ public class MultiplayerTests
 			Assert.Contains("HWModalErrorPanel: active, visible", error);
 			Assert.Contains("Info: \"Could not reach the server: ", error);
 			Assert.True(Interactable("HWLoginPanel"));
+
+			// A server that answers with an error page and no JSON
+			using (HttpListener page = new HttpListener())
+			{
+				page.Prefixes.Add(NetworkController.serverUrl);
+				page.Start();
+				page.GetContextAsync().ContinueWith(c => { c.Result.Response.StatusCode = 502; c.Result.Response.Close(System.Text.Encoding.UTF8.GetBytes("<html>Bad Gateway</html>"), false); });
+				run.Run("HWModalErrorPanel Hide", "HWLoginPanel Login");
+				Assert.Contains("Info: \"The server's reply could not be read\"", run.Show("HWModalErrorPanel"));
+				Assert.True(Interactable("HWLoginPanel"));
+			}
 
 			using (Server server = new Server())
 			{

@@ -32,13 +32,20 @@ public class NetworkController
         }
 
         JsonData jsonResult;
-        if (request.IsFaulted)
+        if (request.IsFaulted || request.IsCanceled)
         {
-            jsonResult = Error("Could not reach the server: " + request.Exception.GetBaseException().Message);
+            jsonResult = Error("Could not reach the server: " + (request.IsCanceled ? "the request timed out" : request.Exception.GetBaseException().Message));
         }
         else
         {
-            jsonResult = JsonMapper.ToObject(request.Result);
+            try
+            {
+                jsonResult = JsonMapper.ToObject(request.Result);
+            }
+            catch (JsonException)
+            {
+                jsonResult = Error("The server's reply could not be read");
+            }
         }
 
         callback(jsonResult);

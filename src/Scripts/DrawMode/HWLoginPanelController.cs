@@ -37,7 +37,7 @@ public class HWLoginPanelController : MonoBehaviour {
 		// Set and unset login prefs
 		if (rememberMeToggle.isOn) {
 			PlayerPrefs.SetString ("HexWarMP_username", usernameInput.text);
-			PlayerPrefs.SetString ("HexWarMP_password", passwordInput.text);
+			PlayerPrefs.SetString ("HexWarMP_password", string.Empty);
 		} else {
 			PlayerPrefs.SetString ("HexWarMP_username", string.Empty);
 			PlayerPrefs.SetString ("HexWarMP_password", string.Empty);

@@ -84,7 +84,7 @@ public class SettingsMenuController : MonoBehaviour {
 
 	public void Init() {
 		masterVolumeSlider.value = PlayerPrefs.GetInt (Defines.Setting.MasterVolume.ToString (), 100);
-		musicVolumeSlider.value = PlayerPrefs.GetInt (Defines.Setting.MusicVolume.ToString (), 100);
+		musicVolumeSlider.value = PlayerPrefs.GetInt (Defines.Setting.MusicVolume.ToString (), 75);
 		effectVolumeSlider.value = PlayerPrefs.GetInt (Defines.Setting.EffectVolume.ToString (), 100);
 
 		masterVolumeValueText.text = masterVolumeSlider.value.ToString ();

@@ -22,7 +22,7 @@ public class InGameSettingsController : MonoBehaviour
     public void Show()
     {
         masterVolumeSlider.value = PlayerPrefs.GetInt(Defines.Setting.MasterVolume.ToString(), 100);
-        musicVolumeSlider.value = PlayerPrefs.GetInt(Defines.Setting.MusicVolume.ToString(), 100);
+        musicVolumeSlider.value = PlayerPrefs.GetInt(Defines.Setting.MusicVolume.ToString(), 75);
         effectVolumeSlider.value = PlayerPrefs.GetInt(Defines.Setting.EffectVolume.ToString(), 100);
         panSpeedSlider.value = PlayerPrefs.GetInt(Defines.Setting.PanSpeed.ToString(), 5);
         zoomSpeedSlider.value = PlayerPrefs.GetInt(Defines.Setting.ZoomSpeed.ToString(), 5);
