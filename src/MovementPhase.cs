@@ -259,7 +259,7 @@ public class MovementPhase : BasePhase
 						continue;
 					}
 					
-					//There is only one status bonus movement card and it is only valid for warship/transport ship movements
+					//There is only one status bonus movement card and it is not valid for warship movements
 					if (card.subType == Defines.CardSubType.StatusEffect && card.statusEffect == Defines.StatusEffect.MovementIgnoreEnemies && selectedCard.subType == Defines.CardSubType.WarshipMovement) {
 						continue;
 					}

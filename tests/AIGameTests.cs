@@ -208,6 +208,14 @@ public class AIGameTests
 			Assert.True(Time.time - start < placed.Count * BaseAI.aiSpeeds[AISpeed.Normal]);
 			Assert.Equal(0f, gs.gc.cameraController.lerpStartTime);
 		}
+		// Without zoom the camera keeps its height and goes to a point before the area.
+		using (GameRun run = new GameRun(1, null, GameRun.TutorialsSeen()))
+		{
+			run.Run(NewGame("Scenario1775", 0));
+			CameraController camera = GameState.currentGameState.gc.cameraController;
+			camera.LerpToMapArea(GameState.currentGameState.gc.GetMapArea("Boston"), Defines.AICamera.NoZoom);
+			Assert.Equal(new Vector3(9, camera.transform.position.y, 4), camera.lerpEndPosition);
+		}
 	}
 
 	[Fact]
@@ -329,6 +337,9 @@ public class AIGameTests
 			gs.CheckVictoryPointCapture(Defines.Faction.BritishRegulars);
 			Assert.Equal(Defines.Side.British, montreal.controlledBy);
 			assertPoints();
+			MapArea.ClearAllHighlights();
+			gs.gc.UpdateMapControlColors();
+			Assert.Contains("colour " + (Color32)gs.gc.mapColorBritishControl, run.Show("Montreal"));
 		}
 	}
 

@@ -273,6 +273,12 @@ public class HumanTurnTests
 			run.Run("click FactionChangeButton");
 			Assert.False(Active("FactionChangeButton"));
 			Assert.True(Active("TruceIndicator1"));
+
+			// With no movement card left in hand or deck, drawing stops at the cards there are.
+			Player loyalists = Game.players[(int)Defines.Faction.LoyalistMilitia];
+			loyalists.cardsInHand.RemoveAll(c => c.type == Defines.CardType.Movement);
+			loyalists.cardDeck.cards.RemoveAll(c => c.type == Defines.CardType.Movement);
+			Assert.True(System.Threading.Tasks.Task.Run(loyalists.CheckCards).Wait(5000));
 		}
 	}
 
@@ -323,6 +329,28 @@ public class HumanTurnTests
 			Assert.Equal(Defines.ReinforcementsPhaseStage.PlaceReinforcements, Phase<ReinforcementsPhase>().stage);
 			Assert.Contains("LM12(Clone)", run.Show("CardHand"));
 			Assert.Empty(Phase<ReinforcementsPhase>().spawnUnitList);
+		}
+	}
+
+	[Fact]
+	public void ReinforcementsLeftWithNoValidAreaGoBackToThePoolAtTheEndOfThePhase()
+	{
+		// Seed 3, Quebec, the British holding Ticonderoga: Patriot Militia, first in round 1, control no area to reinforce.
+		using (GameRun run = new GameRun(3, null, GameRun.TutorialsSeen()))
+		{
+			run.Run("MainMenu NewGame", "set ScenarioQuebec true", "set ArmyBritishRegulars 0", "set ArmyLoyalistMilitia 0",
+				"set ArmyContinentalArmy 0", "set ArmyPatriotMilitia 0", "NewGamePanel StartGame", "ScenarioInfoPanel OnClose");
+			Area("Ticonderoga").mapUnits = new List<MapUnit> { new MapUnit(Defines.Side.British, Defines.UnitType.BritishRegulars, 3) };
+			Area("Ticonderoga").controlledBy = Defines.Side.British;
+			while (Game.round == 0)
+				run.Run("click FactionChangeButton", "click " + (Game.GetCurrentPlayer().side == Defines.Side.American ? "Albany" : "Quebec"), "EndPhaseButton Click");
+			run.Run("click FactionChangeButton");
+			Assert.Contains("No valid locations to add reinforcements", run.Show("GameController"));
+			int pool = Game.gc.reinforcements.GetUnitTypeCount(Defines.UnitType.PatriotMilitia);
+			run.Run("EndPhaseButton Click");
+			Assert.Equal(Defines.Phase.Movement, Game.currentPhase);
+			// The two reinforcements that the phase took at its start are back.
+			Assert.Equal(pool + 2, Game.gc.reinforcements.GetUnitTypeCount(Defines.UnitType.PatriotMilitia));
 		}
 	}
 

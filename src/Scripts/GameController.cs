@@ -902,9 +902,9 @@ public class GameController : MonoBehaviour {
 
     public void ToggleColonyView() {
         if (!colonyViewEnabled) {
-            toggleColonyViewButtonImage.sprite = toggleColonyViewOff;
-        } else {
             toggleColonyViewButtonImage.sprite = toggleColonyViewOn;
+        } else {
+            toggleColonyViewButtonImage.sprite = toggleColonyViewOff;
         }
         colonyViewEnabled = !colonyViewEnabled;
         UpdateMapControlColors();
@@ -970,6 +970,7 @@ public class GameController : MonoBehaviour {
                             mapArea.currentClearColor = mapColorBritishControl;
                             break;
                     }
+                    mapArea.UpdateMaterial();
                 }
             }
         }

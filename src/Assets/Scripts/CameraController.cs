@@ -249,7 +249,7 @@ public class CameraController : MonoBehaviour {
 			lerpEndPosition = mapArea.transform.position - new Vector3(0, -55f, 15);
 		}
 		else if (aiCameraStyle == Defines.AICamera.NoZoom) {
-			lerpEndPosition = new Vector3(mapArea.transform.position.x, transform.position.y, mapArea.transform.position.y - 20f);
+			lerpEndPosition = new Vector3(mapArea.transform.position.x, transform.position.y, mapArea.transform.position.z - 20f);
 		}
 
 		lastMapAreaMovedTo = mapArea;

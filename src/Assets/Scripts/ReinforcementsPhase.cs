@@ -360,6 +360,9 @@ public class ReinforcementsPhase : BasePhase {
 		if (fledUnitsToPlace > 0) {
 			gc.fled.AddMapUnit(new MapUnit(gs.playerOrder[gs.playerOrderIndex], fledUnitsToPlace));
 		}
+		if (reinforcementsToPlace > 0) {
+			gc.reinforcements.AddMapUnit(new MapUnit(gs.playerOrder[gs.playerOrderIndex], reinforcementsToPlace));
+		}
 
 		for (int i = 0; i < movedUnitsToRemove.Count; i++) {
 			GameObject.Destroy(movedUnitsToRemove[i]);

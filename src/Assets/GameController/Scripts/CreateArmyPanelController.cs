@@ -28,7 +28,7 @@ public class CreateArmyPanelController : MonoBehaviour {
         }
 
         this.specialText.text = "Unit Limit: " + this.totalUnitsMoving + " / " + limit;
-        if(totalUnitsMoving > limit)
+        if(totalUnitsMoving > limit || totalUnitsMoving <= 0)
             createButton.interactable = false;
         else
             createButton.interactable = true;

@@ -44,7 +44,7 @@ public class Player {
         bool foundWarshipMovement = false;
         while (foundWarshipMovement == false) {
 
-            if (this.cardsInHand.Count == 0 && this.cardDeck.cards.Count == 0)
+            if (!this.cardsInHand.Exists(c => c.type == Defines.CardType.Movement) && !this.cardDeck.cards.Exists(c => c.type == Defines.CardType.Movement))
                 break;
 
             for (int i = 0; i < this.cardsInHand.Count; i++) {

@@ -154,8 +154,8 @@ public class Card {
 
 					actionInfoText += lastUnitReplace.oldUnit.count.ToString() + " " + lastUnitReplace.oldUnit.type.ToString().ToWords();
 					actionInfoText += " with " + lastUnitReplace.newUnit.count.ToString() + " " + lastUnitReplace.newUnit.type.ToString().ToWords();
-					actionInfoText += " in any one area.";
 				}
+				actionInfoText += " in any one area.";
 			}
 			else if (subType == Defines.CardSubType.Redistribute) {
 				actionInfoText = "May redistribute all units within each Colony that your side controls. Includes allied Native Americans";
