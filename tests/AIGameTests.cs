@@ -101,7 +101,7 @@ public class AIGameTests
 	{
 		Dictionary<string, int> prefs = GameRun.TutorialsSeen();
 		prefs[Defines.Setting.SkipDiceRolling.ToString()] = 1;
-		using (GameRun run = new GameRun(9, null, prefs))
+		using (GameRun run = new GameRun(5, null, prefs))
 		{
 			run.Run(NewGame("ScenarioQuebec", 1));
 			GameState gs = GameState.currentGameState;
@@ -382,6 +382,124 @@ public class AIGameTests
 			Assert.Equal(hits, gs.stats[defender][Defines.Stat.UnitsDefeated]);
 			Assert.Equal(Defines.BattlePhaseStage.CommandDecision, phase.stage);
 			Assert.Equal(decisions, phase.commandDecisions[defenderType]);
+		}
+	}
+
+	// The AI's odds and armies, reached on a game of 1775 with Hard AIs that has not started yet.
+	[Fact]
+	public void TheAIsSimulatedBattleHitsTheEnemyAndNotTheFiringSidesOwnNativeAmericans()
+	{
+		using (GameRun run = new GameRun(1, null, GameRun.TutorialsSeen()))
+		{
+			run.Run(NewGame("Scenario1775", 2));
+			BaseAI ai = GameState.currentGameState.players[(int)Defines.Faction.ContinentalArmy].ai;
+			List<MapUnit> units = new List<MapUnit> {
+				new MapUnit(Defines.Side.American, Defines.UnitType.NativeAmericans, 4), new MapUnit(Defines.Side.British, Defines.UnitType.BritishRegulars, 1) };
+			Assert.True(ai.GetSimulatedCombatSuccessChance(Defines.Side.American, units, 100) > 0.5);
+		}
+	}
+
+	[Fact]
+	public void ABoatArmyOfTheAITakesNoMoreUnitsThanItsSourceHolds()
+	{
+		using (GameRun run = new GameRun(1, null, GameRun.TutorialsSeen()))
+		{
+			run.Run(NewGame("Scenario1775", 2));
+			GameState gs = GameState.currentGameState;
+			MapArea boston = gs.gc.GetMapArea("Boston");
+			SetUnits(boston, new MapUnit(Defines.Side.British, Defines.UnitType.BritishRegulars, 1), new MapUnit(Defines.Side.British, Defines.UnitType.Hessians, 1));
+			Army army = new Army();
+			army.sourceMapArea = boston;
+			gs.players[(int)Defines.Faction.BritishRegulars].ai.AddUnitRange(army, 0.1f, 0.5f, 3);
+			Assert.All(army.units, u => Assert.InRange(u.count, 1, boston.GetUnitTypeCount(u.type)));
+		}
+	}
+
+	// A game of 1775 with the given faction a Hard AI and the others human, waiting at a human's turn; the AI's turn is
+	// then set at the given phase, left for the case to set up and start.
+	static T AIPhase<T>(GameRun run, Defines.Faction faction, Defines.Phase phase) where T : BasePhase
+	{
+		List<string> lines = NewGame("Scenario1775", 0).ToList();
+		lines.Insert(lines.Count - 1, "set " + Armies[(int)faction] + " 2");
+		run.Run(lines.ToArray());
+		run.Run("ScenarioInfoPanel OnClose");
+		GameState gs = GameState.currentGameState;
+		gs.playerOrderIndex = gs.playerOrder.IndexOf(faction);
+		gs.currentPhase = phase;
+		return (T)gs.phaseLookup[phase];
+	}
+
+	[Fact]
+	public void AnAIWhoseSpawnCardHasNowhereToGoStillPlacesItsReinforcements()
+	{
+		using (GameRun run = new GameRun(1, null, GameRun.TutorialsSeen()))
+		{
+			ReinforcementsPhase p = AIPhase<ReinforcementsPhase>(run, Defines.Faction.PatriotMilitia, Defines.Phase.Reinforcements);
+			GameState gs = GameState.currentGameState;
+			// Declaration of Independence goes to a city with American units: there is none, but colonies are held.
+			List<Card> hand = gs.players[(int)Defines.Faction.PatriotMilitia].cardsInHand;
+			hand.RemoveAll(c => c.phase == Defines.Phase.Reinforcements);
+			hand.Add(CardDeck.fullCardDeck.GetCardByUID("PM10"));
+			foreach (MapArea area in gs.gc.GetMapAreas().Where(a => a.hasCity)) area.mapUnits.RemoveAll(u => u.side == Defines.Side.American);
+			gs.UpdateColonyControl();
+			Assert.Contains(Defines.Side.American, gs.colonyControl.Values);
+			gs.gc.reinforcements.AddMapUnit(new MapUnit(Defines.Faction.PatriotMilitia, 2));
+			int placed = Events<UnitPlacedEvent>().Count;
+
+			p.SetupPhase(false);
+			int reinforcements = p.totalReinforcements;
+			p.UpdatePhase();
+			run.host.RunUntilIdle();
+			Assert.Equal(reinforcements, Events<UnitPlacedEvent>().Skip(placed).Count(e => e.sourceFaction == Defines.Faction.PatriotMilitia));
+		}
+	}
+
+	// The British Regulars' AI, its units only in the given areas (6 in the first, 1 in the next), creates its one army
+	// with the movement card given; returns what the host printed meanwhile.
+	static string MoveBritishRegulars(GameRun run, MovementPhase p, string uid, MapArea fixedTarget, params MapArea[] sources)
+	{
+		foreach (MapArea area in GameState.currentGameState.gc.GetMapAreas()) area.mapUnits.RemoveAll(u => u.type == Defines.UnitType.BritishRegulars);
+		for (int i = 0; i < sources.Length; i++) SetUnits(sources[i], new MapUnit(Defines.Side.British, Defines.UnitType.BritishRegulars, i == 0 ? 6 : 1));
+		p.SetupPhase(false);
+		p.selectedCard = CardDeck.fullCardDeck.GetCardByUID(uid);
+		p.movementArmies = p.totalMovementArmies = 1;
+		p.movementCount = p.selectedCard.movementCount;
+		p.fixedTargetMapArea = fixedTarget;
+		p.movementCardPicked = true;
+		p.stage = Defines.MovementPhaseStage.CreateArmy;
+		int start = run.output.GetStringBuilder().Length;
+		p.UpdatePhase();
+		run.host.RunUntilIdle();
+		return run.output.ToString().Substring(start);
+	}
+
+	[Fact]
+	public void AnAIWhoseArmiesCanGoNowhereEndsItsMovement()
+	{
+		using (GameRun run = new GameRun(1, null, GameRun.TutorialsSeen()))
+		{
+			MovementPhase p = AIPhase<MovementPhase>(run, Defines.Faction.BritishRegulars, Defines.Phase.Movement);
+			GameController gc = GameState.currentGameState.gc;
+			// Halifax's one land neighbour is out of the game, and the card moves one area.
+			gc.GetMapArea("Cumberland").SetUsed(false);
+			string output = MoveBritishRegulars(run, p, "BR03", null, gc.GetMapArea("Halifax"));
+			Assert.DoesNotContain("Exception", output);
+			Assert.NotEqual(Defines.Phase.Movement, GameState.currentGameState.currentPhase);
+		}
+	}
+
+	[Fact]
+	public void AnAIsBoatArmiesToAFixedTargetComeFromTheSourceThatWeighsMost()
+	{
+		using (GameRun run = new GameRun(1, null, GameRun.TutorialsSeen()))
+		{
+			MovementPhase p = AIPhase<MovementPhase>(run, Defines.Faction.BritishRegulars, Defines.Phase.Movement);
+			GameController gc = GameState.currentGameState.gc;
+			MapArea newport = gc.GetMapArea("Newport");
+			SetUnits(newport);
+			string output = MoveBritishRegulars(run, p, "BR05", newport, gc.GetMapArea("Halifax"), gc.GetMapArea("Boston"));
+			Assert.DoesNotContain("Exception", output);
+			Assert.Equal("Halifax", Events<MoveArmyEvent>().Last().army.sourceMapArea.name);
 		}
 	}
 }

@@ -196,7 +196,7 @@ public class PanelsTests
 	public void TutorialPanelsShowOnceStopTimeAndAreRemembered()
 	{
 		string folder;
-		using (GameRun run = new GameRun(1))
+		using (GameRun run = new GameRun(14))
 		{
 			run.Run(britishGame);
 			Assert.Contains("TutorialAdditionalUnits: active", run.Show("TutorialAdditionalUnits"));

@@ -205,7 +205,7 @@ public class BaseAI
                                 for (int j2 = 0; j2 < unitKillOrderBySide[hitSide].Count; j2++)
                                 {
                                     Defines.UnitType type = unitKillOrderBySide[hitSide][j2];
-                                    MapUnit removeUnit = iterationUnitList.Find(x => x.type == type);
+                                    MapUnit removeUnit = iterationUnitList.Find(x => x.type == type && x.side == hitSide);
                                     if (removeUnit != null && removeUnit.count > 0)
                                     {
                                         removeUnit.count--;
@@ -541,7 +541,8 @@ public class BaseAI
                     double tempChance = GetSimulatedCombatSuccessChance(player.side, combatUnitList, 15);
                     if (tempChance > 0.75)
                     {
-                        army = tempArmy;
+                        army.units = ObjectCopier.Clone<List<MapUnit>>(tempArmy.units);
+                        army.successChance = tempChance;
                     }
                     else
                     {
@@ -594,7 +595,7 @@ public class BaseAI
                 if (maxUnits != null)
                 {
                     int maximum = (int)maxUnits - totalUnitCount;
-                    count = UnityEngine.Random.Range(Math.Max(maximum, (int)Math.Floor(mapUnit.count * minPercentage)), (int)Math.Min(maximum + 1, Math.Floor(mapUnit.count * maxPercentage) + 1));
+                    count = UnityEngine.Random.Range(Math.Max(0, (int)Math.Floor(mapUnit.count * minPercentage)), (int)Math.Min(maximum + 1, Math.Floor(mapUnit.count * maxPercentage) + 1));
                 }
                 else
                 {
@@ -680,10 +681,10 @@ public class BaseAI
         weight += (int)(weight * ((float)card.movementArmies * .25f));
         if (eventCard != null)
         {
-            weight += (int)((float)weight * ((float)card.armyBonus * .25f));
-            if (card.armyMultiplier > 1)
+            weight += (int)((float)weight * ((float)eventCard.armyBonus * .25f));
+            if (eventCard.armyMultiplier > 1)
             {
-                weight += (int)(weight * (((float)card.armyMultiplier - 1) * .25f));
+                weight += (int)(weight * (((float)eventCard.armyMultiplier - 1) * .25f));
             }
         }
 

@@ -48,8 +48,7 @@ public class RandomAI : BaseAI
 
         if (phase.reinforcementsToPlace > 0)
             gc.SetHelpSubText("Placing reinforcement " + (phase.totalReinforcements - phase.reinforcementsToPlace + 1) + " of " + phase.totalReinforcements);
-
-        if (phase.fledUnitsToPlace > 0)
+        else if (phase.fledUnitsToPlace > 0)
             gc.SetHelpSubText("Placing fled unit " + (phase.totalFledUnits - phase.fledUnitsToPlace + 1) + " of " + phase.totalFledUnits);
 
         MapArea mapArea = phase.validPlacementList[Random.Range(0, phase.validPlacementList.Count)];

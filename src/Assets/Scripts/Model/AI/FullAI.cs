@@ -219,6 +219,7 @@ public class FullAI : BaseAI
         if (p.stage == Defines.ReinforcementsPhaseStage.PlaceReinforcements)
         {
             List<Card> reinforcementEventCards = GetEventCardList(Defines.Phase.Reinforcements);
+            List<MapArea> reinforcementPlacementList = new List<MapArea>(p.validPlacementList);
 
             for (int i = 0; i < reinforcementEventCards.Count; i++)
             {
@@ -232,6 +233,7 @@ public class FullAI : BaseAI
                         yield return p.StartCoroutine(ShowAndUseCard(p, eventCard, true));
                         yield break;
                     }
+                    p.validPlacementList.AddRange(reinforcementPlacementList);
                 }
                 else if (eventCard.subType == Defines.CardSubType.Redistribute)
                 {
@@ -659,7 +661,10 @@ public class FullAI : BaseAI
 
                     if (p.selectedCard.subType == Defines.CardSubType.BoatMovement && p.fixedTargetMapArea) {
                         // Need to skip to fixed area - don't go through all paths
-                        bestArmy = GetWeightedArmy(p.selectedCard, sourceMapArea, p.fixedTargetMapArea);
+                        Army fixedArmy = GetWeightedArmy(p.selectedCard, sourceMapArea, p.fixedTargetMapArea);
+                        if (fixedArmy != null && (bestArmy == null || fixedArmy.weight > bestArmy.weight)) {
+                            bestArmy = fixedArmy;
+                        }
                     } else {
                         // Calculate a good army for every direction it might be able to go
 						Army tempArmy = new Army();
@@ -688,6 +693,10 @@ public class FullAI : BaseAI
                 }
 
 				currentArmy = bestArmy;
+				if (currentArmy == null) {
+					p.EndPhase();
+					yield break;
+				}
 				Debug.Log("currentArmy.successChance = " + currentArmy.successChance);
                 if (currentArmy.successChance > 0) {
                     // Optimize the odds some more
@@ -710,6 +719,10 @@ public class FullAI : BaseAI
 
                 p.currentArmy = currentArmy;
                 p.HighlightMoveArmyMapAreas(p.selectedCard.movementCount);
+                if (p.validArmyMoveMapAreaList.Count == 0) {
+                    p.EndPhase();
+                    yield break;
+                }
 
                 currentArmy.targetMapArea = p.validArmyMoveMapAreaList[UnityEngine.Random.Range(0, p.validArmyMoveMapAreaList.Count)];
             }
@@ -788,6 +801,9 @@ public class FullAI : BaseAI
                                             yield return p.StartCoroutine(ShowAndUseCard(p, eventCard, false));
                                             break;
                                         }
+                                    }
+                                    if (!player.cardsInHand.Contains(eventCard)) {
+                                        break;
                                     }
                                 }
                             } else if (eventCard.statusEffect == Defines.StatusEffect.FreeAttackRoll) {
