@@ -595,7 +595,7 @@ public class BaseAI
                 if (maxUnits != null)
                 {
                     int maximum = (int)maxUnits - totalUnitCount;
-                    count = UnityEngine.Random.Range(Math.Max(0, (int)Math.Floor(mapUnit.count * minPercentage)), (int)Math.Min(maximum + 1, Math.Floor(mapUnit.count * maxPercentage) + 1));
+                    count = UnityEngine.Random.Range(Math.Min(maximum, (int)Math.Floor(mapUnit.count * minPercentage)), (int)Math.Min(maximum + 1, Math.Floor(mapUnit.count * maxPercentage) + 1));
                 }
                 else
                 {
