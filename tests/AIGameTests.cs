@@ -383,5 +383,29 @@ public class AIGameTests
 			Assert.Equal(Defines.BattlePhaseStage.CommandDecision, phase.stage);
 			Assert.Equal(decisions, phase.commandDecisions[defenderType]);
 		}
+		// Seed 1: the British defend with 14 loyalists and 2 regulars, listed loyalists first, and roll LM hit, CD, CD,
+		// BR CD, hit. The panel takes each die back to its own type's reserve, whose overflow counts the units past ten.
+		using (GameRun run = new GameRun(1, null, GameRun.TutorialsSeen()))
+		{
+			run.Run(NewGame("Scenario1775", 0));
+			run.Run("ScenarioInfoPanel OnClose");
+			GameState gs = GameState.currentGameState;
+			Player player = gs.GetCurrentPlayer();
+			SetUnits(gs.gc.GetMapArea("Worcester"), new MapUnit(player.side, (Defines.UnitType)player.faction, 4),
+				new MapUnit(Defines.Side.British, Defines.UnitType.LoyalistMilitia, 14), new MapUnit(Defines.Side.British, Defines.UnitType.BritishRegulars, 2));
+			gs.currentPhase = Defines.Phase.Battle;
+			gs.SetupCurrentPhase(true);
+			run.Run("click Worcester", "BattlePanel OnRollDiceClick");
+			Assert.Equal(new[] { Defines.DiceSide.Hit, Defines.DiceSide.CommandDecision, Defines.DiceSide.CommandDecision, Defines.DiceSide.CommandDecision, Defines.DiceSide.Hit },
+				Assert.Single(Events<BattleDiceResultEvent>()).diceResults.Select(d => d.diceSide));
+			Assert.Contains("LoyalistMilitiaReserve/BattlePip(Clone)/OverflowText: \"+2\"", run.Show("BattlePanel"));
+
+			// Declining the loyalists' command decisions takes back their two dice and leaves the regulars' one.
+			run.Run("BattlePanel OnCommandDecisionsDoneClick");
+			string panel = run.Show("BattlePanel");
+			Assert.Contains("LoyalistMilitiaReserve/BattlePip(Clone)/OverflowText: \"+4\"", panel);
+			Assert.Contains("BritishRegularsDice/BattlePip(Clone)/Icon: image CommandDecision, shows CommandDecision", panel);
+			Assert.DoesNotContain("LoyalistMilitiaDice/", panel);
+		}
 	}
 }

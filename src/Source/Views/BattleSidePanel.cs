@@ -230,7 +230,7 @@ public class BattleSidePanel : MonoBehaviour
 				gs.gc.fled.AddMapUnit(m);
 				gs.AddEvent(new BattleFleeEvent(currentPlayer.faction, currentSide, m.type, selectedMapArea));
 			}
-			Destroy(battlePip);
+			Destroy(battlePip.gameObject);
 			yield return new WaitForSeconds(0.5f);
 		}
 	}
@@ -240,7 +240,7 @@ public class BattleSidePanel : MonoBehaviour
 		for (int i = 0; i < activePips.Count; i++)
 		{
 			BattlePip battlePip = activePips[i];
-			if (battlePip.GetDiceSide() != diceSide && (!unitType.HasValue || unitType.Value != battlePip.GetUnitType()))
+			if (battlePip.GetDiceSide() != diceSide || (unitType.HasValue && unitType.Value != battlePip.GetUnitType()))
 			{
 				continue;
 			}
@@ -249,7 +249,7 @@ public class BattleSidePanel : MonoBehaviour
 				yield return StartCoroutine(Add(new MapUnit(currentSide, battlePip.GetUnitType(), 1)));
 			}
 			battlePip.GetComponent<RectTransform>().DOScale(0f, 0.5f);
-			Destroy(battlePip);
+			Destroy(battlePip.gameObject, 0.5f);
 			activePips.Remove(battlePip);
 			yield return new WaitForSeconds(0.5f);
 			break;
@@ -308,7 +308,7 @@ public class BattleSidePanel : MonoBehaviour
 			else
 			{
 				yield return new WaitForSeconds(0.1f);
-				reservePipsByUnitType[m.type][reservePipsByUnitType[m.type].Count - 1].overflowText.text = "+" + (battlePipCount - BattleSidePanel.maxReserves + 1);
+				reservePipsByUnitType[m.type][reservePipsByUnitType[m.type].Count - 1].overflowText.text = "+" + (reserveCountByUnitType[m.type] - BattleSidePanel.maxReserves + 1);
 			}
 			reserveCountByUnitType[m.type]++;
 			battlePipCount++;

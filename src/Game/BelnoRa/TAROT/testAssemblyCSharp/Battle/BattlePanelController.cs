@@ -110,7 +110,7 @@ public class BattlePanelController : MonoBehaviour
 
     public IEnumerator RemoveBattlePip(Defines.Side currentSide, Defines.DiceSide diceSide, Defines.UnitType? unitType, bool replace = true)
     {
-        yield return StartCoroutine(panelBySide[currentSide].RemoveBattlePip(currentSide, diceSide, null, replace));
+        yield return StartCoroutine(panelBySide[currentSide].RemoveBattlePip(currentSide, diceSide, unitType, replace));
     }
 
     public IEnumerator Add(MapUnit m)
