@@ -14,8 +14,7 @@ public class ES2UserType_UseCardEvent : ES2Type
         Defines.Faction sourceFaction = reader.Read<Defines.Faction>();
         string cardUID = reader.Read<string>();
         Card card = CardDeck.fullCardDeck.GetCardByUID(cardUID);
-        UseCardEvent eventObject = new UseCardEvent(sourceFaction, card);
-        return eventObject;
+        return new UseCardEvent(sourceFaction, card);
     }
 
 }
