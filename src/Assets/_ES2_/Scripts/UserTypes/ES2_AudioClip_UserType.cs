@@ -23,15 +23,15 @@ public sealed class ES2_AudioClip : ES2Type
 
 		// Write properties
 		// name
-		writer.writer.Write((string)audioClip.name);
+		writer.writer.Write(audioClip.name);
 		// samples
-		writer.writer.Write((int)audioClip.samples);
+		writer.writer.Write(audioClip.samples);
 		// channels
-		writer.writer.Write((int)audioClip.channels);
+		writer.writer.Write(audioClip.channels);
 		// frequency
-		writer.writer.Write((int)audioClip.frequency);
+		writer.writer.Write(audioClip.frequency);
 		// data
-		writer.Write<float>((float[])d);
+		writer.Write<float>(d);
 	}
 	public override object Read(ES2Reader reader)
 	{   
