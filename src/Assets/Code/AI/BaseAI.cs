@@ -105,7 +105,7 @@ public class BaseAI
         GameObject cardObj = Utils.Instantiate2D(gc.GetCardController(card.uid).gameObject, gc.uiCenter);
         RectTransform cardTransform = cardObj.GetComponent<RectTransform>();
         cardTransform.localScale = new Vector3(0.42f, 0.42f, 1.0f);
-        cardTransform.localPosition = new Vector2((float)(0), (float)(0));
+        cardTransform.localPosition = new Vector2(0, 0);
         CardController cardController = cardObj.GetComponent<CardController>();
         cardController.disableClick = true;
         return cardObj;

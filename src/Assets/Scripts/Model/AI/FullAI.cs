@@ -869,7 +869,7 @@ public class FullAI : BaseAI
         {
             if (p.commandDecisionMapAreaList.Count > 0
             ) {
-                List<MapUnit> combatUnitList = (List<MapUnit>) ObjectCopier.Clone(p.selectedMapArea.mapUnits);
+                List<MapUnit> combatUnitList = ObjectCopier.Clone(p.selectedMapArea.mapUnits);
                 double combatSuccessChance = GetSimulatedCombatSuccessChance(player.side, combatUnitList, 15);
 
                 if (combatSuccessChance <= 0.4) {
