@@ -500,18 +500,18 @@ public class BaseAI
                 tempArmy.sourceMapArea = army.sourceMapArea;
                 tempArmy.targetMapArea = army.targetMapArea;
                 tempArmy.units = ObjectCopier.Clone<List<MapUnit>>(army.units);
-                int ai = 0;
+                int armyUnitsIndex = 0;
                 for (int i = 0; i < tempArmy.units.Count; i++)
                 {
                     // Skip a unit if it is the player side and we only have one of them
-                    if ((int)tempArmy.units[ai].type == (int)player.faction)
+                    if ((int)tempArmy.units[armyUnitsIndex].type == (int)player.faction)
                     {
-                        if (tempArmy.units[ai].count <= 1)
+                        if (tempArmy.units[armyUnitsIndex].count <= 1)
                         {
-                            ai++;
-                            if (ai >= tempArmy.units.Count)
+                            armyUnitsIndex++;
+                            if (armyUnitsIndex >= tempArmy.units.Count)
                             {
-                                ai = 0;
+                                armyUnitsIndex = 0;
                             }
 
                             // If we only have a single MapUnit in the army and it is of player type we are done
@@ -522,18 +522,18 @@ public class BaseAI
                             }
                         }
                     }
-                    tempArmy.units[ai].count -= 1;
-                    if (tempArmy.units[ai].count <= 0)
+                    tempArmy.units[armyUnitsIndex].count -= 1;
+                    if (tempArmy.units[armyUnitsIndex].count <= 0)
                     {
-                        tempArmy.units.RemoveAt(ai);
+                        tempArmy.units.RemoveAt(armyUnitsIndex);
                     }
                     else
                     {
-                        ai++;
+                        armyUnitsIndex++;
                     }
-                    if (ai >= tempArmy.units.Count)
+                    if (armyUnitsIndex >= tempArmy.units.Count)
                     {
-                        ai = 0;
+                        armyUnitsIndex = 0;
                     }
 
                     List<MapUnit> combatUnitList = ObjectCopier.Clone<List<MapUnit>>(tempArmy.units);
