@@ -111,19 +111,19 @@ public class RandomAI : BaseAI
                 yield break;
             }
 
-            MapArea targetMapArea = phase.validArmyCreateMapAreaList[Random.Range(0, phase.validArmyCreateMapAreaList.Count)];
+            MapArea sourceMapArea = phase.validArmyCreateMapAreaList[Random.Range(0, phase.validArmyCreateMapAreaList.Count)];
 
-            targetMapArea.SetHighlighted(true, gc.mapColorAIHighlight);
+            sourceMapArea.SetHighlighted(true, gc.mapColorAIHighlight);
 
             yield return new WaitForSeconds(aiDelay);
 
             Army currentArmy = new Army();
 
-            currentArmy.sourceMapArea = targetMapArea;
+            currentArmy.sourceMapArea = sourceMapArea;
 
-            for (int i = 0; i < targetMapArea.mapUnits.Count; i++)
+            for (int i = 0; i < sourceMapArea.mapUnits.Count; i++)
             {
-                MapUnit mapUnit = targetMapArea.mapUnits[i];
+                MapUnit mapUnit = sourceMapArea.mapUnits[i];
 
                 if (mapUnit.faction == player.faction)
                 {
