@@ -277,7 +277,7 @@ public class BattleSidePanel : MonoBehaviour
 			battlePip.GetComponent<Image>().color = GameController.colorByUnitType[unitType];
 			RectTransform rectTransform = battlePip.gameObject.GetComponent<RectTransform>();
 			rectTransform.localScale = new Vector2(BattleSidePanel.reserveScale, BattleSidePanel.reserveScale);
-			rectTransform.anchoredPosition = new Vector2(BattleSidePanel.reserveXOffset, -180f);
+			rectTransform.anchoredPosition = new Vector2(BattleSidePanel.reserveXOffset, BattleSidePanel.spawnYOffset);
 			rectTransform.DOAnchorPosY(BattleSidePanel.reserveYSpacing * i, BattleSidePanel.reserveBattlePipMoveTime, false);
 			yield return new WaitForSeconds(BattleSidePanel.reserveBattlePipMoveTime);
 			reservePipsByUnitType[unitType].Add(battlePip);
@@ -300,7 +300,7 @@ public class BattleSidePanel : MonoBehaviour
 				battlePip.GetComponent<Image>().color = GameController.colorByUnitType[m.type];
 				RectTransform rectTransform = battlePip.gameObject.GetComponent<RectTransform>();
 				rectTransform.localScale = new Vector2(BattleSidePanel.reserveScale, BattleSidePanel.reserveScale);
-				rectTransform.anchoredPosition = new Vector2(BattleSidePanel.reserveXOffset, -180f);
+				rectTransform.anchoredPosition = new Vector2(BattleSidePanel.reserveXOffset, BattleSidePanel.spawnYOffset);
 				rectTransform.DOAnchorPosY(BattleSidePanel.reserveYSpacing * battlePipCount, 0.4f, false);
 				yield return new WaitForSeconds(0.1f);
 				reservePipsByUnitType[m.type].Add(battlePip);
