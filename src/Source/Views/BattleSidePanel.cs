@@ -82,9 +82,9 @@ public class BattleSidePanel : MonoBehaviour
 				reservePipsByUnitType[unitType].Remove(battlePip);
 				battlePip.transform.SetParent(battleDiceContainerByUnitType[i].transform, true);
 				RectTransform rectTransform = battlePip.gameObject.GetComponent<RectTransform>();
-				rectTransform.DOPivotY(0.5f, 0.2f);
-				rectTransform.DOAnchorPosY(BattleSidePanel.battleYOffset + BattleSidePanel.battleYSpacing * j, 0.2f);
-				yield return new WaitForSeconds(0.2f);
+				rectTransform.DOPivotY(0.5f, BattleSidePanel.diceMoveTimePerBattlePip);
+				rectTransform.DOAnchorPosY(BattleSidePanel.battleYOffset + BattleSidePanel.battleYSpacing * j, BattleSidePanel.diceMoveTimePerBattlePip);
+				yield return new WaitForSeconds(BattleSidePanel.diceMoveTimePerBattlePip);
 				activePips.Add(battlePip);
 				battlePipsByUnitType[unitType].Add(battlePip);
 			}
