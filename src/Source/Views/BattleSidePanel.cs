@@ -183,7 +183,7 @@ public class BattleSidePanel : MonoBehaviour
 			{
 				MapUnit m = new MapUnit(currentSide, unitType, 1);
 				string prefabName = gs.gc.unitStyle == Defines.UnitStyle.Models ? MapUnit.modelPrefabs[(int)m.type] : MapUnit.cubePrefabs[(int)m.type];
-				GameObject newMapUnit = Utils.Instantiate(Resources.Load("Prefabs/MapUnits/" + prefabName) as GameObject, GameObject.Find("MapUnits").gameObject) as GameObject;
+				GameObject newMapUnit = Utils.Instantiate(Resources.Load("Prefabs/MapUnits/" + prefabName) as GameObject, GameObject.Find("MapUnits").gameObject);
 				selectedMapArea.RemoveMapUnit(m);
 				Destroy(selectedMapArea.currentUnitAttackingSymbolOverlay);
 
