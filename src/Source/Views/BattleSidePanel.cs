@@ -82,9 +82,9 @@ public class BattleSidePanel : MonoBehaviour
 				reservePipsByUnitType[unitType].Remove(battlePip);
 				battlePip.transform.SetParent(battleDiceContainerByUnitType[i].transform, true);
 				RectTransform rectTransform = battlePip.gameObject.GetComponent<RectTransform>();
-				rectTransform.DOPivotY(0.5f, 0.2f);
-				rectTransform.DOAnchorPosY(BattleSidePanel.battleYOffset + BattleSidePanel.battleYSpacing * j, 0.2f);
-				yield return new WaitForSeconds(0.2f);
+				rectTransform.DOPivotY(0.5f, BattleSidePanel.diceMoveTimePerBattlePip);
+				rectTransform.DOAnchorPosY(BattleSidePanel.battleYOffset + BattleSidePanel.battleYSpacing * j, BattleSidePanel.diceMoveTimePerBattlePip);
+				yield return new WaitForSeconds(BattleSidePanel.diceMoveTimePerBattlePip);
 				activePips.Add(battlePip);
 				battlePipsByUnitType[unitType].Add(battlePip);
 			}
@@ -183,7 +183,7 @@ public class BattleSidePanel : MonoBehaviour
 			{
 				MapUnit m = new MapUnit(currentSide, unitType, 1);
 				string prefabName = gs.gc.unitStyle == Defines.UnitStyle.Models ? MapUnit.modelPrefabs[(int)m.type] : MapUnit.cubePrefabs[(int)m.type];
-				GameObject newMapUnit = Utils.Instantiate(Resources.Load("Prefabs/MapUnits/" + prefabName) as GameObject, GameObject.Find("MapUnits").gameObject) as GameObject;
+				GameObject newMapUnit = Utils.Instantiate(Resources.Load("Prefabs/MapUnits/" + prefabName) as GameObject, GameObject.Find("MapUnits").gameObject);
 				selectedMapArea.RemoveMapUnit(m);
 				Destroy(selectedMapArea.currentUnitAttackingSymbolOverlay);
 
@@ -277,7 +277,7 @@ public class BattleSidePanel : MonoBehaviour
 			battlePip.GetComponent<Image>().color = GameController.colorByUnitType[unitType];
 			RectTransform rectTransform = battlePip.gameObject.GetComponent<RectTransform>();
 			rectTransform.localScale = new Vector2(BattleSidePanel.reserveScale, BattleSidePanel.reserveScale);
-			rectTransform.anchoredPosition = new Vector2(BattleSidePanel.reserveXOffset, -180f);
+			rectTransform.anchoredPosition = new Vector2(BattleSidePanel.reserveXOffset, BattleSidePanel.spawnYOffset);
 			rectTransform.DOAnchorPosY(BattleSidePanel.reserveYSpacing * i, BattleSidePanel.reserveBattlePipMoveTime, false);
 			yield return new WaitForSeconds(BattleSidePanel.reserveBattlePipMoveTime);
 			reservePipsByUnitType[unitType].Add(battlePip);
@@ -300,7 +300,7 @@ public class BattleSidePanel : MonoBehaviour
 				battlePip.GetComponent<Image>().color = GameController.colorByUnitType[m.type];
 				RectTransform rectTransform = battlePip.gameObject.GetComponent<RectTransform>();
 				rectTransform.localScale = new Vector2(BattleSidePanel.reserveScale, BattleSidePanel.reserveScale);
-				rectTransform.anchoredPosition = new Vector2(BattleSidePanel.reserveXOffset, -180f);
+				rectTransform.anchoredPosition = new Vector2(BattleSidePanel.reserveXOffset, BattleSidePanel.spawnYOffset);
 				rectTransform.DOAnchorPosY(BattleSidePanel.reserveYSpacing * battlePipCount, 0.4f, false);
 				yield return new WaitForSeconds(0.1f);
 				reservePipsByUnitType[m.type].Add(battlePip);
