@@ -677,11 +677,11 @@ public class MapArea : MonoBehaviour, IComparable {
 
 		// Side
 		if (positionType != 0) {
-			Vector3 rotispoffset = Quaternion.Euler(0, this.unitTrayRotation + 90.0f, 0) * Vector3.forward;
+			Vector3 sideOffset = Quaternion.Euler(0, this.unitTrayRotation + 90.0f, 0) * Vector3.forward;
 
-			rotispoffset.Scale(new Vector3(positionType * 2, 1, positionType * 2));
+			sideOffset.Scale(new Vector3(positionType * 2, 1, positionType * 2));
 
-			position = position + rotispoffset;
+			position = position + sideOffset;
 		}
 
 		return position;
