@@ -101,7 +101,7 @@ public class MapArea : MonoBehaviour, IComparable {
 			Ray ray = gc.cameraController.GetCamera().ScreenPointToRay(Input.mousePosition);
 
 			if (gameObject.GetComponent<MeshCollider>().Raycast(ray, out hit, 100.0f)) {
-				Texture2D texture = ((MeshRenderer)gameObject.GetComponent<MeshRenderer>()).material.mainTexture as Texture2D;
+				Texture2D texture = gameObject.GetComponent<MeshRenderer>().material.mainTexture as Texture2D;
 				Color32 pixel = (Color32)texture.GetPixelBilinear(hit.textureCoord.x,hit.textureCoord.y);
 
 				if (pixel.r == 255) {
@@ -538,7 +538,7 @@ public class MapArea : MonoBehaviour, IComparable {
 			}
 
 			if (hasMoving) {
-				GameObject movingEntry = Utils.Instantiate(MapUnit.unitMovingSymbolOverlay, symbolPanel);
+				Utils.Instantiate(MapUnit.unitMovingSymbolOverlay, symbolPanel);
 			}
 
 			if (mapExtension != null) {
