@@ -41,19 +41,19 @@ public class Player {
     public void CheckCards() {
         DebugCards();
 
-        bool foundWarshipMovement = false;
-        while (foundWarshipMovement == false) {
+        bool foundMovementCard = false;
+        while (foundMovementCard == false) {
 
             if (!this.cardsInHand.Exists(c => c.type == Defines.CardType.Movement) && !this.cardDeck.cards.Exists(c => c.type == Defines.CardType.Movement))
                 break;
 
             for (int i = 0; i < this.cardsInHand.Count; i++) {
                 if (this.cardsInHand[i].type == Defines.CardType.Movement) {
-                    foundWarshipMovement = true;
+                    foundMovementCard = true;
                     break;
                 }
             }
-            if (foundWarshipMovement == false)
+            if (foundMovementCard == false)
                 this.ReplaceCards();
         }
     }
