@@ -31,16 +31,16 @@ public class DiceContainerController : MonoBehaviour
             }
             else
             {
-                bool stillRolling = true;
+                bool allSettled = true;
                 foreach (Transform child in diceHolder.transform)
                 {
                     DiceController diceController = child.gameObject.GetComponent<DiceController>();
                     if (diceController.IsRolling())
                     {
-                        stillRolling = false;
+                        allSettled = false;
                     }
                 }
-                if (stillRolling)
+                if (allSettled)
                 {
                     awaitingDiceResult = false;
                     CalculateDiceResult();
