@@ -226,7 +226,7 @@ public class CardController : MonoBehaviour
         {
             if (!highlighted)
             {
-                cardGlow = Instantiate(cardGlowPrefab) as GameObject;
+                cardGlow = Instantiate(cardGlowPrefab);
                 cardGlow.transform.SetParent(gameObject.transform);
                 cardGlow.transform.SetAsFirstSibling();
                 RectTransform glowRectTransform = cardGlow.GetComponent<RectTransform>();

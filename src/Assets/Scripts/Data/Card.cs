@@ -65,7 +65,7 @@ public class Card {
 
 				symbolName += movementArmies.ToString();
 
-				RawImage uiArmies = cardController.uiArmies as RawImage;
+				RawImage uiArmies = cardController.uiArmies;
 				uiArmies.texture = (Texture) Resources.Load(baseSymbolPath + symbolName);
 				uiArmies.SetNativeSize();
 

@@ -17,7 +17,7 @@ public class Flag
         switch (type)
         {
             case Defines.FlagType.Colony:
-                gs.flagByColony.Add((Defines.Colony)(int)Enum.Parse(typeof(Defines.Colony), target), flag.GetComponent<FlagData>());
+                gs.flagByColony.Add((Defines.Colony)Enum.Parse(typeof(Defines.Colony), target), flag.GetComponent<FlagData>());
                 break;
             case Defines.FlagType.MapArea:
                 gs.flagByMapArea.Add(gs.gc.GetMapArea(target), flag.GetComponent<FlagData>());
