@@ -129,8 +129,7 @@ public class CardController : MonoBehaviour
         {
             float timeSinceLerpStarted = Time.time - lerpStartTime;
             float percentageLerpComplete = timeSinceLerpStarted / lerpSpeedInSeconds;
-            GameObject cardUI = gameObject;
-            RectTransform rect = cardUI.GetComponent<RectTransform>();
+            RectTransform rect = gameObject.GetComponent<RectTransform>();
             rect.anchoredPosition = Vector3.Slerp(lerpStartPosition, lerpEndPosition, percentageLerpComplete);
             rect.localRotation = Quaternion.Slerp(lerpStartRotation, lerpEndRotation, percentageLerpComplete);
             rect.localScale = Vector3.Slerp(lerpStartScale, lerpEndScale, percentageLerpComplete);

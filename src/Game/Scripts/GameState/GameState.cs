@@ -499,12 +499,11 @@ public class GameState
 
         if (isMultiplayer)
         {
-            var winningSide = localSide;
-            if (winningSide == Defines.Side.American && americanWin)
+            if (localSide == Defines.Side.American && americanWin)
             {
                 AchievementManager.Unlock(AchievementManager.multiplayerWin);
             }
-            else if (winningSide == Defines.Side.British && britishWin)
+            else if (localSide == Defines.Side.British && britishWin)
             {
                 AchievementManager.Unlock(AchievementManager.multiplayerWin);
             }
