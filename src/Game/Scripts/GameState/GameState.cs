@@ -256,9 +256,9 @@ public class GameState
     {
         if (side == Defines.Side.American)
         {
-            return players[2].isAI && players[3].isAI;
+            return players[(int)Defines.Faction.ContinentalArmy].isAI && players[(int)Defines.Faction.PatriotMilitia].isAI;
         }
-        return players[0].isAI && players[1].isAI;
+        return players[(int)Defines.Faction.BritishRegulars].isAI && players[(int)Defines.Faction.LoyalistMilitia].isAI;
     }
 
     public void UpdateVictoryPoints()
@@ -654,24 +654,24 @@ public class GameState
     {
         if (side == Defines.Side.British)
         {
-            if (players[0].isAI)
+            if (players[(int)Defines.Faction.BritishRegulars].isAI)
             {
-                return players[0].ai;
+                return players[(int)Defines.Faction.BritishRegulars].ai;
             }
             else
             {
-                return players[1].ai;
+                return players[(int)Defines.Faction.LoyalistMilitia].ai;
             }
         }
         else
         {
-            if (players[2].isAI)
+            if (players[(int)Defines.Faction.ContinentalArmy].isAI)
             {
-                return players[2].ai;
+                return players[(int)Defines.Faction.ContinentalArmy].ai;
             }
             else
             {
-                return players[3].ai;
+                return players[(int)Defines.Faction.PatriotMilitia].ai;
             }
         }
     }
@@ -680,11 +680,11 @@ public class GameState
     {
         if (side == Defines.Side.British)
         {
-            return players[0].isAI && players[1].isAI;
+            return players[(int)Defines.Faction.BritishRegulars].isAI && players[(int)Defines.Faction.LoyalistMilitia].isAI;
         }
         else
         {
-            return players[2].isAI && players[3].isAI;
+            return players[(int)Defines.Faction.ContinentalArmy].isAI && players[(int)Defines.Faction.PatriotMilitia].isAI;
         }
     }
 
