@@ -63,7 +63,7 @@ public class ReinforcementsPhase : BasePhase {
 				if (validSpawnMapAreas.Count > 0) {
 					for (int j = 0; j < validSpawnMapAreas.Count; j++) {
 						MapArea mapArea = gc.GetMapArea(validSpawnMapAreas[j]);
-						if (requiresControl || mapArea.GetUnitTypeCount((Defines.Side)(currentPlayer.side == Defines.Side.American ? 0 : 1)) != 0) {
+						if (requiresControl || mapArea.GetUnitTypeCount(currentPlayer.side == Defines.Side.American ? Defines.Side.British : Defines.Side.American) != 0) {
 							if (mapArea.controlledBy != currentPlayer.side) {
 								continue;
 							}
