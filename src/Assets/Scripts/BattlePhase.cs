@@ -348,19 +348,19 @@ public class BattlePhase : BasePhase {
                 Defines.UnitType? unitType = null;
 
                 for (int i = 0; i < selectedMapArea.mapUnits.Count; i++) {
-                    MapUnit msa = selectedMapArea.mapUnits[i];
+                    MapUnit mapUnit = selectedMapArea.mapUnits[i];
 
-                    if (msa.side != assignSide) continue;
+                    if (mapUnit.side != assignSide) continue;
 
                     if (unitType != null) {
-                        if (msa.type != unitType.GetValueOrDefault() || unitType == null) {
+                        if (mapUnit.type != unitType.GetValueOrDefault() || unitType == null) {
                             allSameUnitType = false;
                             break;
                         }
                     }
 
                     if (unitType == null) {
-                        unitType = msa.type;
+                        unitType = mapUnit.type;
                     }
                 }
 
@@ -431,8 +431,7 @@ public class BattlePhase : BasePhase {
                 }
             }
 
-            int commandDecisionCount2 = this.HighlightCommandDecisionMapAreas();
-            if (commandDecisionCount2 <= 0) {
+            if (this.HighlightCommandDecisionMapAreas() <= 0) {
                 this.StartCoroutine(this.CommandDecisionsDone());
                 return;
             }
