@@ -353,7 +353,7 @@ public class BattlePhase : BasePhase {
                     if (mapUnit.side != assignSide) continue;
 
                     if (unitType != null) {
-                        if (mapUnit.type != unitType.GetValueOrDefault() || unitType == null) {
+                        if (mapUnit.type != unitType) {
                             allSameUnitType = false;
                             break;
                         }
