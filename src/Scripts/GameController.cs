@@ -696,9 +696,9 @@ public class GameController : MonoBehaviour {
                 GameObject factionPanel = Utils.Instantiate2D((GameObject)Resources.Load("Prefabs/UI/CreateArmyFactionPanel"), g);
                 factionPanel.transform.FindChild("FactionImage").gameObject.GetComponent<RawImage>().texture = unitTypeLogoLookup[unitTypes[i]];
 
-                Transform divider19Container = factionPanel.transform.FindChild("Slider/Background");
+                Transform dividerContainer = factionPanel.transform.FindChild("Slider/Background");
                 for (int j = 0; j < unitCount - 1; j++) {
-                    Utils.Instantiate2D(sliderDivider, divider19Container.gameObject);
+                    Utils.Instantiate2D(sliderDivider, dividerContainer.gameObject);
                 }
 
                 Slider slider = factionPanel.transform.GetComponentInChildren<Slider>();
@@ -1059,15 +1059,15 @@ public class GameController : MonoBehaviour {
         for (int i = 0; i < controlledColonies.Count; i++) {
             ColonyData cd = colonyData[controlledColonies[i]];
 
-            bool containsUnsConstruct = false;
+            bool containsFactionUnits = false;
             for (int j = 0; j < cd.mapAreas.Count; j++) {
                 if (cd.mapAreas[j].GetUnitTypeCount((Defines.UnitType)faction) > 0) {
-                    containsUnsConstruct = true;
+                    containsFactionUnits = true;
                     break;
                 }
             }
 
-            if (containsUnsConstruct) {
+            if (containsFactionUnits) {
                 controlledColoniesByFaction.Add(cd.colony);
             }
         }
